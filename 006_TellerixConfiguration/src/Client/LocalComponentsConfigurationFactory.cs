@@ -1,0 +1,7 @@
+using Tellerix.Configuration.Server;
+using Tellerix.Util.Conversion;
+using Tellerix.Util.ExceptionHandling;
+
+namespace Tellerix.Configuration.Client
+{
+}

@@ -1,0 +1,4 @@
+using Tellerix.Outlook;
+
+namespace Tellerix.Configuration.Client {
+}
