@@ -139,7 +139,7 @@ namespace Tellerix.Addin
             this.configProvider = configProvider;
             this.userInterfaceHelper = userInterfaceHelper;
 
-            LocalizedStringDictionary localizedStringDictionary = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.AddEmailStrings);
+            LocalizedStringDictionary localizedStringDictionary = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORAddin);
             // The label and tip come from localized strings, unlike the child buttons, which show
             // their routing name.
             this.buttonName = localizedStringDictionary["ADDCASES_LABEL"];

@@ -58,7 +58,7 @@ namespace Tellerix.Addin
             this.configProvider = configProvider;
             this.userInterfaceHelper = userInterfaceHelper;
 
-            LocalizedStringDictionary strings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.AddEmail);
+            LocalizedStringDictionary strings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORAddin);
 
             buttonName = AddExplorerButton.FormatMenuItemText(strings["ADDEMAILS_LABEL"]);
             tooltipText = strings["ADDEMAILS_TIP"];

@@ -239,7 +239,7 @@ namespace Tellerix.Addin
             ErrorCheck.NotNull(configProvider, "this.configProvider");
             ErrorCheck.NotNull(userInterfaceHelper, "uiHelper");
             ErrorCheck.NotNull(logger, "this.logger");
-            LocalizedStringDictionary localizedStringDictionary = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.AddEmailStrings);
+            LocalizedStringDictionary localizedStringDictionary = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORAddin);
             this.logger.Debug(string.Format(CultureInfo.InvariantCulture, "{0} button has been clicked", this.EmailFeature));
 
             // The Outlook window is the owner for every error dialog shown below.

@@ -90,9 +90,9 @@ namespace AddInWebPanel
 
             this.ContainerUrl = containerUrl;
 
-            labels = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.Main);
+            labels = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANOR);
 
-            sidepanelLabels = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.Sidepanel);
+            sidepanelLabels = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.outlooksidepanel);
 
             // Assigning inside the condition caches the offline state that is read now, and that
             // cached value also decides the page shown at startup.
@@ -302,7 +302,7 @@ namespace AddInWebPanel
         {
             logger.Debug("Adding category to email...");
 
-            var msg = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.Main)["AddEmailStatusMsg"];
+            var msg = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANOR)["AddEmailStatusMsg"];
             var color = OlCategoryColor.olCategoryColorBlue;
 
             AdjustCategoryVisualForFeature(addEmailToSalesforce, ref msg, ref color);
@@ -360,7 +360,7 @@ namespace AddInWebPanel
         {
             logger.Debug("Removing category from email...");
 
-            var msg = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.Main)["AddEmailStatusMsg"];
+            var msg = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANOR)["AddEmailStatusMsg"];
             var color = OlCategoryColor.olCategoryColorBlue;
 
             AdjustCategoryVisualForFeature(addEmailToSalesforce, ref msg, ref color);
@@ -414,7 +414,7 @@ namespace AddInWebPanel
             switch (addEmailToSalesforce)
             {
                 case EmailFeature.AddEmailToCase:
-                    msg = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.Main)["AddCaseEmailStatusMsg"];
+                    msg = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANOR)["AddCaseEmailStatusMsg"];
                     color = OlCategoryColor.olCategoryColorDarkBlue;
                     break;
             }

@@ -1,4 +1,4 @@
-using Tellerix.Configuration.Properties;
+using Tellerix.Configuration.Server;
 using System;
 using System.Globalization;
 
@@ -28,9 +28,9 @@ namespace Tellerix.Configuration
         /// <returns>Returns false if the setting identifier was not for an Advanced Option, true otherwise.</returns>
         public static bool GetAdvancedOptionFromIdentifier( string name, out AdvancedOptionType value )
         {
-            // On a false return the out value is SIZE, so callers must check the return value
+            // On a false return the out value is Undefined, so callers must check the return value
             // before using it.
-            value = AdvancedOptionType.SIZE;
+            value = AdvancedOptionType.Undefined;
 
             // The prefix test ignores case, but the member name check further down is
             // case-sensitive.

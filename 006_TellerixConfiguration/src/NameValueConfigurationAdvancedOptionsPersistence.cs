@@ -3,6 +3,7 @@ using System;
 using System.Globalization;
 using Tellerix.Common.Configuration;
 using Tellerix.Util.Common;
+using Tellerix.Configuration.Server;
 
 namespace Tellerix.Configuration
 {

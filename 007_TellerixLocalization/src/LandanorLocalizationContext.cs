@@ -141,7 +141,7 @@ namespace Tellerix.Localization
 
                         try
                         {
-                            localResult = localRetriever.GetLanguageResource(LocalizedStringProvider.DefaultLanguageId);
+                            localResult = new LandanorResourceRetriever(logger, resourceDirectory).GetLanguageResource(LocalizedStringProvider.DefaultLanguageId);
                         }
                         catch (Exception se)
                         {
@@ -286,7 +286,7 @@ namespace Tellerix.Localization
                     BootstrapConfiguration.Instance.UserBaseDirectory);
             }
 
-            return LoggerFactory.GetLogger(LoggerType.LocalizedStringProvider);
+            return LoggerFactory.GetLogger(LoggerType.Localization);
         }
 
         #endregion Public Methods

@@ -163,10 +163,6 @@ namespace Tellerix.Localization
             foreach (var sectionEnum in Enum.GetValues(typeof (LocalizedSection)))
             {
                 var localizedSection = (LocalizedSection) sectionEnum;
-                // LANDANORInstaller never gets an entry, so GetStrings(LocalizedSection.LANDANORInstaller)
-                // throws KeyNotFoundException.
-                if (localizedSection == LocalizedSection.LANDANORInstaller)
-                    continue;
                 // If the file repeats a section name, only the first occurrence is used.
                 int index = Array.FindIndex(resultType.section,
                     x =>

@@ -32,7 +32,7 @@ namespace Tellerix.Outlook
 		/// <summary>
 		/// Private members
 		/// </summary>
-		private ILog logger = LoggerFactory.GetLogger(LoggerType.OutlookAdapterCore);
+		private ILog logger = LoggerFactory.GetLogger(LoggerType.RdoHelper);
 		private static OLPropertyInfo appointmentRecurPropInfo = OLPropertiesXmlPersistence.Instance.GetPropertyInfo(OLEntityType.Event, "APPOINTMENTRECUR");
 
 		/// <summary>
@@ -675,7 +675,7 @@ namespace Tellerix.Outlook
 			var outlookEventItem = item.Item as Outlook.AppointmentItem;
 
 			// First copy recurrence fields into individual outlook objects for each pattern
-			if (eventRecord.EventType == Common.EventType.RecurringEventMaster)
+			if (eventRecord.EventType == Common.EventType.PatternMaster)
 			{
 				var pattern = outlookEventItem.GetRecurrencePattern();
                 try
@@ -1403,7 +1403,7 @@ namespace Tellerix.Outlook
 								SolmeVan.RDOMail content = exceptionItem.Item;
 								var recordContent =
 									(IOLEvent)this.RdoHelper.CreateOLRecordFromRDOItem(OLEntityType.Event, content, mappedFields);
-								recordContent.EventType = EventType.Exception;
+								recordContent.EventType = EventType.PatternOccurrence;
 								CheckAndUpdateAllDayFields(recordContent);
 
 								if (!recordRecurrenceData.ModifiedOccurrences.ContainsKey(originalDate))

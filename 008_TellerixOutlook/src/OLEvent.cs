@@ -203,7 +203,7 @@ namespace Tellerix.Outlook
                 // Exception are told apart only by the eventType field, which is not written to
                 // the item, so a new instance reports the enum's default unless the flag is set.
                 if (GetBoolean(FieldIsRecurring) ?? false)
-                    return EventType.Recurring;
+                    return EventType.PatternMaster;
                 else
                     return eventType;
             }
@@ -215,15 +215,15 @@ namespace Tellerix.Outlook
                 // was.
                 switch (value)
                 {
-                    case EventType.Standard:
-                    case EventType.Exception:
+                    case EventType.NonRecurring:
+                    case EventType.PatternOccurrence:
                         SetBoolean(FieldIsRecurring, false);
                         // This goes through the RecurrenceData property, so recurrence data is
                         // created here if it did not exist yet.
                         RecurrenceData.RemoveRecurrence();
                         eventType = value;
                         break;
-                    case EventType.Recurring:
+                    case EventType.PatternMaster:
                         SetBoolean(FieldIsRecurring, true);
                         eventType = value;
                         break;

@@ -255,7 +255,7 @@ namespace Tellerix.Outlook
                 }
                 catch (InvalidCastException)
                 {
-                    throw new RecordLevelException(LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.Messages)["PrivateFieldMissingMsg"]);
+                    throw new RecordLevelException(LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORErrorMessages)["PrivateFieldMissingMsg"]);
                 }
 
                 if (intValue.HasValue)
@@ -272,7 +272,7 @@ namespace Tellerix.Outlook
 
                 // A missing sensitivity value is an error here, whereas the Sensitivity property
                 // treats it as None.
-                throw new RecordLevelException(LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.Messages)["PrivateFieldMissingMsg"]);
+                throw new RecordLevelException(LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORErrorMessages)["PrivateFieldMissingMsg"]);
             }
 
             set

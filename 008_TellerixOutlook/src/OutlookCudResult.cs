@@ -27,7 +27,7 @@ namespace Tellerix.Outlook
 		/// <exception cref="ArgumentException"> Thrown if either of these conditions occur: <br />
 		/// * There are no errors for an unsuccessful create, update, or delete
 		/// * There are one or more errors for a successful create, update, or delete</exception>
-		public OutlookCudResult(OperationType operationType, bool success, OLRecordId id, Exception[] errors)
+		public OutlookCudResult(OperationType operationType, bool success, OLRecordId id, params Exception[] errors)
 		{
 			// A null array is rejected before the length checks, so the two consistency rules
 			// below can read errors.Length without a null test.

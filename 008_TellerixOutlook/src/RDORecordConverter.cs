@@ -54,7 +54,7 @@ namespace Tellerix.Outlook
         readonly OLPropertiesXmlPersistence outlookPropertiesXmlPersistence;
         readonly OLEntityType requiredEntityType;
         Microsoft.Office.Interop.Outlook.Application application;
-        log4net.ILog logger = Tellerix.Common.Factories.LoggerFactory.GetLogger(Tellerix.Common.Factories.LoggerType.Outlook);
+        log4net.ILog logger = Tellerix.Common.Factories.LoggerFactory.GetLogger(Tellerix.Common.Factories.LoggerType.RdoHelper);
         bool disposed;
         #endregion
 

@@ -184,7 +184,7 @@ namespace Tellerix.Outlook
         [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
         public RdoHelper (bool checkOutlookRunning)
         {
-            logger = LoggerFactory.GetLogger(LoggerType.OutlookAdapter);            
+            logger = LoggerFactory.GetLogger(LoggerType.RdoHelper);            
             logger.Debug("Creating rdo session");
             rdoSession = (SolmeVan.RDOSession) CreateInstance(RDOSessionProgId);
             contactRDORecordConverter = new ContactRDORecordConverter(this, OutlookPropertiesXmlPersistence);

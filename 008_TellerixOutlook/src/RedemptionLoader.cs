@@ -205,12 +205,12 @@ namespace Tellerix.Outlook
 					throw new RedemptionException("Failure determining operating system, application, and outlook compatibility.", ex);
 				}
 
-				// CodeBase is a file URI, so the first six characters ("file:/") are cut off to
-				// leave a local path next to this assembly.
+				// CodeBase is a file URI; its local path gives the folder next to this
+				// assembly.
 				string redemptionDllPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase);
 				if (!string.IsNullOrEmpty(redemptionDllPath))
 				{
-					redemptionDllPath = redemptionDllPath.Remove(0, 6);
+					redemptionDllPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
 				}
 
 				// The full path is given so that LoadLibraryW loads the bundled copy and not one
@@ -264,7 +264,7 @@ namespace Tellerix.Outlook
 			{
 				// The AuthKey is set through late binding, since the object is typed only as
 				// object at this point.
-				retObj.GetType().InvokeMember("AuthKey", BindingFlags.Public | BindingFlags.SetProperty, null, retObj, new object[] { RedemptionLoader.RedemptionAuthKey }, CultureInfo.InvariantCulture);
+				retObj.GetType().InvokeMember("AuthKey", BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty, null, retObj, new object[] { RedemptionLoader.RedemptionAuthKey }, CultureInfo.InvariantCulture);
 			}
 
 			//All methods retaining a pointer have been invoked prior to this, 

@@ -76,7 +76,7 @@ namespace Tellerix.Synchronization
         {
             EntityType = entityType;
             TableName = string.Format(CultureInfo.InvariantCulture, "TellerixReplication{0}", entityType.ToString());
-            Logger = LoggerFactory.GetLogger(LoggerType.TellerixSqlite);
+            Logger = LoggerFactory.GetLogger(LoggerType.TellerixReplication);
 
             // The dictionary ignores case, so two columns whose names differ only in case make Add
             // throw here, and reader column names are looked up without regard to case.

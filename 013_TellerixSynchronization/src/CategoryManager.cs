@@ -32,7 +32,7 @@ namespace Tellerix.Synchronization
         /// <summary>
         /// Gets a constant which never changes.
         /// </summary>
-        public static SyncMethod DefaultSyncMethod => SyncMethod.All;
+        public static SyncMethod DefaultSyncMethod => SyncMethod.AllButMarkedToNotSync;
 
         private static readonly ILog logger;
 
@@ -48,14 +48,14 @@ namespace Tellerix.Synchronization
         [SuppressMessage("Microsoft.Performance", "CA1810", Justification = "need localized labels first")]
         static CategoryManager()
         {
-            var metadata = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LocalizedStrings);
+            var metadata = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANOR);
             defaultAllCategory = new OLSyncCategory(
                 metadata["SyncAllCategoryName"],
                 null);
             DefaultNoneCategory = new OLSyncCategory(
                 metadata["SyncNoneCategoryName"],
                 null);
-            logger = LoggerFactory.GetLogger(LoggerType.CategoryManagerLogger);
+            logger = LoggerFactory.GetLogger(LoggerType.SyncEngine);
         }
 
         /// <summary>
@@ -67,9 +67,9 @@ namespace Tellerix.Synchronization
         {
             switch (syncMethod)
             {
-                case SyncMethod.All:
+                case SyncMethod.AllButMarkedToNotSync:
                     return defaultAllCategory;
-                case SyncMethod.None:
+                case SyncMethod.NoneButMarkedToSync:
                     return DefaultNoneCategory;
                 default:
                     throw new NotSupportedException(String.Format(
@@ -172,7 +172,7 @@ namespace Tellerix.Synchronization
                                                    "Couldn't find one, adding a new category.");
                                 // The colour follows the sync method: dark gray for All and green
                                 // for any other method.
-                                OlCategoryColor toUse = syncMethod == SyncMethod.All 
+                                OlCategoryColor toUse = syncMethod == SyncMethod.AllButMarkedToNotSync 
                                     ? DefaultAllCategoryColor 
                                     : DefaultNoneCategoryColor;
                                 try

@@ -82,7 +82,7 @@ namespace Tellerix.Synchronization
         /// <param name="entityType">TELLERIX Object type</param>
         public ConflictRecords(TellerixOlEntityType entityType)
         {
-            logger = LoggerFactory.GetLogger(LoggerType.ConflictConsolidationLogger);
+            logger = LoggerFactory.GetLogger(LoggerType.SyncEngine);
 
             this.entityType = entityType;
             // The mapping store is chosen by entity type and links Outlook ids to CRM ids;
@@ -119,7 +119,7 @@ namespace Tellerix.Synchronization
             IList<ITellerixRecord> tellerixUpdateList,
             IList<ITellerixRecord> tellerixDeleteList)
         {
-            logger = LoggerFactory.GetLogger(LoggerType.ConflictConsolidationLogger);
+            logger = LoggerFactory.GetLogger(LoggerType.SyncEngine);
             this.entityType = entityType;
             mappingPersistence = DatabasePersistenceFactory.Create(
                 SyncedMappingItem.DatabaseRecordTypeForSyncEntityType(entityType))
@@ -154,7 +154,7 @@ namespace Tellerix.Synchronization
         /// <remarks>Deserialization copy constructor</remarks>
         public ConflictRecords(ConflictRecords conflictRecords)
         {
-            logger = LoggerFactory.GetLogger(LoggerType.ConflictConsolidationLogger);
+            logger = LoggerFactory.GetLogger(LoggerType.SyncEngine);
             // The entity type is read from the source object to open a new mapping store, but
             // this.entityType itself is not set here.
             mappingPersistence =  DatabasePersistenceFactory.Create(

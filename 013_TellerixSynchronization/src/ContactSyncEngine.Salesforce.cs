@@ -10,15 +10,11 @@ namespace Tellerix.Synchronization
 
     using Tellerix.Common;
     using Tellerix.Common.Configuration;
-    using Tellerix.Common.Logging;
     using Tellerix.Configuration.Client;
     using Tellerix.Configuration.Server;
     using Tellerix.Outlook;
-    using Tellerix.Outlook.Configuration;
-    using Tellerix.OutlookSyncConnector;
     using Tellerix.Synchronization.Properties;
     using Tellerix.Server;
-    using Tellerix.OblaNia;
     using Tellerix.Util.Common;
 
     public partial class ContactSyncEngine
@@ -86,7 +82,7 @@ namespace Tellerix.Synchronization
                 // change tracking to update.
                 if (this.BidirectionSync)
                     {
-                    TellerixConnector.UpdateRecordsHistory(successfulUpdatedRecords, Source.OutlookSync);
+                    TellerixConnector.UpdateRecordsHistory(successfulUpdatedRecords, Source.Outlook);
                     }
 
                 // Without Complete the scope rolls back on dispose and the stored mappings are
@@ -140,7 +136,7 @@ namespace Tellerix.Synchronization
 
                         if (this.BidirectionSync)
                             {
-                            TellerixConnector.UpdateRecordsHistory(successfulUpdatedChangedRecords, Source.OutlookSync);
+                            TellerixConnector.UpdateRecordsHistory(successfulUpdatedChangedRecords, Source.Outlook);
                             }
 
                         ts.Complete();
@@ -212,7 +208,7 @@ namespace Tellerix.Synchronization
 
             // Tellerix conflicts are acknowledged only when Outlook wins; otherwise the Tellerix
             // side keeps its change for the next download.
-            if (((ITellerixServerSyncEntityConfiguration)this.SyncEntityConfig).ConflictResolutionType == ConflictResolutionType.OutlookWins)
+            if (((ITellerixServerSyncEntityConfiguration)this.SyncEntityConfig).ConflictResolutionType == ConflictResolutionType.ClientWins)
                 {
                 // this only deals with records where both records are in conflict and Outlook record ovewrote the conflicted Tellerix record	
                 conflicts.FindTellerixRecordsInConflictInOutlookUpdateResults(conflictItemsFromOutlookUpdateResults, out tellerixAckConflicts, out tellerixAckRetries);
@@ -256,7 +252,7 @@ namespace Tellerix.Synchronization
                             tellerixAckRetries);
                         }
 
-                    TellerixConnector.UpdateRecordsHistory(successfulUpdatedRecords, Source.OutlookSync);
+                    TellerixConnector.UpdateRecordsHistory(successfulUpdatedRecords, Source.Outlook);
                     }
 
                 ts.Complete();
@@ -297,7 +293,7 @@ namespace Tellerix.Synchronization
 
                         if (this.BidirectionSync)
                             {
-                            TellerixConnector.UpdateRecordsHistory(successfulUpdatedChangedRecords, Source.OutlookSync);
+                            TellerixConnector.UpdateRecordsHistory(successfulUpdatedChangedRecords, Source.Outlook);
                             }
 
                         ts.Complete();
@@ -389,7 +385,7 @@ namespace Tellerix.Synchronization
             IList<TellerixCudResult> tellerixCudResults;
             // With Salesforce winning conflicts, a record edited in Salesforce after the watermark
             // is kept rather than deleted.
-            if (changeWatermark.HasValue && (((ITellerixServerSyncEntityConfiguration)this.SyncEntityConfig).ConflictResolutionType == ConflictResolutionType.SalesforceWins))
+            if (changeWatermark.HasValue && (((ITellerixServerSyncEntityConfiguration)this.SyncEntityConfig).ConflictResolutionType == ConflictResolutionType.TELLERIXWins))
                 {
                 TellerixSessionUpdateOptions options = new TellerixSessionUpdateOptions();
                 options.ModifiedBefore = changeWatermark.Value;

@@ -6,14 +6,10 @@ namespace Tellerix.Synchronization
 
     using Tellerix.Common;
     using Tellerix.Common.Configuration;
-    using Tellerix.Common.Logging;
     using Tellerix.Configuration.Client;
     using Tellerix.Configuration.Server;
     using Tellerix.Outlook;
-    using Tellerix.Outlook.Configuration;
-    using Tellerix.OutlookSyncConnector;
     using Tellerix.Server;
-    using Tellerix.OblaNia;
     using Tellerix.Util.Common;
 
     /// <summary>

@@ -37,7 +37,7 @@ namespace Tellerix.Synchronization
             {
                 // The target is marked as a recurring master before any pattern is validated, so a
                 // thrown mismatch leaves the target with this event type already set.
-                targetOutlookEvent.EventType = EventType.RecurringEventMaster;
+                targetOutlookEvent.EventType = EventType.PatternMaster;
                 var outlookRecurrenceData = targetOutlookEvent.RecurrenceData;
 
                 // A pattern type that matches no case falls through without error, and the target
@@ -213,7 +213,7 @@ namespace Tellerix.Synchronization
             //  Potential weak link. We don't have a way to mandate that while converting from 
             //  OL to TELLERIX the recurrence kind must be Date because TELLERIX doesn't allow any other 
             //  RecurrenceEndKind 
-            outlookPatternBase.RecurrenceEndKind = OLPatternEndKind.Date;
+            outlookPatternBase.RecurrenceEndKind = OLPatternEndKind.EndByDate;
             // Only the date part of the end is copied; the end kind has already been fixed to
             // Date.
             outlookPatternBase.RecurrenceEndDateOnly = tellerixPatternBase.RecurrenceEndDateOnly;
@@ -287,7 +287,7 @@ namespace Tellerix.Synchronization
 
                 // Only masters carry a pattern. Single events and instances keep just the mapped
                 // fields and the copied event type.
-                if (((IEvent)tellerixEvent).EventType == EventType.RecurringEventMaster)
+                if (((IEvent)tellerixEvent).EventType == EventType.PatternMaster)
                 {
                     SalesforceToOutlookRecurringEventPatternConverter.ValidateAndConvert(tellerixEvent, outlookEvent);
 
@@ -334,7 +334,7 @@ namespace Tellerix.Synchronization
         public override ITellerixRecord ConvertToTellerixRecord(IOLRecord outlookRecord)
         {
             // A record converted through this overload is always treated as an insert.
-            return ConvertToTellerixRecord(outlookRecord, OperationType.Insert);
+            return ConvertToTellerixRecord(outlookRecord, OperationType.Create);
         }
 
         #endregion
@@ -362,7 +362,7 @@ namespace Tellerix.Synchronization
                 // mapping produced them.
                 switch (((IEvent)outlookEvent).EventType)
                 {
-                    case EventType.RecurringEventMaster:
+                    case EventType.PatternMaster:
                         // The pattern is validated and converted before the exceptions are copied,
                         // so a rejected pattern stops the whole record.
                         OutlookToSalesforceRecurringEventPatternConverter.ValidateAndConvert(outlookEvent, tellerixEvent, operationType);
@@ -385,7 +385,7 @@ namespace Tellerix.Synchronization
                         }
 
                         break;
-                    case EventType.RecurringEventInstance:
+                    case EventType.PatternOccurrence:
                         // An instance must not carry recurrence fields, so any that the base
                         // mapping copied are removed here.
                         foreach (var field in TellerixEventRecurrenceData.RecurrenceFields)

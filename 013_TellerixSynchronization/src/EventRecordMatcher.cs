@@ -9,7 +9,6 @@ using Tellerix.Configuration.Client;
 using Tellerix.Configuration.Server;
 using Tellerix.Outlook;
 using Tellerix.Server;
-using Tellerix.Server.Match;
 using Tellerix.Synchronization.Properties;
 using log4net;
 
@@ -101,7 +100,7 @@ namespace Tellerix.Synchronization
                 // All-day events are keyed by date only and timed events by date and time. They
                 // live in separate dictionaries, so an all-day event and a timed event on the same
                 // date never share a bucket.
-                string whenKey = TellerixSession.FormatSalesforceDateTime(outlookEvent.StartDate, !outlookEvent.IsAllDay);
+                string whenKey = Tellerix.Server.TellerixSession.FormatSalesforceDateTime(outlookEvent.StartDate, !outlookEvent.IsAllDay);
                 Dictionary<string, List<IOLEvent>> events = outlookEvent.IsAllDay ? allDayOutlookEvents : outlookEvents;
                 List<IOLEvent> list = null;
                 if (!events.TryGetValue(whenKey, out list))
@@ -124,7 +123,7 @@ namespace Tellerix.Synchronization
                 List<IOLEvent> outlookItems = null;
                 // If we didn't find any events with the start date of this tellerix event, then there is no match
                 if (!events.TryGetValue(
-                        TellerixSession.FormatSalesforceDateTime(tellerixEvent.StartDate, !tellerixEvent.IsAllDay),
+                        Tellerix.Server.TellerixSession.FormatSalesforceDateTime(tellerixEvent.StartDate, !tellerixEvent.IsAllDay),
                         out outlookItems))
                 {
                     continue;
@@ -178,14 +177,14 @@ namespace Tellerix.Synchronization
                     if (matched)
                     {
                         matched = false;
-                        if (outlookItem.EventType == EventType.Single
-                            || (outlookItem.EventType == EventType.Recurring
+                        if (outlookItem.EventType == EventType.NonRecurring
+                            || (outlookItem.EventType == EventType.PatternMaster
                                 && RecurringEventsMatch(outlookItem, tellerixEvent)))
                         {
                             // This is the proper match.
-                            matched = outlookItem.EventType == EventType.Single
+                            matched = outlookItem.EventType == EventType.NonRecurring
                                       ||
-                                      (outlookItem.EventType == EventType.Recurring
+                                      (outlookItem.EventType == EventType.PatternMaster
                                        && !outlookItem.RecurrenceData.RecurrenceBaseData.RecurrenceEndKind
                                            .Equals(OLPatternEndKind.NoEndDate));
                             if (matched)
@@ -204,14 +203,14 @@ namespace Tellerix.Synchronization
                                 // It is held aside and used only if no single or bounded recurring
                                 // item in this bucket matches. Only the first such candidate is
                                 // kept.
-                                outlookItems.RemoveAt(cacheIndex);
+                                outlookItems.RemoveAt(cacheIndex--);
                                 match = new KeyValuePair<IOLRecord, ITellerixRecord>(outlookItem, tellerixEvent);
                             }
                             // Counts both proper matches and fallback candidates, since either one
                             // consumes an Outlook record.
                             --unmatchedCount;
                         }
-                        else if (outlookItem.EventType == EventType.NotSupported)
+                        else if (outlookItem.EventType == EventType.PatternOccurrence)
                         {
                             // Reached only when both sides report NotSupported and the subjects
                             // and durations agree.
@@ -254,7 +253,7 @@ namespace Tellerix.Synchronization
                 ITellerixEvent lookupEvent = GetSalesforceMatchRecord(outlookEvent);
 
                 // Rules for recurring events:
-                if (outlookEvent.EventType == EventType.Recurring)
+                if (outlookEvent.EventType == EventType.PatternMaster)
                 {
                     if (outlookEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndKind.Equals(OLPatternEndKind.NoEndDate))
                     {
@@ -329,7 +328,7 @@ namespace Tellerix.Synchronization
             foreach (IOLRecord r in matchParameters.OutlookRecords)
             {
                 OLEvent e = r as OLEvent;
-                if (e != null && e.EventType == EventType.Recurring)
+                if (e != null && e.EventType == EventType.PatternMaster)
                 {
                     oneAndRecurringEvents.Add(e);
                 }
@@ -395,7 +394,7 @@ namespace Tellerix.Synchronization
 
             switch (outlookEvent.RecurrenceData.RecurrenceType)
             {
-                case OLPatternType.olpatternDaily:
+                case OLPatternType.RecursDaily:
                     {
                         OLPatternDailyData o = outlookEvent.RecurrenceData.DailyData;
                         OLPatternDailyData s = convertedOutlookEvent.RecurrenceData.DailyData;
@@ -421,7 +420,7 @@ namespace Tellerix.Synchronization
                     }
                     break;
 
-                case OLPatternType.olpatternWeekly:
+                case OLPatternType.RecursWeekly:
                     {
                         OLPatternWeeklyData o = outlookEvent.RecurrenceData.WeeklyData;
                         OLPatternWeeklyData s = convertedOutlookEvent.RecurrenceData.WeeklyData;
@@ -452,7 +451,7 @@ namespace Tellerix.Synchronization
 
                 // Very similar to the weekly pattern and the recurrence pattern
                 // is nearly the same as Weekly
-                case OLPatternType.olpatternWeekdays:
+                case OLPatternType.RecursWeekdays:
                     {
                         OLPatternWeeklyData o = outlookEvent.RecurrenceData.WeekdaysData;
                         OLPatternWeeklyData s = convertedOutlookEvent.RecurrenceData.WeekdaysData;
@@ -481,7 +480,7 @@ namespace Tellerix.Synchronization
                     }
                     break;
 
-                case OLPatternType.olpatternMonthly:
+                case OLPatternType.RecursMonthly:
                     {
                         OLPatternMonthlyAbsoluteData o = outlookEvent.RecurrenceData.MonthlyAbsoluteData;
                         OLPatternMonthlyAbsoluteData s = convertedOutlookEvent.RecurrenceData.MonthlyAbsoluteData;
@@ -510,7 +509,7 @@ namespace Tellerix.Synchronization
                     }
                     break;
 
-                case OLPatternType.olpatternMonthlyRelative:
+                case OLPatternType.RecursMonthlyNth:
                     {
                         OLPatternMonthlyRelativeData o = outlookEvent.RecurrenceData.MonthlyRelativeData;
                         OLPatternMonthlyRelativeData s = convertedOutlookEvent.RecurrenceData.MonthlyRelativeData;
@@ -545,7 +544,7 @@ namespace Tellerix.Synchronization
                     }
                     break;
 
-                case OLPatternType.olpatternYearly:
+                case OLPatternType.RecursYearly:
                     {
                         OLPatternYearlyAbsoluteData o = outlookEvent.RecurrenceData.YearlyAbsoluteData;
                         OLPatternYearlyAbsoluteData s = convertedOutlookEvent.RecurrenceData.YearlyAbsoluteData;
@@ -581,7 +580,7 @@ namespace Tellerix.Synchronization
                     }
                     break;
 
-                case OLPatternType.olpatternYearlyRelative:
+                case OLPatternType.RecursYearlyNth:
                     {
                         OLPatternYearlyRelativeData o = outlookEvent.RecurrenceData.YearlyRelativeData;
                         OLPatternYearlyRelativeData s = convertedOutlookEvent.RecurrenceData.YearlyRelativeData;
@@ -670,7 +669,7 @@ namespace Tellerix.Synchronization
             lookupRecord.Duration = tellerixEvent.Duration;
             lookupRecord.IsAllDay = tellerixEvent.IsAllDay;
 
-            if (lookupRecord.EventType == EventType.Recurring)
+            if (lookupRecord.EventType == EventType.PatternMaster)
             {
                 // Recurrence fields are copied only for recurring events. Single events are
                 // matched without any pattern data.

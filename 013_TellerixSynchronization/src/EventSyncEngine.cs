@@ -149,7 +149,7 @@ namespace Tellerix.Synchronization
             // Only under RetainBoth are Tellerix records in conflict picked out of the Outlook
             // results; otherwise both lists stay empty and nothing is acknowledged back to
             // Tellerix.
-            if (entityConfiguration.ConflictResolutionType == ConflictResolutionType.RetainBoth)
+            if (entityConfiguration.ConflictResolutionType == ConflictResolutionType.ClientWins)
             {
                 conflicts.FindTellerixRecordsInConflictInOutlookUpdateResults(successfulUpdatesToOutlook, out updatedItemsByUserInOutlookFromTellerixResults, out updatedRecurringItemsByUserInOutlookFromTellerixResults);
             }
@@ -173,7 +173,7 @@ namespace Tellerix.Synchronization
                         TellerixConnector.AcknowledgeChangedData(new List<ITellerixRecord>(), updatedItemsByUserInOutlookFromTellerixResults, updatedRecurringItemsByUserInOutlookFromTellerixResults);
                     }
 
-                    TellerixConnector.UpdateRecordsHistory(successfulChangesToTellerix, Source.Sync);
+                    TellerixConnector.UpdateRecordsHistory(successfulChangesToTellerix, Source.Outlook);
                 }
 
                 // Without Complete, disposing the scope rolls back the mappings and
@@ -225,7 +225,7 @@ namespace Tellerix.Synchronization
                     ////   
                     // Tell Tellerix these updates are good
                     ////
-                    this.TellerixConnector.UpdateRecordsHistory(successfulChangesToTellerix, Source.Sync);
+                    this.TellerixConnector.UpdateRecordsHistory(successfulChangesToTellerix, Source.Outlook);
                 }
 
                 scope.Complete();
@@ -267,7 +267,7 @@ namespace Tellerix.Synchronization
 
             // Only recurring events can turn an update into a create; every other event stays an
             // update.
-            if (outlookEvent.EventType == EventType.Recurring)
+            if (outlookEvent.EventType == EventType.PatternMaster)
             {
                 DateTime? patternSyncTime = outlookEvent.GetDateTime("RECURRENCESTARTDATETIME");
                 DateTime recurrenceStartDateTime = patternSyncTime.Value;
@@ -321,7 +321,7 @@ namespace Tellerix.Synchronization
             for (int i = 0; i < successfulChangesToTellerix.Count; i++)
             {
                 ITellerixEvent tellerixEvent = successfulChangesToTellerix[i] as ITellerixEvent;
-                if (tellerixEvent.EventType == EventType.Recurring)
+                if (tellerixEvent.EventType == EventType.PatternMaster)
                 {
                     IOLEvent olEvent = successfulChangesFromFromOutlook[i] as IOLEvent;
                     // More than one end date means the series was split into batches, and the
@@ -395,7 +395,7 @@ namespace Tellerix.Synchronization
             {
                 // Apply batches
                 List<TellerixCommand> tellerixCommands = new List<TellerixCommand>();
-                this.AddCreateUpdateCommands(tellerixCommands, preprocessedRecords, TellerixCommandType.UpdateExceptions);
+                this.AddCreateUpdateCommands(tellerixCommands, preprocessedRecords, TellerixCommandType.UpdateExceptions, null);
                 // Results are read by index, assuming one result per preprocessed record in the
                 // same order.
                 TellerixCommandResult[] tellerixCommandResults = this.TellerixSession.LandanorCommand(tellerixCommands, TellerixOlEntityType.Event);
@@ -431,7 +431,7 @@ namespace Tellerix.Synchronization
                         }
                     }
 
-                    this.TellerixConnector.UpdateRecordsHistory(successfulRecords, Source.Sync);
+                    this.TellerixConnector.UpdateRecordsHistory(successfulRecords, Source.Outlook);
                 }
             }
         }

@@ -276,30 +276,30 @@ namespace Tellerix.Synchronization
             // The value is copied according to the mapping's clientType in both directions.
             switch (fieldMapping.clientType)
             {
-                case ClientFieldType.String:
+                case ClientFieldType.@string:
                     destinationRecord.SetString(targetFieldName, sourceRecord.GetString(sourceFieldName));
                     break;
-                case ClientFieldType.Int:
-                case ClientFieldType.Enum:
+                case ClientFieldType.@int:
+                case ClientFieldType.EventSensitivityType:
                     // The value is read with .Value, so a field that exists but holds null throws
                     // here and is wrapped as RecordMappingException by the public converters.
                     destinationRecord.SetInt32(targetFieldName, sourceRecord.GetInt32(sourceFieldName).Value);
                     break;
 
-                case ClientFieldType.Date:
-                case ClientFieldType.DateTime:
+                case ClientFieldType.date:
+                case ClientFieldType.datetime:
                     destinationRecord.SetDateTime(targetFieldName, sourceRecord.GetDateTime(sourceFieldName).Value);
                     break;
 
-                case ClientFieldType.Bool:
+                case ClientFieldType.boolean:
                     destinationRecord.SetBoolean(targetFieldName, sourceRecord.GetBoolean(sourceFieldName).Value);
                     break;
 
-                case ClientFieldType.Double:
+                case ClientFieldType.@double:
                     destinationRecord.SetDouble(targetFieldName, sourceRecord.GetDouble(sourceFieldName).Value);
                     break;
 
-                case ClientFieldType.PickList:
+                case ClientFieldType.picklist:
                     string pickListValue = sourceRecord.GetString(sourceFieldName);
 
                     // A picklist mapping with no value entries is a configuration error and fails
@@ -339,7 +339,7 @@ namespace Tellerix.Synchronization
                     destinationRecord.SetString(targetFieldName, defaultValue);
                     break;
                 // Custom fields are skipped here and left to subclasses or special handling.
-                case ClientFieldType.Custom:
+                case ClientFieldType.reference:
                     break;
                 default:
                     // Any client type not listed above fails the whole record conversion.

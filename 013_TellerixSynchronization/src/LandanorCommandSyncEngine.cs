@@ -75,6 +75,7 @@ namespace Tellerix.Synchronization {
         /// ------------------------------------------------------------------
         protected override IList<IOLRecord> ApplyCreatesToTellerix(IList<IOLRecord> createsFromOutlook) {
             IList<ITellerixRecord> tellerixRecordsToCreate = ApplyCreatesToTellerixPreprocess(createsFromOutlook);
+            RemoveUnconvertedRecords(ref createsFromOutlook, ref tellerixRecordsToCreate);
             // When nothing is left to create after preprocessing, no server call is made and an
             // empty list is returned.
             if (tellerixRecordsToCreate.Count == 0) {
@@ -160,6 +161,7 @@ namespace Tellerix.Synchronization {
             IList<ITellerixRecord> tellerixRecordsToCreate = null;
             if (createsFromOutlook.Count > 0) {
                 tellerixRecordsToCreate = ApplyCreatesToTellerixPreprocess(createsFromOutlook);
+                RemoveUnconvertedRecords(ref createsFromOutlook, ref tellerixRecordsToCreate);
 
                 // Add Tellerix Create/Update.
                 AddCreateUpdateCommands(tellerixCommands, tellerixRecordsToCreate, TellerixCommandType.Create,
@@ -194,6 +196,7 @@ namespace Tellerix.Synchronization {
                     // conflicts as they stood now.
                     DelayedDeletes.AddRange(outlookRecordsToDelete);
                     DelayedDeleteConflicts = new ConflictRecords(conflicts);
+                    DelayedDeletesChangeWatermark = changeWatermark;
                     tellerixRecordIdsToDelete = new List<TellerixRecordId>();
                 }
             }
@@ -346,7 +349,7 @@ namespace Tellerix.Synchronization {
             IList<ITellerixRecord> tellerixRecordsConflictLost = new List<ITellerixRecord>();
             // Only the COP model arbitrates won and lost records. Under other models both lists
             // stay empty, and the Tellerix acknowledgement below is skipped.
-            if (SyncEntityConfig.ConflictResolutionType == ConflictResolutionType.COP) {
+            if (SyncEntityConfig.ConflictResolutionType == ConflictResolutionType.ClientWins) {
                 conflicts.FindTellerixRecordsInConflictInOutlookUpdateResults(olRecordsMatched,
                                                                           out tellerixRecordsConflictWon,
                                                                           out tellerixRecordsConflictLost);
@@ -408,7 +411,7 @@ namespace Tellerix.Synchronization {
                 cmd.Record = tellerixRecord;
 
                 // Cop ConflictMode doesn't care if the record has been changed or not
-                if (changeWatermark != null && SyncEntityConfig.ConflictResolutionType == ConflictResolutionType.LWW) {
+                if (changeWatermark != null && SyncEntityConfig.ConflictResolutionType == ConflictResolutionType.TELLERIXWins) {
                     cmd.IfModifiedBefore = changeWatermark;
                 }
             }
@@ -434,7 +437,7 @@ namespace Tellerix.Synchronization {
                 tellerixCommands.Add(cmd);
 
                 // Cop ConflictMode doesn't care if the record has been changed or not
-                if (changeWatermark != null && SyncEntityConfig.ConflictResolutionType == ConflictResolutionType.LWW) {
+                if (changeWatermark != null && SyncEntityConfig.ConflictResolutionType == ConflictResolutionType.TELLERIXWins) {
                     cmd.IfModifiedBefore = changeWatermark;
                 }
             }

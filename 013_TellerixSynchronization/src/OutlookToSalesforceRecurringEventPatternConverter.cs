@@ -30,7 +30,7 @@ namespace Tellerix.Synchronization {
             // means does not work for Task-Event recurrence sync since type may be 
             // picklist for both types and fixed event for all types of recurrences.
             // So .. explicitly set the event type
-            targetTellerixEvent.EventType = Tellerix.Common.EventType.Recurring;
+            targetTellerixEvent.EventType = Tellerix.Common.EventType.PatternMaster;
 
             // Set by every supported case below; the default case throws, so it is never null when
             // the end date is assigned.
@@ -40,7 +40,7 @@ namespace Tellerix.Synchronization {
                 // Each case copies the Outlook pattern into a new server pattern bound to the
                 // target event, stores it on the matching slot of the target recurrence data, and
                 // keeps it in tellerixPattern for the shared end-date step.
-                case OLPatternType.Daily:
+                case OLPatternType.RecursDaily:
                     var olDailyPatternData = srcOutlookEvent.RecurrenceData.DailyData;
                     TellerixPatternDailyData tellerixPatternDailyData = new TellerixPatternDailyData(targetTellerixEvent)
                     {
@@ -51,7 +51,7 @@ namespace Tellerix.Synchronization {
                     tellerixPattern = targetTellerixEvent.RecurrenceData.DailyData = tellerixPatternDailyData;
                     break;
 
-                case OLPatternType.YearlyAbsolute:
+                case OLPatternType.RecursYearly:
                     var olYearlyPatternData = srcOutlookEvent.RecurrenceData.YearlyAbsoluteData;
                     TellerixPatternYearlyData tellerixPatternYearlyData = new TellerixPatternYearlyData(targetTellerixEvent)
                     {
@@ -66,7 +66,7 @@ namespace Tellerix.Synchronization {
 
                 // Outlook's day-of-week index becomes the server's RecurrenceInstance, as in the
                 // monthly relative case.
-                case OLPatternType.YearlyRelative:
+                case OLPatternType.RecursYearlyNth:
                     var olYearlyNthPatternData = srcOutlookEvent.RecurrenceData.YearlyRelativeData;
                     TellerixPatternYearlyNthData tellerixPatternYearlyNthData = new TellerixPatternYearlyNthData(targetTellerixEvent)
                     {
@@ -81,7 +81,7 @@ namespace Tellerix.Synchronization {
                     tellerixPattern = targetTellerixEvent.RecurrenceData.YearlyNthData = tellerixPatternYearlyNthData;
                     break;
 
-                case OLPatternType.Weekly:
+                case OLPatternType.RecursWeekly:
                     var olWeeklyPatternData = srcOutlookEvent.RecurrenceData.WeeklyData;
                     TellerixPatternWeeklyData tellerixPatternWeeklyData = new TellerixPatternWeeklyData(targetTellerixEvent)
                     {
@@ -95,7 +95,7 @@ namespace Tellerix.Synchronization {
 
                 // Only the day-of-week mask is copied; no interval is set for the every-weekday
                 // pattern.
-                case OLPatternType.Weekdays:
+                case OLPatternType.RecursWeekdays:
                     var weekDaysData = srcOutlookEvent.RecurrenceData.WeekdaysData;
                     TellerixPatternEveryWeekdayData tellerixPatternEveryWeekdayData = new TellerixPatternEveryWeekdayData(targetTellerixEvent)
                     {
@@ -107,7 +107,7 @@ namespace Tellerix.Synchronization {
                     tellerixPattern = targetTellerixEvent.RecurrenceData.EveryWeekdayData = tellerixPatternEveryWeekdayData;
                     break;
 
-                case OLPatternType.MonthlyAbsolute:
+                case OLPatternType.RecursMonthly:
                     var monthPatternData = srcOutlookEvent.RecurrenceData.MonthlyAbsoluteData;
                     TellerixPatternMonthlyData tellerixPatternMonthlyData = new TellerixPatternMonthlyData(targetTellerixEvent)
                     {
@@ -119,7 +119,7 @@ namespace Tellerix.Synchronization {
                     tellerixPattern = targetTellerixEvent.RecurrenceData.MonthlyData = tellerixPatternMonthlyData;
                     break;
 
-                case OLPatternType.MonthlyRelative:
+                case OLPatternType.RecursMonthlyNth:
                     var monthlyNthPatternData = srcOutlookEvent.RecurrenceData.MonthlyRelativeData;
                     TellerixPatternMonthlyNthData tellerixPatternMonthlyNthData = new TellerixPatternMonthlyNthData(targetTellerixEvent)
                     {

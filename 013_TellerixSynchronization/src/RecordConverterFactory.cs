@@ -2,13 +2,10 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Collections;
 using Tellerix.Common;
-using Tellerix.Common.CustomConvert;
 using Tellerix.Common.Configuration;
 using log4net;
 using Tellerix.Util.Common;
 using Tellerix.Server;
-using Tellerix.OblaNia.TellerixSessionInterface;
-using Tellerix.Util.Settings;
 
 namespace Tellerix.Synchronization
 {

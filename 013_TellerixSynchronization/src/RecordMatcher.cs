@@ -7,7 +7,6 @@ namespace Tellerix.Synchronization {
     using Outlook;
     using Configuration.Server;
     using Configuration.Client;
-    using Parameters;
     using Util.Common;
     using log4net;
     using System.Globalization;
@@ -187,15 +186,15 @@ namespace Tellerix.Synchronization {
             // throws unless overridden.
             switch (SyncDirection)
             {
-                case SyncDirection.Outlook2Salesforce:
+                case SyncDirection.Export:
                    return MatchOutlookToSalesforce(matchParameters);
 
-                case SyncDirection.Salesforce2Outlook:
+                case SyncDirection.Import:
                    // Only the server records are passed on here. The Outlook side is queried again
                    // from the sync folders using OutlookFilter.
                    return MatchSalesforceToOutlookOnly(matchParameters.TellerixRecords, OutlookFilter);
 
-                case SyncDirection.BothWays:
+                case SyncDirection.Sync:
                    return MatchSyncBothWays(matchParameters);
 
                 default:

@@ -9,7 +9,6 @@ using Tellerix.Synchronization.Properties;
 using Tellerix.Util.Common;
 using Tellerix.Outlook;
 using log4net;
-using Tellerix.Util.Settings;
 using Tellerix.Util;
 
 

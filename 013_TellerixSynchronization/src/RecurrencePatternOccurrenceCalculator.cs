@@ -113,14 +113,14 @@ namespace Tellerix.Synchronization
                 // When the boundary date equals the end date of the starting instance, the target
                 // moves one day past it. The step counter starts at 1, so one fewer step is
                 // allowed before the loop cap.
-                if (occurrenceAfterThisDateIsFutureOccurrence.Value.Date == OutlooktoSalesforceRecurringEventPatternConverter.ConvertToEndDateOnly(isAllDay, calculateNextValidSalesforceEndDateFromStartDate))
+                if (occurrenceAfterThisDateIsFutureOccurrence.Value.Date == OutlookToSalesforceRecurringEventPatternConverter.ConvertToEndDateOnly(isAllDay, calculateNextValidSalesforceEndDateFromStartDate))
                 {   
                     // Assume that for all-day event, the pattern end for the last one is the same date as today.
                     // Therefore, make it past this range.
                     maxOccurrenceLoopCount = 1;
                     result = occurrenceAfterThisDateIsFutureOccurrence.Value.AddDays(1);
                 }
-                else if(occurrenceAfterThisDateIsFutureOccurrence.Value.Date < OutlooktoSalesforceRecurringEventPatternConverter.ConvertToEndDateOnly(isAllDay, calculateNextValidSalesforceEndDateFromStartDate))
+                else if(occurrenceAfterThisDateIsFutureOccurrence.Value.Date < OutlookToSalesforceRecurringEventPatternConverter.ConvertToEndDateOnly(isAllDay, calculateNextValidSalesforceEndDateFromStartDate))
                 {
                     // When the boundary is before the starting instance, the counter also starts
                     // at 1, because that instance already lies past the boundary.
@@ -224,14 +224,14 @@ namespace Tellerix.Synchronization
             {
                 ErrorCheck.Assert(occurrenceAfterThisDateIsFutureOccurrence.Value.Hour == 0 && occurrenceAfterThisDateIsFutureOccurrence.Value.Minute == 0, "invalid boundary date: has time component");
 
-                if (occurrenceAfterThisDateIsFutureOccurrence.Value.Date == OutlooktoSalesforceRecurringEventPatternConverter.ConvertToEndDateOnly(isAllDay, calculateNextValidSalesforceEndDateFromStartDate))
+                if (occurrenceAfterThisDateIsFutureOccurrence.Value.Date == OutlookToSalesforceRecurringEventPatternConverter.ConvertToEndDateOnly(isAllDay, calculateNextValidSalesforceEndDateFromStartDate))
                 {   
                     // Assume that for all-day event, the pattern end for the last one is the same date as today.
                     // Therefore, make it past this range.
                     maxOccurrenceLoopCount = 1;
                     result = occurrenceAfterThisDateIsFutureOccurrence.Value.AddDays(1);
                 }
-                else if(occurrenceAfterThisDateIsFutureOccurrence.Value.Date < OutlooktoSalesforceRecurringEventPatternConverter.ConvertToEndDateOnly(isAllDay, calculateNextValidSalesforceEndDateFromStartDate))
+                else if(occurrenceAfterThisDateIsFutureOccurrence.Value.Date < OutlookToSalesforceRecurringEventPatternConverter.ConvertToEndDateOnly(isAllDay, calculateNextValidSalesforceEndDateFromStartDate))
                 {
                     maxOccurrenceLoopCount = 1;
                     result = occurrenceAfterThisDateIsFutureOccurrence.Value;
@@ -338,14 +338,14 @@ namespace Tellerix.Synchronization
             {
                 ErrorCheck.Assert(occurrenceAfterThisDateIsFutureOccurrence.Value.Hour == 0 && occurrenceAfterThisDateIsFutureOccurrence.Value.Minute == 0, "invalid boundary date: has time component");
 
-                if (occurrenceAfterThisDateIsFutureOccurrence.Value.Date == OutlooktoSalesforceRecurringEventPatternConverter.ConvertToEndDateOnly(isAllDay, calculateNextValidSalesforceEndDateFromStartDate))
+                if (occurrenceAfterThisDateIsFutureOccurrence.Value.Date == OutlookToSalesforceRecurringEventPatternConverter.ConvertToEndDateOnly(isAllDay, calculateNextValidSalesforceEndDateFromStartDate))
                 {   
                     // Assume that for all-day event, the pattern end for the last one is the same date as today.
                     // Therefore, make it past this range.
                     maxOccurrenceLoopCount = 1;
                     result = occurrenceAfterThisDateIsFutureOccurrence.Value.AddDays(1);
                 }
-                else if(occurrenceAfterThisDateIsFutureOccurrence.Value.Date < OutlooktoSalesforceRecurringEventPatternConverter.ConvertToEndDateOnly(isAllDay, calculateNextValidSalesforceEndDateFromStartDate))
+                else if(occurrenceAfterThisDateIsFutureOccurrence.Value.Date < OutlookToSalesforceRecurringEventPatternConverter.ConvertToEndDateOnly(isAllDay, calculateNextValidSalesforceEndDateFromStartDate))
                 {
                     maxOccurrenceLoopCount = 1;
                     result = occurrenceAfterThisDateIsFutureOccurrence.Value;

@@ -126,7 +126,7 @@ namespace Tellerix.Synchronization
             ErrorCheck.ElementsNotNull(syncFolders, "syncFolders");
             ErrorCheck.NotNull(fieldMappingRecordConverter, "fieldMappingRecordConverter");
 
-            logger = LoggerFactory.GetLogger(LoggerType.SynchronizationEngine);
+            logger = LoggerFactory.GetLogger(LoggerType.SyncEngine);
             this.outlookSession = outlookSession;
             this.tellerixSession = tellerixSession;
             this.syncEntityConfig = syncEntityConfig;
@@ -377,7 +377,7 @@ namespace Tellerix.Synchronization
         /// </summary>
         protected bool BidirectionSync
         {
-            get { return syncEntityConfig.SyncDirection == SyncDirection.Bidirectional; }
+            get { return syncEntityConfig.SyncDirection == SyncDirection.Sync; }
         }
 
         /// <summary>
@@ -404,7 +404,7 @@ namespace Tellerix.Synchronization
         /// </summary>
         bool UpdatingTellerix
         {
-            get { return syncEntityConfig.SyncDirection == SyncDirection.OutlookToTellerix || BidirectionSync; }
+            get { return syncEntityConfig.SyncDirection == SyncDirection.Export || BidirectionSync; }
         }
 
         /// <summary>
@@ -412,7 +412,7 @@ namespace Tellerix.Synchronization
         /// </summary>
         bool UpdatingOutlook
         {
-            get { return syncEntityConfig.SyncDirection == SyncDirection.TellerixToOutlook || BidirectionSync; }
+            get { return syncEntityConfig.SyncDirection == SyncDirection.Import || BidirectionSync; }
         }
 
         #region Misc
@@ -850,7 +850,7 @@ namespace Tellerix.Synchronization
 
                         // Under TellerixWin the delete only applies to records not modified after
                         // the stored watermark, so later server edits win.
-                        if (DelayedDeletesChangeWatermark.HasValue && syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TellerixWin)
+                        if (DelayedDeletesChangeWatermark.HasValue && syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TELLERIXWins)
                         {
                             // deletes need to be conditional on tellerix records have not been touched since last change we know about
                             TellerixSessionUpdateOptions optionsToApply = new TellerixSessionUpdateOptions();
@@ -1163,7 +1163,7 @@ namespace Tellerix.Synchronization
         /// <returns>The mapping record Id in Tellerix for the outlook records passed in the deleteList</returns>
         protected IList<TellerixRecordId> ApplyDeletesToTellerixPreprocess(IList<IOLRecord> deletedItemsList, ConflictRecords conflicts, out IList<IOLRecord> deletedItems)
         {
-            if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TellerixWin)
+            if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TELLERIXWins)
             {
                 deletedItems = conflicts.GetDeletedOutlookRecordsNotInConflict(deletedItemsList);
 
@@ -1226,7 +1226,7 @@ namespace Tellerix.Synchronization
                 IList<ITellerixRecord> deletedTellerixRecords = new List<ITellerixRecord>();
 
                 // Find any new conflicts that arise from our sync attempt
-                if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.OutlookWin)
+                if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.ClientWins)
                 {
                     // Put any items into the in conflict list that we couldn't sync
                     conflicts.FindTellerixRecordsInConflictInOutlookDeleteResults(successfulOutlookRecords, out newConflictTellerixRecords, out deletedTellerixRecords);
@@ -1276,7 +1276,7 @@ namespace Tellerix.Synchronization
             if (deleteInTellerix.Count > 0)
             {
                 // Without a watermark or under other conflict settings, deletes are unconditional.
-                if (changeWatermark.HasValue && syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TellerixWin)
+                if (changeWatermark.HasValue && syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TELLERIXWins)
                 {
                     // deletes need to be conditional on tellerix records have not been touched since last change we know about
                     TellerixSessionUpdateOptions optionsToApply = new TellerixSessionUpdateOptions();
@@ -1306,7 +1306,7 @@ namespace Tellerix.Synchronization
         {
             recreateItems = null;
 
-            if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TellerixWin)
+            if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TELLERIXWins)
             {
                 updatedItems = conflicts.GetUpdatedOutlookRecordsNotInConflict(updatesFromOutlook);
                 if (updatedItems.Count != updatesFromOutlook.Count)
@@ -1361,6 +1361,8 @@ namespace Tellerix.Synchronization
                 }
             }
 
+            updatedItems = updateOutlookToTellerixMap;
+
             // Nothing to send: the association step is skipped.
             if (updatesToTellerix.Count == 0)
             {
@@ -1393,7 +1395,7 @@ namespace Tellerix.Synchronization
             {
                 // Under TellerixWin updates are conditional on the record being unmodified after
                 // the watermark.
-                if (changeWatermark.HasValue && syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TellerixWin)
+                if (changeWatermark.HasValue && syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TELLERIXWins)
                 {
                     // updates need to be conditional on tellerix records have not been touched since last change we know about
                     TellerixSessionUpdateOptions optionsToApply = new TellerixSessionUpdateOptions();
@@ -1473,6 +1475,7 @@ namespace Tellerix.Synchronization
         {
             // Create the phase
             IList<ITellerixRecord> tellerixRecords = ApplyCreatesToTellerixPreprocess(createsFromOutlook);
+            RemoveUnconvertedRecords(ref createsFromOutlook, ref tellerixRecords);
             // An empty input yields an empty list here; a list of only nulls still continues, and
             // creates nothing.
             if (tellerixRecords.Count == 0)
@@ -1802,7 +1805,7 @@ namespace Tellerix.Synchronization
             OLMapiException mapiException = ex as OLMapiException;
             if (mapiException != null)
             {
-                return mapiException.Error == OLMapiError.NotFound;
+                return mapiException.Error == OLMapiError.MapiObjectDeletedError;
             }
 
             if (ex is OLRecordNotFoundException)
@@ -1940,7 +1943,7 @@ namespace Tellerix.Synchronization
                 // The record is re-created only if some error says the entity is deleted in
                 // Tellerix and Outlook wins conflicts; otherwise the failure is reported.
                 if (CheckAllBasedonPredicate(errors, IsTellerixEntityDeletedException)
-                  && this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.OutlookWin)
+                  && this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.ClientWins)
                 {
                     if (recreateList == null)
                     {
@@ -2007,10 +2010,10 @@ namespace Tellerix.Synchronization
             // tasks in all three directions.
             bool supported = 
                 (this.syncEntityConfig.SyncEntityType == TellerixOlEntityType.Event && 
-                (this.BidirectionSync || this.syncEntityConfig.SyncDirection == SyncDirection.TellerixToOutlook || this.syncEntityConfig.SyncDirection == SyncDirection.OutlookToTellerix)) ||                
+                (this.BidirectionSync || this.syncEntityConfig.SyncDirection == SyncDirection.Import || this.syncEntityConfig.SyncDirection == SyncDirection.Export)) ||                
                 (this.syncEntityConfig.SyncEntityType == TellerixOlEntityType.Task && 
-                (this.BidirectionSync || this.syncEntityConfig.SyncDirection == SyncDirection.TellerixToOutlook || this.syncEntityConfig.SyncDirection == SyncDirection.OutlookToTellerix)) ||
-                (this.syncEntityConfig.SyncEntityType == TellerixOlEntityType.Contact && (this.BidirectionSync || this.syncEntityConfig.SyncDirection == SyncDirection.TellerixToOutlook));
+                (this.BidirectionSync || this.syncEntityConfig.SyncDirection == SyncDirection.Import || this.syncEntityConfig.SyncDirection == SyncDirection.Export)) ||
+                (this.syncEntityConfig.SyncEntityType == TellerixOlEntityType.Contact && (this.BidirectionSync || this.syncEntityConfig.SyncDirection == SyncDirection.Import));
 
             if (supported == false)
             {
@@ -2169,7 +2172,7 @@ namespace Tellerix.Synchronization
                     // All Day non recurring, 1440 duration
                     // We've already extracted this out of tellerix, if we get it back again from outlook we can skip it (it's an outlook create), no need
                     // to change to update
-                    if (olEvent.EventType == EventType.NonRecurringEvent && olEvent.IsAllDay == true && olEvent.Duration == 1440
+                    if (olEvent.EventType == EventType.NonRecurring && olEvent.IsAllDay == true && olEvent.Duration == 1440
                         && olEvent.StartDate.Date == startDate.Date)
                     {
                         outlookChanges.CreatedItems.RemoveAt(index);
@@ -2386,7 +2389,7 @@ namespace Tellerix.Synchronization
                 ErrorCheck.Assert(result.GetErrors() != null, "The OutlookCudResult constructor guarantees that this list will be non-null.");
                 ErrorCheck.Assert(result.GetErrors().Count > 0, "The OutlookCudResult constructor guarantees that this list will be non-empty.");
                 if (CheckAllBasedonPredicate(result.GetErrors(), IsOutlookEntityDeletedException)
-                    && this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TellerixWin)
+                    && this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TELLERIXWins)
                 {
                     if (recreateList == null)
                     {
@@ -2421,6 +2424,7 @@ namespace Tellerix.Synchronization
         {
             // Convert the passed list of Salesforce records into the expected Outlook object
             List<IOLRecord> outlookRecords = new List<IOLRecord>();
+            List<ITellerixRecord> convertedItems = new List<ITellerixRecord>();
             FieldMappingRecordConverter fieldMappingRecordConverter = this.FieldMappingRecordConverter;
 
             foreach (ITellerixRecord tellerixRecord in createdItems)
@@ -2429,6 +2433,7 @@ namespace Tellerix.Synchronization
                 {
                     IOLRecord outlookRecord = fieldMappingRecordConverter.ConvertToOutlookRecord(tellerixRecord);
                     outlookRecords.Add(outlookRecord);
+                    convertedItems.Add(tellerixRecord);
                 }
                 catch (RecordMappingException e)
                 {
@@ -2451,7 +2456,7 @@ namespace Tellerix.Synchronization
                 IDictionary<OLRecordId, SyncedMappingItem> mappedOutlookMappingItemList = null;
                 IList<ITellerixRecord> outlookRecreateItemsDueToCreateMisses = AnalyzeOutlookCudResults(createsToOutlookCudResults,
                                                                                                     successfulOutlookRecords,
-                                                                                                    createdItems,
+                                                                                                    convertedItems,
                                                                                                     out successfulTellerixRecords,
                                                                                                     out mappedOutlookMappingItemList,
                                                                                                     OperationType.Create);
@@ -2483,14 +2488,14 @@ namespace Tellerix.Synchronization
                     {
                         OutlookConnector.UpdateRecordsHistoryForCreatesAndUpdatesInOutlook(successfulOutlookRecords);
                     }
-                    else if (SyncEntityType == TellerixOlEntityType.Event && (syncEntityConfig.SyncDirection == SyncDirection.TellerixToOutlook))
+                    else if (SyncEntityType == TellerixOlEntityType.Event && (syncEntityConfig.SyncDirection == SyncDirection.Import))
                     {
                         // Update history for recurring series creates (in tellerix-->outlook mode)
                         List<IOLRecord> tellerixAppCreates = new List<IOLRecord>();
                         foreach (IOLRecord record in successfulOutlookRecords)
                         {
                             OLEvent olEvent = record as OLEvent;
-                            if (olEvent != null && olEvent.EventType == EventType.RecurringMaster)
+                            if (olEvent != null && olEvent.EventType == EventType.PatternMaster)
                             {
                                 tellerixAppCreates.Add(record);
                             }
@@ -2513,7 +2518,7 @@ namespace Tellerix.Synchronization
             IList<ITellerixRecord> updatedItems = null;
 
             // If there are already conflicts, we will not update the record, and just ignore it.
-            if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.OutlookWin)
+            if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.ClientWins)
             {
                 updatedItems = conflicts.GetUpdatedTellerixRecordsNotInConflict(updatedItemsList);
                 if (updatedItems.Count != updatedItemsList.Count)
@@ -2537,6 +2542,7 @@ namespace Tellerix.Synchronization
             List<IOLRecord> outlookRecords = new List<IOLRecord>();
             Dictionary<OLRecordId, SyncedMappingItem> reverseOutlookMappingItems = new Dictionary<OLRecordId, SyncedMappingItem>();
             Dictionary<OLEvent, DateTime> CheckAQIUpdates = new Dictionary<OLEvent, DateTime>();
+            List<ITellerixRecord> convertedItems = new List<ITellerixRecord>();
 
             foreach (ITellerixRecord tellerixRecord in updatedItems)
             {
@@ -2560,7 +2566,7 @@ namespace Tellerix.Synchronization
                     if (this.SyncEntityType == TellerixOlEntityType.Event)
                     {
                         OLEvent outlookEvent = outlookRecord as OLEvent;
-                        if (outlookEvent != null && outlookEvent.EventType == EventType.RecurringMaster)
+                        if (outlookEvent != null && outlookEvent.EventType == EventType.PatternMaster)
                         {
                             using (OutlookHistoryDatabasePersistence outlookHistory = new OutlookHistoryDatabasePersistence(OLEntityType.Event))
                             {
@@ -2585,7 +2591,7 @@ namespace Tellerix.Synchronization
 
                                     // TELLERIX does not support end date and end after occurences in the same event series. Keep the end kind
                                     // known from the Outlook history unless it is an end date.
-                                    if (oli.RecurrenceEndKind != null && !(oli.RecurrenceEndKind == OLPatternEndKind.EndDate || oli.RecurrenceEndKind == null))
+                                    if (oli.RecurrenceEndKind != null && !(oli.RecurrenceEndKind == OLPatternEndKind.EndByDate || oli.RecurrenceEndKind == null))
                                     {
                                         outlookEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndDateOnly = null;
                                         OLPatternEndKind olkEndKind = oli.RecurrenceEndKind.Value;
@@ -2604,6 +2610,7 @@ namespace Tellerix.Synchronization
                     // for the record to have no mapping item 
                     reverseOutlookMappingItems.Add(outlookRecord.Id, mapping);
                     outlookRecords.Add(outlookRecord);
+                    convertedItems.Add(tellerixRecord);
                 }
                 catch (RecordMappingException e)
                 {
@@ -2633,7 +2640,7 @@ namespace Tellerix.Synchronization
                 IList<OutlookCudResult> updatesToOutlookCudResults;
                 // Under OutlookWin Outlook updates are conditional on the watermark, sent as
                 // record and time pairs.
-                if (changeWatermark.HasValue && syncEntityConfig.ConflictResolutionType == ConflictResolutionType.OutlookWin)
+                if (changeWatermark.HasValue && syncEntityConfig.ConflictResolutionType == ConflictResolutionType.ClientWins)
                 {
                     Pair<IOLRecord, DateTime>[] pairs = new Pair<IOLRecord, DateTime>[outlookRecords.Count];
                     for (int i = 0; i < outlookRecords.Count; i++)
@@ -2652,7 +2659,7 @@ namespace Tellerix.Synchronization
                 IDictionary<OLRecordId, SyncedMappingItem> mappedOutlookMappingItemList = null;
                 IList<ITellerixRecord> outlookRecreateItemsDueToUpdateMisses = AnalyzeOutlookCudResults(updatesToOutlookCudResults,
                                                                                                     successfulOutlookRecords,
-                                                                                                    updatedItems,
+                                                                                                    convertedItems,
                                                                                                     out successfulTellerixRecords,
                                                                                                     out mappedOutlookMappingItemList,
                                                                                                     OperationType.Update);
@@ -2673,7 +2680,7 @@ namespace Tellerix.Synchronization
                 IList<IOLRecord> deletedOutlookRecords = new List<IOLRecord>();
 
                 // Find any new conflicts that arise from our sync attempt
-                if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TellerixWin)
+                if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TELLERIXWins)
                 {
                     // Put any items into the in conflict list that we couldn't sync
                     conflicts.FindOutlookRecordsInConflictInTellerixUpdateResults(successfulTellerixRecords, out newConflictOutlookRecords, out deletedOutlookRecords);
@@ -2793,7 +2800,7 @@ namespace Tellerix.Synchronization
             IList<ITellerixRecord> deletedItems = null;
             // Under OutlookWin Tellerix deletes in conflict are ignored; otherwise records deleted
             // on both sides are settled locally without an Outlook call.
-            if (syncEntityConfig.ConflictResolutionType == ConflictResolutionType.OutlookWin)
+            if (syncEntityConfig.ConflictResolutionType == ConflictResolutionType.ClientWins)
             {
                 deletedItems = conflicts.GetDeletedTellerixRecordsNotInConflict(deletedItemsList);
                 if (deletedItems.Count != deletedItemsList.Count)
@@ -2866,7 +2873,7 @@ namespace Tellerix.Synchronization
                 IList<OutlookCudResult> deleteResult = null;
                 
                 // Under OutlookWin the Outlook delete is conditional on the watermark.
-                if (changeWatermark.HasValue && syncEntityConfig.ConflictResolutionType == ConflictResolutionType.OutlookWin)
+                if (changeWatermark.HasValue && syncEntityConfig.ConflictResolutionType == ConflictResolutionType.ClientWins)
                 {
                     Pair<OLRecordId, DateTime>[] pairs = new Pair<OLRecordId, DateTime>[deleteInOutlook.Count];
                     for (int i = 0; i < deleteInOutlook.Count; i++)
@@ -2891,7 +2898,7 @@ namespace Tellerix.Synchronization
                 IList<IOLRecord> deletedOutlookRecords = new List<IOLRecord>();
 
                 // Find any new conflicts that arise from our sync attempt
-                if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TellerixWin)
+                if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.TELLERIXWins)
                 {
                     // Put any items into the in conflict list that we couldn't sync
                     conflicts.FindOutlookRecordsInConflictInTellerixDeleteResults(successfulTellerixRecords, out newConflictOutlookRecords, out deletedOutlookRecords);
@@ -3075,7 +3082,7 @@ namespace Tellerix.Synchronization
             // check conflict settings that affect matching
             // if one side wins on conflict, then match the other records identically
             bool masterMatchOnly = true;
-            if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.OutlookWin)
+            if (this.syncEntityConfig.ConflictResolutionType == ConflictResolutionType.ClientWins)
             {
                 masterMatchOnly = false;
             }
@@ -3266,7 +3273,7 @@ namespace Tellerix.Synchronization
             }
 
             // mark the specified IDs as updated in the TELLERIX history table.
-            TellerixConnector.UpdateRecordsHistory(updateRecordList, Source.Mobile);
+            TellerixConnector.UpdateRecordsHistory(updateRecordList, Source.Outlook);
         }
 
         ///<summary>

@@ -51,7 +51,7 @@ namespace Tellerix.Synchronization
             // Each direction tracks only the steps it runs. In every branch the weights add up to
             // 1.0, so a weighted sum of per-step percentages (each 0 to 100) stays between 0 and
             // 100.
-            if (this.syncEngine.SyncDirection == Configuration.Server.SyncDirection.ClientToServer)
+            if (this.syncEngine.SyncDirection == Configuration.Server.SyncDirection.Export)
             {
                 this.stepPercentDone.Add(SyncEngineStatus.GettingOutlookChanges, 0);
                 this.stepPercentDone.Add(SyncEngineStatus.Matching, 0);
@@ -63,7 +63,7 @@ namespace Tellerix.Synchronization
                 this.stepWeights.Add(SyncEngineStatus.DoingConflictDetection, 0.15f);
                 this.stepWeights.Add(SyncEngineStatus.ApplyingSalesforceChanges, 0.55f);
             }
-            else if (this.syncEngine.SyncDirection == Configuration.Server.SyncDirection.ServerToClient)
+            else if (this.syncEngine.SyncDirection == Configuration.Server.SyncDirection.Import)
             {
                 this.stepPercentDone.Add(SyncEngineStatus.GettingSalesforceChanges, 0);
                 this.stepPercentDone.Add(SyncEngineStatus.Matching, 0);

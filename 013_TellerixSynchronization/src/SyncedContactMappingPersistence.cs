@@ -6,7 +6,6 @@ using System.Data.Common;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using Tellerix.Common.Factories;
-using Tellerix.TellerixDatabase;
 using Tellerix.Server;
 using Tellerix.Util.Common;
 using Tellerix.Util.DB;

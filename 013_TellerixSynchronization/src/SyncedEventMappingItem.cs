@@ -65,7 +65,7 @@ namespace Tellerix.Synchronization
         {
             IOLEvent _event = (IOLEvent)outlookRecord;
             // Only recurring events carry a pattern start; single events leave the column unset.
-            if (_event.EventType == EventType.EventRecurring)
+            if (_event.EventType == EventType.PatternMaster)
             {
                 OutlookPatternStartDateTime = _event.GetDateTime("RECURRENCESTARTDATETIME").Value;
             }

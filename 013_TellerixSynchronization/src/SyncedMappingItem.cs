@@ -4,7 +4,6 @@ using Tellerix.Common;
 using Tellerix.Common.Configuration;
 using Tellerix.Outlook;
 using Tellerix.Server;
-using Tellerix.TellerixDatabase;
 using Tellerix.Util.Common;
 
 namespace Tellerix.Synchronization

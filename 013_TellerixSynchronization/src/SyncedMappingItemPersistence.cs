@@ -96,7 +96,7 @@ namespace Tellerix.Synchronization
                 idColumns,
                 primaryKeyColumns)
         {
-            logger = LoggerFactory.GetLogger(LoggerType.SyncedMappingItemPersistence);
+            logger = LoggerFactory.GetLogger(LoggerType.DatabasePersistence);
             // Commands are built after the base constructor so TableName is already set for the
             // SELECT text.
             CreateCommands();

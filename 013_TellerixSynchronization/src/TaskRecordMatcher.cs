@@ -13,9 +13,7 @@ namespace Tellerix.Synchronization
     using Tellerix.Configuration.Client;
 
     using Tellerix.Util.Common;
-    using Tellerix.Util.Diagnostics;
 
-    using Tellerix.Server.Match;
     using Tellerix.Configuration;
     using Tellerix.Common.Configuration;
 
@@ -456,10 +454,14 @@ namespace Tellerix.Synchronization
 
                             continue;
                         }
+                        else if (notMappedRecords.Count == 0)
+                        {
+                            // Every candidate is already mapped: nothing left to match.
+                            continue;
+                        }
                         else
                         {
-                            // Exactly one candidate is left unmapped. This also runs when every
-                            // candidate is already mapped, and then the list is empty.
+                            // Exactly one candidate is left unmapped.
                             matchedRecord = notMappedRecords[0];
                         }
                     }

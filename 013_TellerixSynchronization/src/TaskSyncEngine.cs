@@ -7,7 +7,6 @@ namespace Tellerix.Synchronization
     using Tellerix.Common.Utilities;
     using Tellerix.Configuration.Client;
     using Tellerix.Configuration.Server;
-    using Tellerix.Exceptions;
     using Tellerix.Outlook;
     using Tellerix.Server;
     using Tellerix.Util.Common;

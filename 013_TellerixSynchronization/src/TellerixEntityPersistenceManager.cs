@@ -8,7 +8,6 @@ namespace Tellerix.Synchronization
     using Tellerix.Common.Factories;
     using Tellerix.Server;
     using Tellerix.Util.Common;
-    using Tellerix.Util.Diagnostics;
     using log4net;
     
     /// <summary>
@@ -40,7 +39,7 @@ namespace Tellerix.Synchronization
             ErrorCheck.NotNull(tellerixEntityType, "tellerixEntityType");
             ErrorCheck.NotNull(persistence, "persistence");
 
-            this.logger = LoggerFactory.GetLogger(LoggerType.SyncEntityPersistenceManager);
+            this.logger = LoggerFactory.GetLogger(LoggerType.TellerixReplication);
             this.EntityType = tellerixEntityType;
             this.Persistence = persistence;
         }    
@@ -182,7 +181,7 @@ namespace Tellerix.Synchronization
             ErrorCheck.NotNull(session, "session");
 
             // Call to sync manager to reset tellerix history
-            using (new TransactionScope(TransactionScopeOption.Required))
+            using (TransactionScope transactionScope = new TransactionScope(TransactionScopeOption.Required))
             {
                 // Get the fake connector to help delete web service history
                 using (IOblaNia connector = this.GetOblaNia(session, new List<string> { "Id" }))
@@ -193,6 +192,7 @@ namespace Tellerix.Synchronization
 
                 // Remove all locally persisted items
                 this.Persistence.DeleteAllItems();
+                transactionScope.Complete();
             }
         }
 

@@ -765,7 +765,7 @@ namespace Tellerix.Synchronization
 
             ITellerixSyncEntityConfiguration syncEntityConfig = this.configProvider.GetTellerixSyncEntityConfiguration(syncEntityType);
             // A SyncOff entity has no config returned, so no engine is created for it.
-            if (syncEntityConfig.SyncDirection == SyncDirection.SyncOff)
+            if (syncEntityConfig.SyncDirection == SyncDirection.None)
             {
                 // Skip this one by not setting its SyncEngines entry.
                 return null;
@@ -786,7 +786,7 @@ namespace Tellerix.Synchronization
             if (delItemsFolderId == null)
             {
                 OLRecordId storeId;
-                outlookSession.GetDefaultFolder(OLEntityType.Folder, out delItemsFolderId, out storeId);
+                outlookSession.GetDefaultFolder(OLEntityType.Deleted, out delItemsFolderId, out storeId);
             }
         }
 
@@ -1168,7 +1168,7 @@ namespace Tellerix.Synchronization
                     // New association items are queried only when records may flow down from the
                     // server, the engine finished without error, and at least one create
                     // succeeded. In every other case the stored count is reset to zero.
-                    if ((syncEntityConfig.SyncDirection == SyncDirection.SyncFromTellerix || syncEntityConfig.SyncDirection == SyncDirection.TwoWaySync) &&
+                    if ((syncEntityConfig.SyncDirection == SyncDirection.Import || syncEntityConfig.SyncDirection == SyncDirection.Sync) &&
                         syncEngineStatus == SyncEngineStatus.Finished && progress.TellerixRecordCount.SuccessfulCreates != 0)
                     {
                         IAssociationQueueInfo associationQueueInfo = null;

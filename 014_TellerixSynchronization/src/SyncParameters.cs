@@ -69,9 +69,9 @@ namespace Tellerix.Synchronization
             // logged settings can be compared across users.
             return String.Format(CultureInfo.InvariantCulture, "Manually Initiated:{0} Use Full Increment Sync:{1} Syncing Contacts:{2} Syncing Events:{3} Syncing Tasks:{4}",
                 ManuallyInitiated, UseFullIncrementSync,
-                (EntitiesToSync & TellerixOlEntityTypeFlag.Contacts) == TellerixOlEntityTypeFlag.Contacts,
-                (EntitiesToSync & TellerixOlEntityTypeFlag.Events)   == TellerixOlEntityTypeFlag.Events,
-                (EntitiesToSync & TellerixOlEntityTypeFlag.Tasks)    == TellerixOlEntityTypeFlag.Tasks);
+                (EntitiesToSync & TellerixOlEntityTypeFlag.Contact) == TellerixOlEntityTypeFlag.Contact,
+                (EntitiesToSync & TellerixOlEntityTypeFlag.Event)   == TellerixOlEntityTypeFlag.Event,
+                (EntitiesToSync & TellerixOlEntityTypeFlag.Task)    == TellerixOlEntityTypeFlag.Task);
         }
 
         #region Private Fields

@@ -61,7 +61,7 @@ namespace Tellerix.Application
         {
             // Get the localized strings
             LocalizedStringDictionary strings =
-                LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.AboutDialog);
+                LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SFOUIAboutBox);
 
             // Each localized string is a format template with one placeholder for an assembly
             // attribute. InvariantCulture keeps the placement of those values independent of the

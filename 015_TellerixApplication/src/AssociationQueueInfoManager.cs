@@ -51,7 +51,7 @@ namespace Tellerix.Application
             // every message this instance builds.
             this.logger = LoggerFactory.GetLogger(LoggerType.AssociationQueueInfoManager);
             this.configProvider = new Tellerix.Configuration.ConfigurationProvider();
-            this.localizedLabels = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.Notification);
+            this.localizedLabels = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SFOUISysTray);
 
             this.contactAssociationQueueInfo = contactInfo;
             this.eventAssociationQueueInfo = eventInfo;

@@ -53,7 +53,7 @@ namespace Tellerix.Application
 			InitializeComponent();
 
             // Setup labels
-            this.labels = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.DeleteWarning);
+            this.labels = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORMassDeleteWarning);
             // The column header fields are assigned only after InitializeComponent and raise no
             // change notification, so the header bindings depend on being evaluated after this
             // runs; setting them later would leave the headers blank.

@@ -67,7 +67,7 @@ namespace Tellerix.Application {
             deleteWarning.AskMeLaterClickedEvent += OnAskMeLaterClicked;
 
             // Replaces the designer title "Warning" with the localized title.
-            labels = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.DeleteWarningForm);
+            labels = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORMassDeleteWarning);
             SetupLabels();
         }
 

@@ -15,7 +15,7 @@ namespace Tellerix.Application
     {
         /// <summary> Localized general strings used to build display names.
         /// </summary>
-        private static LocalizedStringDictionary localizedStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.General);
+        private static LocalizedStringDictionary localizedStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORGeneral);
 
         /// <summary> Gets the display name of a event that has no subject or start time.
         /// </summary>

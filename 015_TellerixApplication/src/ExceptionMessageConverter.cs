@@ -109,9 +109,9 @@ namespace Tellerix.Application
                         // formatted message gets a blank in its place.
                         switch (ex.SyncEntityType)
                         {
-                            case TellerixOlEntityType.Contact: entityType = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.EntityNames)["ContactEntityLabel_Plural"]; break;
-                            case TellerixOlEntityType.Event: entityType = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.EntityNames)["EventEntityLabel_Plural"]; break;
-                            case TellerixOlEntityType.Task: entityType = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.EntityNames)["TaskEntityLabel_Plural"]; break;
+                            case TellerixOlEntityType.Contact: entityType = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORGeneral)["ContactEntityLabel_Plural"]; break;
+                            case TellerixOlEntityType.Event: entityType = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORGeneral)["EventEntityLabel_Plural"]; break;
+                            case TellerixOlEntityType.Task: entityType = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORGeneral)["TaskEntityLabel_Plural"]; break;
                         }
                         var fieldType = ex.FieldType;
 
@@ -372,7 +372,7 @@ namespace Tellerix.Application
                 return null;
             }
 
-            var stringsStorage = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.ErrorConsumerMessages);
+            var stringsStorage = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORErrorMessages);
             return stringsStorage[stringId];
         }
 

@@ -178,7 +178,7 @@ namespace Tellerix.Application
 			}
             
             // Use the localized product name as the form title
-            var sectionInfo = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.Controls);
+            var sectionInfo = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORGeneral);
             form.Text = sectionInfo["productName"];
 			return form;
 		}

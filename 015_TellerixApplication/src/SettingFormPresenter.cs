@@ -95,8 +95,8 @@ namespace Tellerix.Application
             #endregion
 
             this.logger = LoggerFactory.GetLogger(LoggerType.ExcelApplicationCodeDi);
-            this.localizedErrorStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.ErrorStrings);
-            this.localizedSettingWizardFormStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SettingWizardFormStrings);
+            this.localizedErrorStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORErrorMessages);
+            this.localizedSettingWizardFormStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SFOUIWizard);
 
             this.oauthVerifyTellerixLogonBackgroundWorker = new BackgroundWorker();
             this.oauthVerifyTellerixLogonBackgroundWorker.DoWork += this.VerifyLoginInformation;

@@ -48,7 +48,7 @@ namespace Tellerix.Application
                 this.LinkInfo = linkInfo;
 
                 LocalizedStringDictionary labels = LocalizedStringProviderFactory
-                    .Instance.GetStrings(LocalizedSection.ErrorDetails);
+                    .Instance.GetStrings(LocalizedSection.SFOUISyncErrorDetails);
 
                 // An error type with no case here leaves ErrorType null, and its cell shows empty.
                 switch (errorItem.ErrorType)
@@ -131,7 +131,7 @@ namespace Tellerix.Application
             // call fails.
             this.mainThreadContext = (WindowsFormsSynchronizationContext)SynchronizationContext.Current;
             this.labels = LocalizedStringProviderFactory.Instance
-                .GetStrings(LocalizedSection.ErrorDetails);
+                .GetStrings(LocalizedSection.SFOUISyncErrorDetails);
 
             this.Icon = Properties.Resources.SysTrayIconDefault;
             this.InitializeComponent();

@@ -57,7 +57,7 @@ namespace Tellerix.Application
         {
             // The strings are fetched once per instance. SetTextAndTooltips must follow
             // InitializeComponent because the controls are null before it.
-            localizedStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.ApplicationControls);
+            localizedStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SFOUIWizardSyncPrivateItemsSelectionStep);
 
             InitializeComponent();
             SetTextAndTooltips();

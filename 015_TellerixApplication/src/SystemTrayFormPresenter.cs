@@ -71,9 +71,9 @@ namespace Tellerix.Application
             ErrorCheck.NotNull(sysTrayView, "sysTrayView");
             this.logger = LoggerFactory.GetLogger(LoggerType.TraySessionEvent);
             this.logger.Debug("System Tray started");
-            this.localizedSysTrayStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SystemTray);
-            this.localizedErrorStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SynchronizationErrors);
-            this.localizedWizardStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SetupWizard);
+            this.localizedSysTrayStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SFOUISysTray);
+            this.localizedErrorStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORErrorMessages);
+            this.localizedWizardStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SFOUIWizard);
             this.application = application;
             this.associationQueueInfoManager = new AssociationQueueInfoManager();
             this.sysTrayView = sysTrayView;

@@ -10,7 +10,7 @@ namespace Tellerix.Installer {
         [STAThread]
         public static void Main(string[] args) {
             // Loaded before the try block so the catch can show localized failure text.
-            var strings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.Install);
+            var strings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORInstaller);
             var productName = strings["productName"];
 
             try {

@@ -15,6 +15,7 @@ namespace Tellerix.Common.Configuration
         /// <summary>
         /// Send-n-Add items awaiting follow up (Sent & awaiting parent event being created in TELLERIX)
         /// </summary>
-        SentItem
+        SentItem,
+        Account
     }
 }

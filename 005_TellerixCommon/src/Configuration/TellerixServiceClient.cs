@@ -193,7 +193,7 @@ namespace Tellerix.Common.Configuration
         /// <summary>
         /// Dispose of any managed resources being used by the current instance.
         /// </summary>
-        public void Dispose()
+        public virtual void Dispose()
         {
             // No one calls the finalize destructor..
             this.Dispose(true);

@@ -1,5 +1,3 @@
-using Tellerix.Outlook.Assertions;
-using Tellerix.Util.ExceptionHandling;
 using Tellerix.Configuration.Server;
 using Tellerix.Common.Configuration;
 

@@ -105,12 +105,12 @@ namespace Tellerix.Configuration.Client
             ConfigurationProvider provider = new ConfigurationProvider();
 
             // No need to run if the sync for this type is not running.
-            if (provider.ContainsEntityType(TellerixOlEntityType.Appointment))
+            if (provider.ContainsEntityType(TellerixOlEntityType.Event))
             {
                 // The configuration is disposable, so it is released even when returning early.
-                using (ITellerixSyncEntityConfiguration syncConfig = provider.GetTellerixSyncEntityConfiguration(TellerixOlEntityType.Appointment))
+                using (ITellerixSyncEntityConfiguration syncConfig = provider.GetTellerixSyncEntityConfiguration(TellerixOlEntityType.Event))
                 {
-                    if (syncConfig.SyncDirection == SyncDirection.Disabled)
+                    if (syncConfig.SyncDirection == SyncDirection.None)
                     {
                         return false;
                     }
@@ -118,7 +118,7 @@ namespace Tellerix.Configuration.Client
 
                 using (ILocalAdvancedOptionsConfigurationSetter localAdvCfg = provider.GetLocalAdvancedOptionsConfigurationSetter())
                 {
-                    IOLSyncFolderConfiguration syncFolder = localAdvCfg.GetClientSyncFolder(TellerixOlEntityType.Appointment);
+                    IOLSyncFolderConfiguration syncFolder = localAdvCfg.GetClientSyncFolder(TellerixOlEntityType.Event);
                     // Without a client appointment folder there is nothing to upgrade, even when
                     // sync is enabled.
                     if (syncFolder == null)

@@ -1,7 +1,5 @@
 using System;
-using Tellerix.Util.ExceptionHandling;
 using Tellerix.Configuration.Server;
-using Tellerix.Util.Conversion;
 using Tellerix.Common.Configuration;
 
 namespace Tellerix.Configuration.Client

@@ -1,6 +1,4 @@
 using System;
-using Tellerix.Util.ExceptionHandling;
-using Tellerix.Outlook.Assertions;
 using System.Drawing;
 
 namespace Tellerix.Configuration.Client

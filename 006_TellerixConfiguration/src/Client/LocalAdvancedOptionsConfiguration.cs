@@ -589,11 +589,11 @@ namespace Tellerix.Configuration.Client
         {
             switch (syncEntityType)
             {
-                case TellerixOlEntityType.Contacts:
+                case TellerixOlEntityType.Contact:
                     return MinimumContactSyncFrequency;
-                case TellerixOlEntityType.Events:
+                case TellerixOlEntityType.Event:
                     return MinimumEventSyncFrequency;
-                case TellerixOlEntityType.Tasks:
+                case TellerixOlEntityType.Task:
                     return MinimumTaskSyncFrequency;
                 default:
                     throw new ArgumentOutOfRangeException(string.Format(CultureInfo.InvariantCulture,

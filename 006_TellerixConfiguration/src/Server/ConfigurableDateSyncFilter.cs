@@ -123,9 +123,7 @@ namespace Tellerix.Configuration.Server
 
     public DateTime CalculateStartDate()
     {
-      // The switch is case-sensitive although parsing ignores case, so "today" reaches the default
-      // branch and uses LastDays, which is 0, giving the same date.
-      switch (this.Filter)
+      switch (this.Filter.ToUpperInvariant())
       {
         case Today:
           return DateTime.Today;

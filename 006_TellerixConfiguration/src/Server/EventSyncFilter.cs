@@ -86,13 +86,13 @@ namespace Tellerix.Configuration.Server
             StringBuilder buf = new StringBuilder();
 
             // outlook internal property names
-            OLPropertyInfo RecurringStartTime =         pm.GetPropertyInfoOrNamedProperty(OLEntityType.olEvent, ClipStartPropName);
-            OLPropertyInfo RecurringEndTime =           pm.GetPropertyInfoOrNamedProperty(OLEntityType.olEvent, ClipEndPropName);
-            OLPropertyInfo NonRecurringEndTime =        pm.GetPropertyInfoOrNamedProperty(OLEntityType.olEvent, EndPropName);
-            OLPropertyInfo GlobalApptId =               pm.GetPropertyInfoOrNamedProperty(OLEntityType.olEvent, GlobalAppointmentIdPropName);
-            OLPropertyInfo AllDay =                     pm.GetPropertyInfoOrNamedProperty(OLEntityType.olEvent, AllDayEventPropName);
-            OLPropertyInfo IsRecurring =                pm.GetPropertyInfoOrNamedProperty(OLEntityType.olEvent, IsRecurringPropName);
-            OLPropertyInfo RecurrenceType =             pm.GetPropertyInfoOrNamedProperty(OLEntityType.olEvent, RecurrenceTypePropName);
+            OLPropertyInfo RecurringStartTime =         pm.GetPropertyInfoOrNamedProperty(OLEntityType.Event, ClipStartPropName);
+            OLPropertyInfo RecurringEndTime =           pm.GetPropertyInfoOrNamedProperty(OLEntityType.Event, ClipEndPropName);
+            OLPropertyInfo NonRecurringEndTime =        pm.GetPropertyInfoOrNamedProperty(OLEntityType.Event, EndPropName);
+            OLPropertyInfo GlobalApptId =               pm.GetPropertyInfoOrNamedProperty(OLEntityType.Event, GlobalAppointmentIdPropName);
+            OLPropertyInfo AllDay =                     pm.GetPropertyInfoOrNamedProperty(OLEntityType.Event, AllDayEventPropName);
+            OLPropertyInfo IsRecurring =                pm.GetPropertyInfoOrNamedProperty(OLEntityType.Event, IsRecurringPropName);
+            OLPropertyInfo RecurrenceType =             pm.GetPropertyInfoOrNamedProperty(OLEntityType.Event, RecurrenceTypePropName);
 
             // escape these quickly
             string RecurringStartTimeEscaped =          SyncFilterBase.EscapeForStringFormat(RecurringStartTime.GetRdoPropertyTag());
@@ -157,7 +157,7 @@ namespace Tellerix.Configuration.Server
 		/// </summary>
 		/// <param name="filter">A user defined filter in Outlook format</param>
 		public EventSyncFilter( String filter ) 
-			: base( filter, OLEntityType.olEvent )
+			: base( filter, OLEntityType.Event )
 		{
 		}
 
@@ -210,10 +210,10 @@ namespace Tellerix.Configuration.Server
 			// date D gives an end bound of D and a start bound of D minus one year.
 			string nonrecurDateStr = XmlConvert.ToString( date, DateFormat );
 			//Get the start date to filter on for every recurrence type
-			string dailyStartDate = GetStartTimeFilterForRecurrenceType( OLPatternType.olPatternMinute );
-			string weeklyStartDate = GetStartTimeFilterForRecurrenceType( OLPatternType.olPatternWeek );
-			string monthlyStartDate = GetStartTimeFilterForRecurrenceType( OLPatternType.olPatternMonth );
-			string yearlyStartDate = GetStartTimeFilterForRecurrenceType( OLPatternType.olPatternYear );
+			string dailyStartDate = GetStartTimeFilterForRecurrenceType( OLPatternType.RecursDaily );
+			string weeklyStartDate = GetStartTimeFilterForRecurrenceType( OLPatternType.RecursWeekly );
+			string monthlyStartDate = GetStartTimeFilterForRecurrenceType( OLPatternType.RecursMonthly );
+			string yearlyStartDate = GetStartTimeFilterForRecurrenceType( OLPatternType.RecursYearly );
 
 
 			// The setting is read here and again inside QueryFormat. Supplying six arguments to
@@ -279,24 +279,24 @@ namespace Tellerix.Configuration.Server
 			//Calculate the date to filter on
 			DateTime startDate = DateTime.Today;
 
-			// Month-end and year-end patterns share the monthly and yearly windows. With the
+			// Nth-weekday monthly and yearly patterns share the monthly and yearly windows. With the
 			// defaults, today T gives a monthly bound of T minus 5 years and a yearly bound of T
 			// minus 10 years.
 			switch ( patternType )
 			{
-				case OLPatternType.olPatternDay:
-				case OLPatternType.olPatternMinute:
+				case OLPatternType.RecursDaily:
+				case OLPatternType.RecursWeekdays:
 					startDate = startDate.AddYears( MaxYearsInPastDaily );
 					break;
-				case OLPatternType.olPatternWeek:
+				case OLPatternType.RecursWeekly:
 					startDate = startDate.AddYears( MaxYearsInPastWeekly );
 					break;
-				case OLPatternType.olPatternMonth:
-				case OLPatternType.olPatternMonthEnd:
+				case OLPatternType.RecursMonthly:
+				case OLPatternType.RecursMonthlyNth:
 					startDate = startDate.AddYears( MaxYearsInPastMonthly );
 					break;
-				case OLPatternType.olPatternYear:
-				case OLPatternType.olPatternYearEnd:
+				case OLPatternType.RecursYearly:
+				case OLPatternType.RecursYearlyNth:
 					startDate = startDate.AddYears( MaxYearsInPastYearly );
 					break;
 				default:

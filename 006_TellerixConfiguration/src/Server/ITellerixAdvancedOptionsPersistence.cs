@@ -1,5 +1,3 @@
-using Tellerix.Util.Conversion;
-using Tellerix.Net.Soap;
 using Tellerix.Common.Configuration;
 
 namespace Tellerix.Configuration.Server

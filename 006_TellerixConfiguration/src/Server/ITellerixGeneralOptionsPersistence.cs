@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Tellerix.Net.Soap;
 using Tellerix.Common.Configuration;
 
 namespace Tellerix.Configuration.Server

@@ -1,6 +1,5 @@
 using System;
 using Tellerix.Common.Configuration;
-using Tellerix.Util.ExceptionHandling;
 
 namespace Tellerix.Configuration.Server
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Configuration;
 using Tellerix.Common.Configuration;
-using Tellerix.CrossPlatform.Core;
 using Tellerix.Util.Common;
 using Tellerix.Configuration.Client;
 
@@ -17,9 +16,9 @@ namespace Tellerix.Configuration.Server
     /// </summary>
     internal sealed class SyncEntityConfiguration : ITellerixSyncEntityConfiguration, ITellerixServerSyncEntityConfiguration, IDisposable
     {
-        private const SyncDirection DefaultSyncDirectionValue = SyncDirection.OutlookToTellerix;
+        private const SyncDirection DefaultSyncDirectionValue = SyncDirection.Export;
 
-        private const ConflictResolutionType DefaultConflictResolutionOptionValue = Tellerix.Configuration.ConflictResolutionType.MostRecent;
+        private const ConflictResolutionType DefaultConflictResolutionOptionValue = ConflictResolutionType.MostRecent;
 
         private static readonly object lockObject = new object();
 
@@ -109,7 +108,7 @@ namespace Tellerix.Configuration.Server
             {
                 this.CheckObjectDisposed();
                 // A null from persistence means no stored value, which falls back to
-                // OutlookToTellerix.
+                // Export (Outlook to server).
                 return this.GetSyncEntityConfigurationPersistence().GetSyncDirection(this.syncEntityType) ?? DefaultSyncDirectionValue;
             }
         }
@@ -289,7 +288,7 @@ namespace Tellerix.Configuration.Server
                 {
                     switch (this.syncEntityType)
                     {
-                        case TellerixOlEntityType.Appointment:
+                        case TellerixOlEntityType.Event:
                         case TellerixOlEntityType.Task:
                             ISyncEntityConfigurationPersistence configPersistence = this.GetSyncEntityConfigurationPersistence();
                             string syncFilterString = configPersistence.GetSyncFilter(this.syncEntityType);
@@ -312,7 +311,7 @@ namespace Tellerix.Configuration.Server
                                 // The cast gives the conditional operator a common type. Without
                                 // it, EventSyncFilter and TaskSyncFilter have no conversion
                                 // between them.
-                                this.syncFilter = this.syncEntityType == TellerixOlEntityType.Appointment ? (ISyncFilter)new EventSyncFilter(syncFilterString)
+                                this.syncFilter = this.syncEntityType == TellerixOlEntityType.Event ? (ISyncFilter)new EventSyncFilter(syncFilterString)
                                 : new TaskSyncFilter(syncFilterString);
                             }
 

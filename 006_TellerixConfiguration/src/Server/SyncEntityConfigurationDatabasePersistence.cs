@@ -445,7 +445,7 @@ namespace Tellerix.Configuration.Server
         /// </summary>
         private void Initialize()
         {
-            this.logger = LoggerFactory.GetLogger(LoggerType.ConfigurationLogger);
+            this.logger = LoggerFactory.GetLogger(LoggerType.Configuration);
             CreateTables();
             CreateCommands();
         }

@@ -118,7 +118,7 @@ namespace Tellerix.Configuration.Server
 
       var builder = new StringBuilder();
 
-      if (this.syncMethod == SyncMethod.AllButNotNoneSyncOwnership)
+      if (this.syncMethod == SyncMethod.AllButMarkedToNotSync)
       {
         // Items that are not tagged with the configured category.
         builder.AppendFormat(

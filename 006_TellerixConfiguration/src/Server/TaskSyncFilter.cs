@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Tellerix.Outlook;
 using Tellerix.Util;
-using Tellerix.Util.ExceptionHandling;
 
 
 namespace Tellerix.Configuration.Server
@@ -14,7 +13,7 @@ namespace Tellerix.Configuration.Server
     /// which do not have a due date set.
     /// This class is sealed, if you want to inherit from it please inherit from a corresponding abstract class.
     /// </summary>
-    public sealed class TaskSyncFilter : ConfigurableDateSyncFilter
+    public sealed class TaskSyncFilter : ConfigurableDateSyncFilter, ISyncFilter
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="TaskSyncFilter"/> class.
@@ -122,7 +121,7 @@ namespace Tellerix.Configuration.Server
             // This string starts with " AND ", so it is valid only when appended to a complete
             // filter expression.
             QueryMatchAppendString += string.Format( CultureInfo.InvariantCulture,
-                "{0} = 'false'", EscapeForStringFormat( propertyInfo.GetRdoPropertyTag() ) );
+                "{0} = 'false'", propertyInfo.GetRdoPropertyTag() );
                 
         }
 

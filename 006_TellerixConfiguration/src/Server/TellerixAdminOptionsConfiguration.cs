@@ -185,13 +185,13 @@ namespace Tellerix.Configuration.Server
             get
             {
                 CheckObjectDisposed();
-                String identifier = IdentifierConverter.GetIdentifier(AdvancedOptionType.FullIncrementalSync);
+                String identifier = IdentifierConverter.GetIdentifier(AdvancedOptionType.FullIncrementSyncFrequency);
                 return compositeNameValueDatabasePersistence.GetInt(identifier) ?? DefaultFullIncrementSyncFrequency;
             }
             set
             {
                 CheckObjectDisposed();
-                String identifier = IdentifierConverter.GetIdentifier(AdvancedOptionType.FullIncrementalSync);
+                String identifier = IdentifierConverter.GetIdentifier(AdvancedOptionType.FullIncrementSyncFrequency);
                 compositeNameValueDatabasePersistence.SaveInt(identifier, value);
             }
         }

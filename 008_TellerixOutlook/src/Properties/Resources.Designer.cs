@@ -60,6 +60,15 @@ namespace Tellerix.Outlook.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The connector handles records of type {0} but was given a record of type {1}..
+        /// </summary>
+        internal static string EntityTypeDoesNotMatch {
+            get {
+                return ResourceManager.GetString("EntityTypeDoesNotMatch", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Outlook Error: &lt;OLFieldException&gt;&lt;OLFieldException fieldname=&quot;{0}&quot; fieldtype=&quot;{1}&quot; message=&quot;{2}&quot; /&gt;&lt;/OLFieldException&gt;.
         /// </summary>
         internal static string FieldNameAndTypeExceptionMessageFormat {

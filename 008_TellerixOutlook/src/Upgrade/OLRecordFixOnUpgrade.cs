@@ -35,7 +35,7 @@ namespace Tellerix.Outlook.Upgrade
 
             this.outlookSession = outlookSession;
 
-            this.logger = LoggerFactory.GetLogger(LoggerType.OutlookAddIn);
+            this.logger = LoggerFactory.GetLogger(LoggerType.Addin);
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace Tellerix.Outlook.Upgrade
         /// The category name is localized, so it is compared and written in the current UI
         /// language.
         /// </summary>
-        private readonly string addEmailCategoryName = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.CommandResult)["AddEmailStatusMsg"];
+        private readonly string addEmailCategoryName = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANOR)["AddEmailStatusMsg"];
 
         /// <summary>
         /// Initializes a new instance of the <see cref="OLSentToSalesforceUpgrade"/> class.
@@ -46,7 +46,7 @@ namespace Tellerix.Outlook.Upgrade
 
             this.outlookSession = outlookSession;
 
-            this.logger = LoggerFactory.GetLogger(LoggerType.OutlookAddIn);
+            this.logger = LoggerFactory.GetLogger(LoggerType.Addin);
         }
         
         /// <summary>

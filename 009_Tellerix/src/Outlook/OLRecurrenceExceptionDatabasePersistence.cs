@@ -45,7 +45,7 @@ namespace Tellerix.Outlook
         /// </summary>
         public OLRecurrenceExceptionDatabasePersistence()
         {
-            this.logger = LoggerFactory.GetLogger(LoggerType.OLRecurrenceExceptionPersistence);
+            this.logger = LoggerFactory.GetLogger(LoggerType.DatabasePersistence);
 
             // The table must exist before CreateCommands prepares statements against it.
             CreateTable();

@@ -63,7 +63,7 @@ namespace Tellerix.Outlook
             }
             this.hashFields = hashFieldsSet;
 
-            logger = LoggerFactory.GetLogger(LoggerType.Outlook);
+            logger = LoggerFactory.GetLogger(LoggerType.OLSyncConnector);
 
             // Create a history cache instance
             this.historyCache = new OutlookHistoryDatabasePersistence(this.outlookEntityType);
@@ -489,7 +489,7 @@ namespace Tellerix.Outlook
 
                 if (eventRecord != null)
                 {
-                    if (eventRecord.EventType == Tellerix.Common.EventType.RecurringParent)
+                    if (eventRecord.EventType == Tellerix.Common.EventType.PatternMaster)
                     {
                         if (eventRecord.RecurrenceData.DeletedOccurrences.Count != 0 || eventRecord.RecurrenceData.ModifiedOccurrences.Count != 0)
                         {
@@ -589,15 +589,15 @@ namespace Tellerix.Outlook
 
                 if (eventRecord != null)
                 {
-                    if (eventRecord.EventType == Tellerix.Common.EventType.RecurringParent)
+                    if (eventRecord.EventType == Tellerix.Common.EventType.PatternMaster)
                     {
-                        if (eventRecord.RecurrenceData.RecurrenceType == OLPatternType.Daily ||
-                            eventRecord.RecurrenceData.RecurrenceType == OLPatternType.Monthly ||
-                            eventRecord.RecurrenceData.RecurrenceType == OLPatternType.Weekly ||
-                            eventRecord.RecurrenceData.RecurrenceType == OLPatternType.Hjmonth ||
-                            eventRecord.RecurrenceData.RecurrenceType == OLPatternType.HjmonthNth ||
-                            eventRecord.RecurrenceData.RecurrenceType == OLPatternType.Hjyear ||
-                            eventRecord.RecurrenceData.RecurrenceType == OLPatternType.HjyearNth)
+                        if (eventRecord.RecurrenceData.RecurrenceType == OLPatternType.RecursDaily ||
+                            eventRecord.RecurrenceData.RecurrenceType == OLPatternType.RecursMonthly ||
+                            eventRecord.RecurrenceData.RecurrenceType == OLPatternType.RecursWeekly ||
+                            eventRecord.RecurrenceData.RecurrenceType == OLPatternType.RecursMonthly ||
+                            eventRecord.RecurrenceData.RecurrenceType == OLPatternType.RecursMonthlyNth ||
+                            eventRecord.RecurrenceData.RecurrenceType == OLPatternType.RecursYearly ||
+                            eventRecord.RecurrenceData.RecurrenceType == OLPatternType.RecursYearlyNth)
                         {
                             // 1440 is 24 × 60, matching the 24-hour limit in the warning, so
                             // Duration is compared in minutes. For example, a 1500-minute daily
@@ -615,7 +615,7 @@ namespace Tellerix.Outlook
                         // series can be rejected by either test.
                         switch (eventRecord.RecurrenceData.RecurrenceType)
                         {
-                            case OLPatternType.Hjyear:
+                            case OLPatternType.RecursYearly:
                                 if (eventRecord.RecurrenceData.RecurrenceBaseData.RecurrenceInterval > 1)
                                 {
                                     logger.WarnFormat("Recurring Event - [{0}] is yearly recurring with recurrence interval greater than 1 which is not supported. Skipping this",
@@ -624,9 +624,9 @@ namespace Tellerix.Outlook
                                     continue;
                                 }
                                 break;
-                            case OLPatternType.HjyearNth:
-                                if (eventRecord.RecurrenceData.RecurrenceBaseData.RecurrenceInterval > 1 || eventRecord.RecurrenceData.YearlyRelativeData.RecurrenceDayOfWeekMask == OLDaysOfWeek.WeekDays ||
-                                    eventRecord.RecurrenceData.YearlyRelativeData.RecurrenceDayOfWeekMask == OLDaysOfWeek.WeekendDays)
+                            case OLPatternType.RecursYearlyNth:
+                                if (eventRecord.RecurrenceData.RecurrenceBaseData.RecurrenceInterval > 1 || eventRecord.RecurrenceData.YearlyRelativeData.RecurrenceDayOfWeekMask == OLDaysOfWeek.EveryWeekday ||
+                                    eventRecord.RecurrenceData.YearlyRelativeData.RecurrenceDayOfWeekMask == OLDaysOfWeek.EveryWeekendDay)
                                 {
                                     logger.WarnFormat("Recurring Event - [{0}] is yearly recurring with recurrence interval greater than 1 or incorrect day of week mask. " +
                                         "Recurrence interval greater than 1 and Weekday, weekend day masks are not supported." + 
@@ -636,9 +636,9 @@ namespace Tellerix.Outlook
                                     continue;
                                 }
                                 break;
-                            case OLPatternType.HjmonthNth:
-                                if (eventRecord.RecurrenceData.MonthlyRelativeData.RecurrenceDayOfWeekMask == OLDaysOfWeek.WeekDays ||
-                                    eventRecord.RecurrenceData.MonthlyRelativeData.RecurrenceDayOfWeekMask == OLDaysOfWeek.WeekendDays)
+                            case OLPatternType.RecursMonthlyNth:
+                                if (eventRecord.RecurrenceData.MonthlyRelativeData.RecurrenceDayOfWeekMask == OLDaysOfWeek.EveryWeekday ||
+                                    eventRecord.RecurrenceData.MonthlyRelativeData.RecurrenceDayOfWeekMask == OLDaysOfWeek.EveryWeekendDay)
                                 {
                                     logger.WarnFormat("Recurring Event - [{0}] is monthly recurring with incorrect day of week mask. Weeday and weekend day masks are not supported." + 
                                         "Skipping this",
@@ -659,7 +659,7 @@ namespace Tellerix.Outlook
             IOLEvent eventRecord = record as IOLEvent;
 
             // Non-events and non-recurring events are always considered syncable.
-            if (eventRecord != null && eventRecord.EventType == Tellerix.Common.EventType.RecurringParent)
+            if (eventRecord != null && eventRecord.EventType == Tellerix.Common.EventType.PatternMaster)
             {
                 if (!OLEvent.SupportedPatterns.Contains(eventRecord.RecurrenceData.RecurrenceType))
                 {
@@ -718,7 +718,7 @@ namespace Tellerix.Outlook
                     {
                         OLEvent newEvent = record as OLEvent;
 
-                        if (newEvent != null && newEvent.EventType == Tellerix.Common.EventType.RecurringParent)
+                        if (newEvent != null && newEvent.EventType == Tellerix.Common.EventType.PatternMaster)
                         {
                             // A recurring parent stores the recurrence blob hash, the critical
                             // change hash, the next sync date and the occurrence count. It stores
@@ -729,7 +729,7 @@ namespace Tellerix.Outlook
                                 null, record.GetCryptoHashForField(record.GetString("APPOINTMENTRECUR")),
                                 record.GetCryptoHash(OLEventRecurrenceData.RecurrenceCriticalChangeFields), newEvent.RecurrenceData.NextSyncDate,
                                 newEvent.RecurrenceData.TotalOccurrencesSynced, newEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndKind,
-                                (newEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndKind == OLPatternEndKind.RecurUntil) ?
+                                (newEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndKind == OLPatternEndKind.EndByDate) ?
                                 newEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndDateOnly :
                                 null,
                                 ((newEvent.RecurrenceData.EndDateList != null) && (newEvent.RecurrenceData.EndDateList.Count > 0)) ?
@@ -941,7 +941,7 @@ namespace Tellerix.Outlook
                     byte[] criticalChangeHash = null;
                     OLEvent newEvent = record as OLEvent;
 
-                    if (newEvent != null && newEvent.EventType == Tellerix.Common.EventType.RecurringParent)
+                    if (newEvent != null && newEvent.EventType == Tellerix.Common.EventType.PatternMaster)
                     {
                         OutlookHistoryItem oldHistory = this.historyCache.GetRecordById(newEvent.Id);
 
@@ -994,7 +994,7 @@ namespace Tellerix.Outlook
                         // this series and runs ProcessExceptions.
                         historyItem = new OutlookHistoryItem(record.Id, record.DisplayName, fieldsHash, record.LastModified, null, null, criticalChangeHash,
                             null, null, null, null,
-                            (newEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndKind == OLPatternEndKind.RecurUntil) ?
+                            (newEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndKind == OLPatternEndKind.EndByDate) ?
                             newEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndDateOnly :
                             null,
                             null);
@@ -1064,7 +1064,7 @@ namespace Tellerix.Outlook
                         {
                             OLEvent eventRecord = record as OLEvent;
 
-                            if (eventRecord != null && eventRecord.EventType == Tellerix.Common.EventType.RecurringParent)
+                            if (eventRecord != null && eventRecord.EventType == Tellerix.Common.EventType.PatternMaster)
                             {
                                 // Unsupported recurring series are skipped entirely. They are
                                 // neither reported nor written to history.
@@ -1134,7 +1134,7 @@ namespace Tellerix.Outlook
                             {
                                 OLEvent eventRecord = record as OLEvent;
 
-                                if (eventRecord != null && eventRecord.EventType == Tellerix.Common.EventType.RecurringParent)
+                                if (eventRecord != null && eventRecord.EventType == Tellerix.Common.EventType.PatternMaster)
                                 {
                                     // Recurring parents keep their old history here, so they are
                                     // checked again on every pass until they are acknowledged.
@@ -1343,11 +1343,11 @@ namespace Tellerix.Outlook
                 // The category test is a case-sensitive substring match. For example, a category
                 // list "Work, Clients" matches a sync category "Work". A record with no categories
                 // is never filtered by category, not even under SyncOnly.
-                if (this.syncMethod == SyncMethod.ExcludeOnly && categoryName != null && categoryName.Contains(this.syncCategory.Name))
+                if (this.syncMethod == SyncMethod.AllButMarkedToNotSync && categoryName != null && categoryName.Contains(this.syncCategory.Name))
                 {
                     return true;
                 }
-                else if (this.syncMethod == SyncMethod.SyncOnly && categoryName != null && !categoryName.Contains(this.syncCategory.Name))
+                else if (this.syncMethod == SyncMethod.NoneButMarkedToSync && categoryName != null && !categoryName.Contains(this.syncCategory.Name))
                 {
                     return true;
                 }

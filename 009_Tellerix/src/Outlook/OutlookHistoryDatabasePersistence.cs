@@ -76,7 +76,7 @@ namespace Tellerix.Outlook
             tableName =
                 string.Format(CultureInfo.InvariantCulture, "OutlookHistory{0}",
                               Enum.GetName(typeof(OLEntityType), entityType));
-            logger = LoggerFactory.GetLogger(LoggerType.SyncOutlookHistory);
+            logger = LoggerFactory.GetLogger(LoggerType.OutlookHistory);
 
             // The table must exist before the commands are prepared against it.
             CreateTable();
@@ -180,7 +180,7 @@ namespace Tellerix.Outlook
 
                 // Only the appointment command has parameters 4 to 11. Setting them for other
                 // types would fail with an index error.
-                if (EntityType == OLEntityType.Appointment)
+                if (EntityType == OLEntityType.Event)
                 {
                     insertOrUpdateCommand.Parameters[4].Value = (object)item.RecurrenceBlobHash ?? DBNull.Value;
                     insertOrUpdateCommand.Parameters[5].Value = (object)item.CriticalChangeHash ?? DBNull.Value;
@@ -257,7 +257,7 @@ namespace Tellerix.Outlook
                         updateFieldHashCommand.Parameters[0].Value = item.FieldsHash;
                         updateFieldHashCommand.Parameters[1].Value = (object)item.Id ?? DBNull.Value;
 
-                        if (EntityType == OLEntityType.Appointment)
+                        if (EntityType == OLEntityType.Event)
                         {
                             // Indexes 2 to 4 map to @p3 to @p5, which are the recurrence hash, the
                             // critical-change hash and the Tellerix end date.
@@ -285,7 +285,7 @@ namespace Tellerix.Outlook
                         insertWithoutTimestampCommand.Parameters[2].Value = (object)item.FieldsHash ?? DBNull.Value;
                         // fields hash
 
-                        if (EntityType == OLEntityType.Appointment)
+                        if (EntityType == OLEntityType.Event)
                         {
                             insertWithoutTimestampCommand.Parameters[3].Value = (object)item.RecurrenceBlobHash ??
                                                                                 DBNull.Value;
@@ -466,7 +466,7 @@ namespace Tellerix.Outlook
                         item.LastModifiedTime = DateTime.SpecifyKind(datareader.GetDateTime(3), DateTimeKind.Utc);
                     }
 
-                    if (EntityType == OLEntityType.Appointment)
+                    if (EntityType == OLEntityType.Event)
                     {
                         if (!datareader.IsDBNull(4))
                         {
@@ -531,7 +531,7 @@ namespace Tellerix.Outlook
             }
 
             string createCommandText = null;
-            if (EntityType == OLEntityType.Appointment)
+            if (EntityType == OLEntityType.Event)
             {
                 // The twelve appointment columns appear in the same order used by the SELECT and
                 // INSERT OR REPLACE commands.
@@ -608,7 +608,7 @@ namespace Tellerix.Outlook
 
             Database db = DatabaseFactory.GetDatabase();
 
-            if (EntityType == OLEntityType.Appointment)
+            if (EntityType == OLEntityType.Event)
             {
                 getCommand =
                     db.GetSqlStringCommand(
@@ -643,7 +643,7 @@ namespace Tellerix.Outlook
                             tableName));
             }
 
-            if (EntityType == OLEntityType.Appointment)
+            if (EntityType == OLEntityType.Event)
             {
                 getSingleRecordCommand =
                     db.GetSqlStringCommand(
@@ -681,7 +681,7 @@ namespace Tellerix.Outlook
             // This single parameter is shared by both SELECT variants.
             db.AddInParameter(getSingleRecordCommand, "@p1", DbType.String);
 
-            if (EntityType == OLEntityType.Appointment)
+            if (EntityType == OLEntityType.Event)
             {
                 updateFieldHashCommand =
                     db.GetSqlStringCommand(
@@ -712,14 +712,14 @@ namespace Tellerix.Outlook
             db.AddInParameter(updateFieldHashCommand, "@p1", DbType.Binary);
             db.AddInParameter(updateFieldHashCommand, "@p2", DbType.String);
 
-            if (entityType == OLEntityType.Appointment)
+            if (entityType == OLEntityType.Event)
             {
                 db.AddInParameter(updateFieldHashCommand, "@p3", DbType.Binary);
                 db.AddInParameter(updateFieldHashCommand, "@p4", DbType.Binary);
                 db.AddInParameter(updateFieldHashCommand, "@p5", DbType.DateTime);
             }
 
-            if (EntityType == OLEntityType.Appointment)
+            if (EntityType == OLEntityType.Event)
             {
                 insertOrUpdateCommand =
                     db.GetSqlStringCommand(
@@ -761,7 +761,7 @@ namespace Tellerix.Outlook
             db.AddInParameter(insertOrUpdateCommand, "@p3", DbType.Binary);
             db.AddInParameter(insertOrUpdateCommand, "@p4", DbType.DateTime);
 
-            if (entityType == OLEntityType.Appointment)
+            if (entityType == OLEntityType.Event)
             {
                 db.AddInParameter(insertOrUpdateCommand, "@p5", DbType.Binary);
                 db.AddInParameter(insertOrUpdateCommand, "@p6", DbType.Binary);
@@ -776,7 +776,7 @@ namespace Tellerix.Outlook
             }
 
             // This INSERT has no LastModified column, so new rows from it keep that column NULL.
-            if (EntityType == OLEntityType.Appointment)
+            if (EntityType == OLEntityType.Event)
             {
                 insertWithoutTimestampCommand =
                     db.GetSqlStringCommand(
@@ -810,7 +810,7 @@ namespace Tellerix.Outlook
             db.AddInParameter(insertWithoutTimestampCommand, "@p2", DbType.String);
             db.AddInParameter(insertWithoutTimestampCommand, "@p3", DbType.Binary);
 
-            if (entityType == OLEntityType.Appointment)
+            if (entityType == OLEntityType.Event)
             {
                 db.AddInParameter(insertWithoutTimestampCommand, "@p4", DbType.Binary);
                 db.AddInParameter(insertWithoutTimestampCommand, "@p5", DbType.Binary);

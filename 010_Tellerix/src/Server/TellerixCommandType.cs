@@ -9,5 +9,6 @@ namespace Tellerix.Server
 		Delete = 1,
 		Match = 2,
 		Update = 3,
+		UpdateExceptions = 4,
 	}
 }

@@ -596,7 +596,7 @@ namespace Tellerix.Server {
                     // is stored, so a pattern change can be told apart from ordinary field
                     // changes. All other records store only the hash over the synced fields and
                     // the system mod stamp.
-                    if (eventRecord != null && eventRecord.EventType == EventType.Recurrence) {
+                    if (eventRecord != null && eventRecord.EventType == EventType.PatternMaster) {
                         // We currently don't support recurring context event outside the sync event range. But just in case we handle
                         //   the case anyway
                         history.UpdateOrInsertItem(new TellerixHistoryItem(

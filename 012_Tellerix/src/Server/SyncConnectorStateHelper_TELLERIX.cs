@@ -5,18 +5,13 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Transactions;
-using Tellerix.BusinessDelegate;
-using Tellerix.BusinessObjects;
 using Tellerix.Common;
 using Tellerix.Common.Configuration;
 using Tellerix.Common.Factories;
 using Tellerix.Configuration;
 using Tellerix.Configuration.Client;
 using Tellerix.Configuration.Server;
-using Tellerix.Database.Base;
-using Tellerix.HistoryPersistence;
 using Tellerix.Server.Entities;
-using Tellerix.Server.Enums;
 using Tellerix.Synchronization;
 using Tellerix.Util.Common;
 using Tellerix.Util.DB;
@@ -43,7 +38,7 @@ namespace Tellerix.Server
     /// </summary>
     internal sealed class OblaNiaStateHelper : CancelableOperation, IDisposable
     {
-        private readonly log4net.ILog logger = LoggerFactory.GetLogger(LoggerType.SyncConnector);
+        private readonly log4net.ILog logger = LoggerFactory.GetLogger(LoggerType.OblaNia);
         private readonly TellerixRecordId loggedUserId;
 
         #region [Constructors (2)]
@@ -501,7 +496,7 @@ namespace Tellerix.Server
             ITellerixEvent eventItem = update as ITellerixEvent;
             // A synthesized master is never treated as a no-op. Otherwise the comparison is a hash
             // of the given fields against the stored FieldsHash.
-            if (eventItem != null && eventItem.EventType == EventType.SynthesizedMaster
+            if (eventItem != null && eventItem.EventType == EventType.PatternMaster
                 || !update.GetCryptoHash(fields).ArrayEquals(item.FieldsHash))
             {
                 return false;
@@ -709,11 +704,9 @@ namespace Tellerix.Server
 
                         if (foundMatchingIndex == -1)
                         {
-                            // This assert sits inside the not-found branch, where
-                            // foundMatchingIndex is -1, so indexing deleteCandidates here never
-                            // reaches a valid element. When no match is found, the logging and
-                            // removal below still run with index -1.
-                            ErrorCheck.Assert(deleteCandidates[foundMatchingIndex].Id == item.Id, "Retrieved record which not requested in first place.");
+                            // A retrieved record that was not requested is left alone.
+                            this.logger.WarnFormat("Retrieved record which not requested in first place: {0}", item.Id);
+                            continue;
                         }
                         this.logger.InfoFormat("Ignoring Record Delete as it is not deleted on Salesforce (it may be archived or out of the user's filter):{0}", item.Id);
                         this.historiesByType[deleteCandidates[foundMatchingIndex].Type].AckItem(deleteCandidates[foundMatchingIndex].Id);
@@ -1091,7 +1084,7 @@ namespace Tellerix.Server
             for (int i = 0; i < allMasterEvents.Count; i++)
             {
                 TellerixEvent masterEvent = allMasterEvents[i] as TellerixEvent;
-                if (masterEvent != null && masterEvent.EventType != EventType.Normal)
+                if (masterEvent != null && masterEvent.EventType != EventType.NonRecurring)
                 {
                     TellerixRecordId eventId = null;
                     // Master events are keyed by their RECURRENCEACTIVITYID, not by their own Id.
@@ -1145,7 +1138,7 @@ namespace Tellerix.Server
                         // CreatedItems stays there as well as in DeletedItems.
                         this.entityTypeToChangedDataResultDictionary[TellerixEntityType.Event].UpdatedItems.Remove(tellerixEvent);
                         this.entityTypeToChangedDataResultDictionary[TellerixEntityType.Event].DeletedItems.Add(tellerixEvent);
-                        masterEvents.Remove(tellerixEvent.Id);
+                        masterEvents.Remove(masterEventId);
                         continue;
                     }
                     tellerixEvent.RecurrenceData.DeletedOccurrences.Add((DateTime)record.GetDateTime("ActivityDateOriginal"), record);
@@ -1189,13 +1182,13 @@ namespace Tellerix.Server
                     // before history is touched.
                     if (!syncRecurringEvents)
                     {
-                        if (eventItem.EventType == EventType.SynthesizedMaster || eventItem.EventType == EventType.SynthesizedException)
+                        if (eventItem.EventType == EventType.PatternMaster || eventItem.EventType == EventType.PatternOccurrence)
                         {
                             this.logger.Debug("SyncOfflineData returned a recurring event master or modify exception: ignoring it.");
                             return true;
                         }
                     }
-                    if (eventItem.EventType == EventType.SynthesizedException)
+                    if (eventItem.EventType == EventType.PatternOccurrence)
                     {
                         this.logger.Debug("SyncOfflineData returned a recurring event modify exception: adding it for replication.");
                         // Modify exceptions are always filed as updates of their own type and skip

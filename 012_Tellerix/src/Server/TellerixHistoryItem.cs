@@ -117,6 +117,10 @@ namespace Tellerix.Server {
             get { return this.tellerixEndDate; }
         }
 
+        internal DateTime? AckedSystemModstamp {
+            get { return this.ackedSystemModstamp; }
+        }
+
         /// <summary>
         /// Gets a value indicating whether the record has been acknowledged.
         /// </summary>

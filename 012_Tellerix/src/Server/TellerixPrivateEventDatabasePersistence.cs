@@ -30,7 +30,7 @@ namespace Tellerix.Server {
         private bool disposed;
 
         public TellerixPrivateEventDatabasePersistence() {
-            logger = LoggerFactory.GetLogger(LoggerType.TellerixPrivateEvents);
+            logger = LoggerFactory.GetLogger(LoggerType.TellerixHistory);
 
             // The table has to exist before the commands are prepared against it.
             CreateTable();

@@ -300,6 +300,15 @@ namespace Tellerix.Synchronization.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to A synchronization is already running..
+        /// </summary>
+        internal static string SyncManagerAlreadyRunning {
+            get {
+                return ResourceManager.GetString("SyncManagerAlreadyRunning", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Unexpected error occurred in {0} synchronization: {1}.
         /// </summary>
         internal static string SyncManagerUnexpectedError {

@@ -33,13 +33,13 @@ namespace Tellerix.Synchronization.RecordConvertor
             // count into the date of its last occurrence. A never-ending series leaves
             // TellerixPatternEndTime as it was.
             if (outlookEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndKind
-                == OLPatternEndKind.RecurrenceIsEndedByDate)
+                == OLPatternEndKind.EndByDate)
             {
                 outlookEvent.RecurrenceData.TellerixPatternEndTime =
                     recurrenceData.RecurrenceBaseData.RecurrenceEndDateOnly;
             }
             else if (outlookEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndKind
-                     == OLPatternEndKind.RecurrenceIsEndedUsingMaxOccurence)
+                     == OLPatternEndKind.EndAfterOccurrences)
             {
                 DateTime? endDate = GetNthOccurrenceDate(
                     recurrenceData,
@@ -147,8 +147,8 @@ namespace Tellerix.Synchronization.RecordConvertor
             // Only the occurrence-based window is used when the series never ends or ends later
             // than that window. Otherwise the real series end date is earlier and is used
             // directly.
-            if ((recurrenceBaseData.RecurrenceEndKind == OLPatternEndKind.RecurrenceIsEndedNever) ||
-                (recurrenceBaseData.RecurrenceEndKind != OLPatternEndKind.RecurrenceIsEndedNever
+            if ((recurrenceBaseData.RecurrenceEndKind == OLPatternEndKind.NoEndDate) ||
+                (recurrenceBaseData.RecurrenceEndKind != OLPatternEndKind.NoEndDate
                  && recurrenceData.TellerixPatternEndTime > patternEndDate.Value))
             {
                 int end = occurrenceNumber;
@@ -202,13 +202,13 @@ namespace Tellerix.Synchronization.RecordConvertor
 
                 switch (outlookEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndKind)
                 {
-                    case OLPatternEndKind.RecurrenceIsEndedUsingMaxOccurence:
+                    case OLPatternEndKind.EndAfterOccurrences:
                         // A count-ended series needs extending only while fewer than its total
                         // count have been synced.
                         return alreadySyncedOccurrences
                                < outlookEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndAfterOccurrences;
 
-                    case OLPatternEndKind.RecurrenceIsEndedNever:
+                    case OLPatternEndKind.NoEndDate:
                         return true;
                     default:
                         // For a date-ended series, extension is needed when the date last sent is
@@ -313,7 +313,7 @@ namespace Tellerix.Synchronization.RecordConvertor
             // The extension ends once the series' own end date comes before the window's end date,
             // meaning the window would pass the last occurrence. A never-ending series never ends
             // its extension.
-            return recurrenceData.RecurrenceBaseData.RecurrenceEndKind != OLPatternEndKind.RecurrenceIsEndedNever
+            return recurrenceData.RecurrenceBaseData.RecurrenceEndKind != OLPatternEndKind.NoEndDate
                    && (recurrenceData.TellerixPatternEndTime.Value.Date < patternEndDate);
         }
 
@@ -656,7 +656,7 @@ namespace Tellerix.Synchronization.RecordConvertor
 
             DateTime? endDate = GetNthOccurrenceDate(recurrencePattern, occurrenceNumberForEndDate);
             if (endDate.HasValue
-                && recurrencePattern.RecurrenceBaseData.RecurrenceEndKind != OLPatternEndKind.RecurrenceIsEndedNever
+                && recurrencePattern.RecurrenceBaseData.RecurrenceEndKind != OLPatternEndKind.NoEndDate
                 && endDate > recurrencePattern.TellerixPatternEndTime)
             {
                 // A bounded series whose window passes its end is cut at the series end time, and
@@ -730,28 +730,28 @@ namespace Tellerix.Synchronization.RecordConvertor
             // calculating the recurrence pattern occurrences.
             switch (recurrenceData.RecurrenceType)
             {
-                case OLPatternType.Daily:
+                case OLPatternType.RecursDaily:
                     startTime = GetNthDailyOccurrenceDate(recurrenceData, n);
                     break;
 
-                case OLPatternType.Weekday:
+                case OLPatternType.RecursWeekdays:
                     startTime = GetNthWeeklyOccurrenceDate(recurrenceData, n);
                     break;
-                case OLPatternType.Weekly:
+                case OLPatternType.RecursWeekly:
                     startTime = GetNthWeeklyOccurrenceDate(recurrenceData, n);
                     break;
 
-                case OLPatternType.Monthly:
+                case OLPatternType.RecursMonthly:
                     startTime = GetNthMonthlyOccurrenceDate(recurrenceData, n);
                     break;
-                case OLPatternType.MonthNthDay:
+                case OLPatternType.RecursMonthlyNth:
                     startTime = GetNthMonthlyNthOccurrenceDate(recurrenceData, n);
                     break;
 
-                case OLPatternType.Yearly:
+                case OLPatternType.RecursYearly:
                     startTime = GetNthYearlyOccurrenceDate(recurrenceData, n);
                     break;
-                case OLPatternType.YearNthDay:
+                case OLPatternType.RecursYearlyNth:
                     startTime = GetNthYearlyNthOccurrenceMonth(recurrenceData, n);
                     break;
             }
@@ -954,11 +954,11 @@ namespace Tellerix.Synchronization.RecordConvertor
             ErrorCheck.NotNull(recurrencePattern, "recurrencePattern");
 
             ErrorCheck.Assert(
-                recurrencePattern.RecurrenceType == OLPatternType.Yearly,
+                recurrencePattern.RecurrenceType == OLPatternType.RecursYearly,
                 string.Format(
                     CultureInfo.InvariantCulture,
                     "Occurrence calculation for {0} pattern called on {1} pattern type.",
-                    OLPatternType.Yearly,
+                    OLPatternType.RecursYearly,
                     recurrencePattern.RecurrenceType));
 
             if (n <= 0)
@@ -988,11 +988,11 @@ namespace Tellerix.Synchronization.RecordConvertor
             ErrorCheck.NotNull(recurrencePattern, "recurrencePattern");
 
             ErrorCheck.Assert(
-                recurrencePattern.RecurrenceType == OLPatternType.YearNthDay,
+                recurrencePattern.RecurrenceType == OLPatternType.RecursYearlyNth,
                 string.Format(
                     CultureInfo.InvariantCulture,
                     "Occurrence calculation for {0} pattern called on {1} pattern type.",
-                    OLPatternType.YearNthDay,
+                    OLPatternType.RecursYearlyNth,
                     recurrencePattern.RecurrenceType));
 
             if (n <= 0)

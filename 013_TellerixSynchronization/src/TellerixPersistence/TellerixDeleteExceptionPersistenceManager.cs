@@ -4,9 +4,6 @@ using Tellerix.Configuration;
 using Tellerix.Configuration.Client;
 using Tellerix.Server;
 using Tellerix.Server.Entities;
-using Tellerix.Synchronization.Attendees;
-using Tellerix.Synchronization.Object;
-using Tellerix.Synchronization.QueryPersistence;
 using Tellerix.Util.Common;
 using Tellerix.Util.DB;
 
@@ -15,7 +12,7 @@ namespace Tellerix.Synchronization.TellerixPersistence
     public class TellerixDeleteExceptionPersistenceManager : TellerixEntityPersistenceManager
     {
         public TellerixDeleteExceptionPersistenceManager()
-            : base(TellerixEntityType.RecurrenceException, new TellerixDeleteExceptionReplicationPersistence())
+            : base(TellerixEntityType.EventRecurrenceDeleteException, new TellerixDeleteExceptionReplicationPersistence())
         {
         }
 

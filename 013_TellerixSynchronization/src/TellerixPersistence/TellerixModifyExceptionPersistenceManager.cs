@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using Tellerix.Common;
 using Tellerix.Common.Configuration;
-using Tellerix.Common.Criterias;
 using Tellerix.Common.Factories;
 using Tellerix.Configuration;
 using Tellerix.Configuration.Server;
-using Tellerix.OutlookAdapter;
 using Tellerix.Server;
-using Tellerix.Synchronization.ObjectKeyMapping;
-using Tellerix.Synchronization.QueryPersistence;
 using Tellerix.Util.Common;
 using Tellerix.Util.DB;
 

@@ -28,7 +28,7 @@ namespace Tellerix.Synchronization.Upgrades
 
 		public OLHistoryItemFixOnUpgrade()
 		{
-			logger = LoggerFactory.GetLogger(LoggerType.Synchronization);
+			logger = LoggerFactory.GetLogger(LoggerType.SyncEngine);
 		}
 
 		/// <summary>

@@ -294,7 +294,7 @@ namespace Tellerix.Application.Upgrades
                                             if (i == 2)
                                             {
                                                 CustomErrorMessageBox dlg = new CustomErrorMessageBox();
-                                                dlg.ErrorMessage = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.Common)
+                                                dlg.ErrorMessage = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORGeneral)
                                                   ["EventFolderConfigurationNotValidExceptionMessage"];
                                                 dlg.ShowDialog();
 

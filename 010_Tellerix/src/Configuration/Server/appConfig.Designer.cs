@@ -58,6 +58,8 @@ namespace Tellerix.Configuration.Server {
         TELLERIXWins,
         
         ClientWins,
+
+        MostRecent,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using Tellerix.Util.Conversion;
-using Tellerix.Net.Soap;
-using Tellerix.Entity;
 
 namespace Tellerix.Common.Configuration
 {
