@@ -289,10 +289,9 @@ namespace Tellerix.Outlook
             {
                 try
                 {
-                    var categories = store.Categories;
-                    var category = categories.Cast<IRDOCategory>().FirstOrDefault(c => string.Equals(c.Name, categoryName, StringComparison.OrdinalIgnoreCase))
-                        ?? categories.Add(categoryName, color, shortcutKey);
-                    var id = category.CategoryID;
+                    IRDOCategories categories = store.Categories;
+                    var category = FindCategory(categories, c => string.Equals(c.Name, categoryName, StringComparison.OrdinalIgnoreCase));
+                    var id = category != null ? category.CategoryID : categories.Add(categoryName, color, shortcutKey).CategoryID;
                     Refresh(categoriesWrapper, categories);
                     return id;
                 }
@@ -311,7 +310,7 @@ namespace Tellerix.Outlook
             ErrorCheck.NotNull(categoryWrapper, "categoryWrapper");
             return WithStore(storeId, store =>
             {
-                var categories = store.Categories;
+                IRDOCategories categories = store.Categories;
                 var category = FindCategory(categories, categoryWrapper.Id);
                 var updated = false;
                 if (category != null && !string.IsNullOrEmpty(categoryWrapper.Name) && category.Name != categoryWrapper.Name)
@@ -336,7 +335,7 @@ namespace Tellerix.Outlook
             ErrorCheck.NotNull(categoryWrapper, "categoryWrapper");
             return WithStore(storeId, store =>
             {
-                var categories = store.Categories;
+                IRDOCategories categories = store.Categories;
                 var category = FindCategory(categories, categoryWrapper.Id);
                 if (category != null)
                 {
@@ -382,12 +381,18 @@ namespace Tellerix.Outlook
 
             WithStore(new OLRecordId(storeId), store =>
             {
-                var stored = store.Categories;
+                IRDOCategories stored = store.Categories;
                 var wanted = categories.category ?? new categoriesCategory[0];
-                foreach (var c in stored.Cast<IRDOCategory>().Where(s => !wanted.Any(w => string.Equals(w.guid, s.CategoryID, StringComparison.OrdinalIgnoreCase))).ToList())
+                var names = new List<string>();
+                foreach (IRDOCategory c in stored)
                 {
-                    stored.Remove(c.Name);
+                    if (!wanted.Any(w => string.Equals(w.guid, c.CategoryID, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        names.Add(c.Name);
+                    }
                 }
+
+                names.ForEach(name => stored.Remove(name));
 
                 foreach (var w in wanted)
                 {
@@ -449,7 +454,20 @@ namespace Tellerix.Outlook
 
         private static IRDOCategory FindCategory(IRDOCategories categories, string id)
         {
-            return categories.Cast<IRDOCategory>().FirstOrDefault(c => string.Equals(c.CategoryID, id, StringComparison.OrdinalIgnoreCase));
+            return FindCategory(categories, c => string.Equals(c.CategoryID, id, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static IRDOCategory FindCategory(IRDOCategories categories, Func<IRDOCategory, bool> match)
+        {
+            foreach (IRDOCategory category in categories)
+            {
+                if (match(category))
+                {
+                    return category;
+                }
+            }
+
+            return null;
         }
 
         private static void Refresh(CategoriesWrapper categoriesWrapper, IRDOCategories categories)
@@ -460,11 +478,11 @@ namespace Tellerix.Outlook
             }
         }
 
-        private static void Raise<T>(EventHandler<T> handler, T args) where T : EventArgs
+        private void Raise<T>(EventHandler<T> handler, T args) where T : EventArgs
         {
             if (handler != null)
             {
-                handler(null, args);
+                handler(this, args);
             }
         }
 
@@ -541,7 +559,7 @@ namespace Tellerix.Outlook
                         }
                         else
                         {
-                            COMHelper.ReleaseComObject(candidate);
+                            COMHelper.FinalReleaseComObject(candidate);
                         }
                     }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Tellerix.Outlook;
 using Tellerix.Server;
 using Tellerix.Util.Common;
+using Tellerix.Common;
 using Tellerix.Configuration.Server;
 
 namespace Tellerix.Synchronization

@@ -44,7 +44,7 @@ namespace Tellerix.Synchronization
                 // then keeps whatever recurrence data it already held.
                 switch (sourceTellerixEvent.RecurrenceData.PatternType)
                 {
-                    case TellerixPatternType.Daily:
+                    case TellerixPatternType.RecursDaily:
                         // The ceiling check runs before the pattern is built, so an interval of
                         // 1000 days is rejected while 999 is accepted.
                         if (sourceTellerixEvent.RecurrenceData.DailyData.RecurrenceInterval > OutlookDailyIntervalCeiling)
@@ -67,13 +67,13 @@ namespace Tellerix.Synchronization
 
                         break;
                     // There is no interval ceiling here because the interval is fixed to one.
-                    case TellerixPatternType.EveryWeekday:
+                    case TellerixPatternType.RecursEveryWeekday:
                         var everyWeekdayPattern = new OLPatternWeekdailyData
                             {
                                 RecurrenceStartDateTime =
                                     sourceTellerixEvent.RecurrenceData.EveryWeekdayData.RecurrenceStartDateTime,
                                 RecurrenceDayOfWeekMask =
-                                    sourceTellerixEvent.RecurrenceData.EveryWeekdayData.RecurrenceDayOfWeekMask,
+                                    (OLDaysOfWeek)sourceTellerixEvent.RecurrenceData.EveryWeekdayData.RecurrenceDayOfWeekMask,
 
                                 // As per TELLERIX behavior interval is always one, thats why setting it here.
                                 RecurrenceInterval = 1
@@ -83,7 +83,7 @@ namespace Tellerix.Synchronization
                         outlookRecurrenceData.WeekdaysData = everyWeekdayPattern;
 
                         break;
-                    case TellerixPatternType.Monthly:
+                    case TellerixPatternType.RecursMonthly:
                         // The absolute and relative monthly patterns share the same ceiling of 99.
                         if (sourceTellerixEvent.RecurrenceData.MonthlyData.RecurrenceInterval > OutlookMonthlyIntervalCeiling)
                         {
@@ -103,7 +103,7 @@ namespace Tellerix.Synchronization
                         outlookRecurrenceData.MonthlyAbsoluteData = monthlyPattern;
                         
                         break;
-                    case TellerixPatternType.MonthlyNth:
+                    case TellerixPatternType.RecursMonthlyNth:
                         // The relative monthly pattern is checked against the same monthly ceiling
                         // as the absolute pattern.
                         if (sourceTellerixEvent.RecurrenceData.MonthlyNthData.RecurrenceInterval > OutlookMonthlyIntervalCeiling)
@@ -117,16 +117,16 @@ namespace Tellerix.Synchronization
                         var monthlyNthPattern = new OLPatternMonthlyRelativeData
                         {
                             RecurrenceStartDateTime = sourceTellerixEvent.RecurrenceData.MonthlyNthData.RecurrenceStartDateTime,
-                            RecurrenceDayOfWeekMask = sourceTellerixEvent.RecurrenceData.MonthlyNthData.RecurrenceDayOfWeekMask,
+                            RecurrenceDayOfWeekMask = (OLDaysOfWeek)sourceTellerixEvent.RecurrenceData.MonthlyNthData.RecurrenceDayOfWeekMask,
                             RecurrenceInterval = sourceTellerixEvent.RecurrenceData.MonthlyNthData.RecurrenceInterval,
-                            RecurrenceDayOfWeekIndex = sourceTellerixEvent.RecurrenceData.MonthlyNthData.RecurrenceInstance
+                            RecurrenceDayOfWeekIndex = (OLDayOfWeekIndex)sourceTellerixEvent.RecurrenceData.MonthlyNthData.RecurrenceInstance
                         };
 
                         ConvertTellerixPatternEndKind(sourceTellerixEvent.RecurrenceData.MonthlyNthData, monthlyNthPattern);
                         outlookRecurrenceData.MonthlyRelativeData = monthlyNthPattern;
 
                         break;
-                    case TellerixPatternType.Weekly:
+                    case TellerixPatternType.RecursWeekly:
                         // The weekly ceiling of 99 is far lower than the daily ceiling of 999.
                         if (sourceTellerixEvent.RecurrenceData.WeeklyData.RecurrenceInterval > OutlookWeeklyIntervalCeiling)
                         {
@@ -139,7 +139,7 @@ namespace Tellerix.Synchronization
                                 RecurrenceStartDateTime =
                                     sourceTellerixEvent.RecurrenceData.WeeklyData.RecurrenceStartDateTime,
                                 RecurrenceDayOfWeekMask =
-                                    sourceTellerixEvent.RecurrenceData.WeeklyData.RecurrenceDayOfWeekMask,
+                                    (OLDaysOfWeek)sourceTellerixEvent.RecurrenceData.WeeklyData.RecurrenceDayOfWeekMask,
                                 RecurrenceInterval = sourceTellerixEvent.RecurrenceData.WeeklyData.RecurrenceInterval
                             };
 
@@ -147,7 +147,7 @@ namespace Tellerix.Synchronization
                         outlookRecurrenceData.WeeklyData = weeklyPattern;
 
                         break;
-                    case TellerixPatternType.Yearly:
+                    case TellerixPatternType.RecursYearly:
                         var dayOfMonth = sourceTellerixEvent.RecurrenceData.YearlyData.RecurrenceDayOfMonth;
                         var monthOfYear = sourceTellerixEvent.RecurrenceData.YearlyData.RecurrenceMonthOfYear;
                         var sDate = sourceTellerixEvent.RecurrenceData.YearlyData.RecurrenceStartDateTime;
@@ -175,16 +175,16 @@ namespace Tellerix.Synchronization
                         outlookRecurrenceData.YearlyAbsoluteData = yearlyPattern;
 
                         break;
-                    case TellerixPatternType.YearlyNth:
+                    case TellerixPatternType.RecursYearlyNth:
                         var yearlyNthPattern = new OLPatternYearlyRelativeData
                             {
                                 RecurrenceStartDateTime =
                                     sourceTellerixEvent.RecurrenceData.YearlyNthData.RecurrenceStartDateTime,
-                                RecurrenceDayOfWeekMask = sourceTellerixEvent.RecurrenceData.YearlyNthData.RecurrenceDayOfWeekMask,
+                                RecurrenceDayOfWeekMask = (OLDaysOfWeek)sourceTellerixEvent.RecurrenceData.YearlyNthData.RecurrenceDayOfWeekMask,
 
                                 // As per TELLERIX behavior interval is always one, thats why setting it here.
                                 RecurrenceInterval = 1,
-                                RecurrenceDayOfWeekIndex = sourceTellerixEvent.RecurrenceData.YearlyNthData.RecurrenceInstance,
+                                RecurrenceDayOfWeekIndex = (OLDayOfWeekIndex)sourceTellerixEvent.RecurrenceData.YearlyNthData.RecurrenceInstance,
                                 RecurrenceMonthOfYear = sourceTellerixEvent.RecurrenceData.YearlyNthData.RecurrenceMonthOfYear
                             };
 

@@ -9,6 +9,7 @@ using Tellerix.Configuration.Client;
 using Tellerix.Configuration.Server;
 using Tellerix.Outlook;
 using Tellerix.Server;
+using static Tellerix.Server.Match;
 using Tellerix.Synchronization.Properties;
 using log4net;
 

@@ -72,9 +72,9 @@ namespace Tellerix.Synchronization {
                     {
                         RecurrenceStartDateTime = olYearlyNthPatternData.RecurrenceStartDateTime,
                         RecurrenceDayOfWeekMask =
-                            srcOutlookEvent.RecurrenceData.YearlyRelativeData.RecurrenceDayOfWeekMask,
+                            (TellerixDayofWeekMask)srcOutlookEvent.RecurrenceData.YearlyRelativeData.RecurrenceDayOfWeekMask,
                         RecurrenceInstance =
-                            srcOutlookEvent.RecurrenceData.YearlyRelativeData.RecurrenceDayOfWeekIndex,
+                            (TellerixInstanceIndex)srcOutlookEvent.RecurrenceData.YearlyRelativeData.RecurrenceDayOfWeekIndex,
                         RecurrenceMonthOfYear = srcOutlookEvent.RecurrenceData.YearlyRelativeData.RecurrenceMonthOfYear,
                     };
 
@@ -86,7 +86,7 @@ namespace Tellerix.Synchronization {
                     TellerixPatternWeeklyData tellerixPatternWeeklyData = new TellerixPatternWeeklyData(targetTellerixEvent)
                     {
                         RecurrenceStartDateTime = olWeeklyPatternData.RecurrenceStartDateTime,
-                        RecurrenceDayOfWeekMask = srcOutlookEvent.RecurrenceData.WeeklyData.RecurrenceDayOfWeekMask,
+                        RecurrenceDayOfWeekMask = (TellerixDayofWeekMask)srcOutlookEvent.RecurrenceData.WeeklyData.RecurrenceDayOfWeekMask,
                         RecurrenceInterval = srcOutlookEvent.RecurrenceData.WeeklyData.RecurrenceInterval
                     };
 
@@ -101,7 +101,7 @@ namespace Tellerix.Synchronization {
                     {
                         RecurrenceStartDateTime = weekDaysData.RecurrenceStartDateTime,
                         RecurrenceDayOfWeekMask =
-                            srcOutlookEvent.RecurrenceData.WeekdaysData.RecurrenceDayOfWeekMask,
+                            (TellerixDayofWeekMask)srcOutlookEvent.RecurrenceData.WeekdaysData.RecurrenceDayOfWeekMask,
                     };
 
                     tellerixPattern = targetTellerixEvent.RecurrenceData.EveryWeekdayData = tellerixPatternEveryWeekdayData;
@@ -125,10 +125,10 @@ namespace Tellerix.Synchronization {
                     {
                         RecurrenceStartDateTime = monthlyNthPatternData.RecurrenceStartDateTime,
                         RecurrenceDayOfWeekMask =
-                            srcOutlookEvent.RecurrenceData.MonthlyRelativeData.RecurrenceDayOfWeekMask,
+                            (TellerixDayofWeekMask)srcOutlookEvent.RecurrenceData.MonthlyRelativeData.RecurrenceDayOfWeekMask,
                         RecurrenceInterval = srcOutlookEvent.RecurrenceData.MonthlyRelativeData.RecurrenceInterval,
                         RecurrenceInstance =
-                            srcOutlookEvent.RecurrenceData.MonthlyRelativeData.RecurrenceDayOfWeekIndex,
+                            (TellerixInstanceIndex)srcOutlookEvent.RecurrenceData.MonthlyRelativeData.RecurrenceDayOfWeekIndex,
                     };
 
                     tellerixPattern = targetTellerixEvent.RecurrenceData.MonthlyNthData = tellerixPatternMonthlyNthData;

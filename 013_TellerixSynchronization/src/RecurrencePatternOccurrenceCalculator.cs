@@ -31,7 +31,7 @@ namespace Tellerix.Synchronization
             // here. Those kinds have their own overloads taking the pattern data directly.
             switch (tellerixEvent.RecurrenceData.PatternType)
             {
-                case TellerixPatternType.Daily:
+                case TellerixPatternType.RecursDaily:
                     return RecurrencePatternOccurrenceCalculator.CalculatePatternEndTimeForOccurrences(
                         tellerixEvent.IsAllDay,
                         tellerixEvent.RecurrenceData.DailyData,
@@ -39,7 +39,7 @@ namespace Tellerix.Synchronization
                         occurrences,
                         occurrenceAfterThisDateIsFutureOccurrence,
                         maximumPatternEndDateOnly);
-                case TellerixPatternType.Yearly:
+                case TellerixPatternType.RecursYearly:
                     return RecurrencePatternOccurrenceCalculator.CalculatePatternEndTimeForOccurrences(
                         tellerixEvent.IsAllDay,
                         tellerixEvent.RecurrenceData.YearlyData,
@@ -47,7 +47,7 @@ namespace Tellerix.Synchronization
                         occurrences,
                         occurrenceAfterThisDateIsFutureOccurrence,
                         maximumPatternEndDateOnly);
-                case TellerixPatternType.YearlyNth:
+                case TellerixPatternType.RecursYearlyNth:
                     return RecurrencePatternOccurrenceCalculator.CalculatePatternEndTimeForOccurrences(
                         tellerixEvent.IsAllDay,
                         tellerixEvent.RecurrenceData.YearlyNthData,

@@ -14,6 +14,7 @@ namespace Tellerix.Synchronization
 
     using Tellerix.Util.Common;
 
+    using static Tellerix.Server.Match;
     using Tellerix.Configuration;
     using Tellerix.Common.Configuration;
 

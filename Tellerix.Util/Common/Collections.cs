@@ -109,7 +109,7 @@ namespace Tellerix.Util.Common
         /// <summary>
         /// True when both arrays are null, or hold equal elements in the same order.
         /// </summary>
-        public static bool ArrayEquals<T>(T[] first, T[] second)
+        public static bool ArrayEquals<T>(this T[] first, T[] second)
         {
             if (first == null || second == null)
                 return first == null && second == null;

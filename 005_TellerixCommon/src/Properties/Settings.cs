@@ -39,7 +39,7 @@ namespace Tellerix.Common.Properties
             get { return (string)this["DatabaseFilePath"]; }
         }
 
-        [ApplicationScopedSetting, DefaultSettingValue(@"Software\Tellerix\TellerixMsOl")]
+        [ApplicationScopedSetting, DefaultSettingValue(@"HKEY_CURRENT_USER\Software\Tellerix\TellerixMsOl")]
         public string RegistryRootPath
         {
             get { return (string)this["RegistryRootPath"]; }
@@ -69,7 +69,7 @@ namespace Tellerix.Common.Properties
             get { return (string)this["ValueMappingConfigurationTableName"]; }
         }
 
-        [ApplicationScopedSetting, DefaultSettingValue("%UserBaseDirectory/EmailClientSettings.xml")]
+        [ApplicationScopedSetting, DefaultSettingValue("")]
         public string EmailClientSettingXMLFile
         {
             get { return (string)this["EmailClientSettingXMLFile"]; }

@@ -257,7 +257,7 @@ namespace Tellerix.Server
                 // Every input record must be an event; any other record type gives a null here and
                 // fails on the next line.
                 tellerixEvent = record as ITellerixEvent;
-                if (tellerixEvent.EventType == EventType.Recurring)
+                if (tellerixEvent.EventType == EventType.PatternMaster)
                 {
                     if (tellerixEvent.GetDateTime("RECURRENCEENDDATEONLY") != null)
                     {
@@ -294,7 +294,7 @@ namespace Tellerix.Server
 
             foreach (ITellerixEvent fEvt in inputRecords)
             {
-                if (fEvt.EventType == EventType.Recurring)
+                if (fEvt.EventType == EventType.PatternMaster)
                 {
                     // use command match
                     if (fEvt.GetDateTime("RECURRENCEENDDATEONLY") != null)
@@ -331,7 +331,7 @@ namespace Tellerix.Server
                                 DateTime lastModified = fEvt.StartDate;
 
                                 if (fEvt.RecurrenceData.PatternType == inputEvent.RecurrenceData.PatternType &&
-                                    inputEvent.EventType == EventType.Recurring)
+                                    inputEvent.EventType == EventType.PatternMaster)
                                 {
                                     // the end date is not compared.
                                     fEvt.RecurrenceData.RecurrenceBaseData.RecurrenceEndDateOnly = inputEvent.RecurrenceData.RecurrenceBaseData.RecurrenceEndDateOnly = DateTime.Today;
@@ -619,7 +619,7 @@ namespace Tellerix.Server
 
             foreach (ITellerixEvent evt in records)
             {
-                if (evt.EventType == EventType.Recurring)
+                if (evt.EventType == EventType.PatternMaster)
                 {
                     eventContainsRecurrence = true;
                 }
@@ -821,7 +821,7 @@ namespace Tellerix.Server
                     commands = new BaseCommand[batchSize];
                 }
 
-                if (evt.EventType == EventType.Recurring)
+                if (evt.EventType == EventType.PatternMaster)
                 {
                     // Recurring masters are matched without either activity date field. Single
                     // events send only the field that fits them: the date for all-day events, the
@@ -848,7 +848,7 @@ namespace Tellerix.Server
                     evt, 
                     this.session, 
                     false, 
-                    Tellerix.Common.OperationType.UPDATE, 
+                    Tellerix.Common.OperationType.Update, 
                     typeof(sObject));
 
                 commandEntry.commandType = CommandTypeEnum.MATCH_CMD;
@@ -933,7 +933,7 @@ namespace Tellerix.Server
                     task, 
                     this.session, 
                     false, 
-                    Tellerix.Common.OperationType.UPDATE, 
+                    Tellerix.Common.OperationType.Update, 
                     typeof(sObject));
 
                 commandEntry.commandType = CommandTypeEnum.MATCH_CMD;

@@ -122,7 +122,7 @@ namespace Tellerix.Server
 
         private static string JsonValue(string json, string name)
         {
-            Match match = Regex.Match(json, "\"" + name + "\"\\s*:\\s*\"((?:[^\"\\\\]|\\\\.)*)\"");
+            System.Text.RegularExpressions.Match match = Regex.Match(json, "\"" + name + "\"\\s*:\\s*\"((?:[^\"\\\\]|\\\\.)*)\"");
             return match.Success ? Regex.Unescape(match.Groups[1].Value) : null;
         }
     }

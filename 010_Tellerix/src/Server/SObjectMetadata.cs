@@ -25,14 +25,14 @@ namespace Tellerix.Server
                 (describeSObjectResult.activateable ? SObjectProperties.Activateable : 0) |
                 (describeSObjectResult.createable ? SObjectProperties.Createable : 0) |
                 (describeSObjectResult.custom ? SObjectProperties.Custom : 0) |
-                (describeSObjectResult.deletable ? SObjectProperties.Deletable : 0) |
+                (describeSObjectResult.deletable ? SObjectProperties.Deleteable : 0) |
                 (describeSObjectResult.deprecatedAndHidden ? SObjectProperties.Deprecated : 0) |
                 (describeSObjectResult.layoutable ? SObjectProperties.Layoutable : 0) |
                 ((describeSObjectResult.listviewable && describeSObjectResult.listviewableSpecified) ? SObjectProperties.Listviewable : 0) |
                 ((describeSObjectResult.lookupLayoutable && describeSObjectResult.lookupLayoutableSpecified) ? SObjectProperties.LookupLayoutable : 0) |
                 (describeSObjectResult.mergeable ? SObjectProperties.Mergeable : 0) |
-                (describeSObjectResult.replicateable ? SObjectProperties.Replicatable : 0) |
-                (describeSObjectResult.retrieveable ? SObjectProperties.Retrievable : 0) |
+                (describeSObjectResult.replicateable ? SObjectProperties.Replicateable : 0) |
+                (describeSObjectResult.retrieveable ? SObjectProperties.Retrieveable : 0) |
                 (describeSObjectResult.searchable ? SObjectProperties.Searchable : 0) |
                 ((describeSObjectResult.searchLayoutable && describeSObjectResult.searchLayoutableSpecified) ? SObjectProperties.SearchLayoutable : 0) |
                 ((describeSObjectResult.triggerable && describeSObjectResult.triggerableSpecified) ? SObjectProperties.Triggerable : 0) |

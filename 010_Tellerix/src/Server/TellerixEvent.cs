@@ -139,7 +139,7 @@ namespace Tellerix.Server
         // flags as they are.
         if (value)
         {
-          this.EventType = EventType.RecurrenceOccurrence;
+          this.EventType = EventType.PatternOccurrence;
         }
       }
     }
@@ -245,7 +245,7 @@ namespace Tellerix.Server
         {
           // A master uses the series start rather than ActivityDateTime; an occurrence falls
           // through to StartDate here, unlike in ApplyReminderOffset.
-          case EventType.RecurrenceMaster:
+          case EventType.PatternMaster:
             DateTime? recurrenceStart = GetDateTime("RECURRENCESTARTDATETIME");
 
             if (recurrenceStart == null)
@@ -300,22 +300,22 @@ namespace Tellerix.Server
       {
         if (this.IsPatternMaster)
         {
-          return EventType.RecurrenceMaster;
+          return EventType.PatternMaster;
         }
 
         if (this.IsPatternOccurrence || this.IsException)
         {
-          return EventType.RecurrenceOccurrence;
+          return EventType.PatternOccurrence;
         }
 
-        return EventType.Regular;
+        return EventType.NonRecurring;
       }
 
       set
       {
         switch (value)
         {
-          case EventType.RecurrenceMaster:
+          case EventType.PatternMaster:
             IsPatternMaster = true;
             
             // IsException set in one place - EventType setter
@@ -324,7 +324,7 @@ namespace Tellerix.Server
             this.IsException = false;
 
             break;
-          case EventType.RecurrenceOccurrence:
+          case EventType.PatternOccurrence:
             // Setting IsPatternMaster false also clears the recurrence data through
             // RecurrenceData.RemoveRecurrence.
             IsPatternMaster = false;
@@ -333,7 +333,7 @@ namespace Tellerix.Server
 
             break;
 
-          case EventType.Regular:
+          case EventType.NonRecurring:
             IsPatternMaster = false;
             
             // Setting IsPatternOccurrence = false does not set IsException=false, both must be set to normal.
@@ -414,8 +414,8 @@ namespace Tellerix.Server
         switch (EventType)
         {
           // Occurrences use the series start here as well, unlike the ReminderOffset getter.
-          case EventType.RecurrenceMaster:
-          case EventType.RecurrenceOccurrence:
+          case EventType.PatternMaster:
+          case EventType.PatternOccurrence:
             DateTime? recurrenceStart = GetDateTime("RECURRENCESTARTDATETIME");
 
             if (recurrenceStart == null)

@@ -25,7 +25,7 @@ namespace Tellerix.Server
         /// under webServiceHelperLock.
         /// </summary>
         private static int numLoginRetries;
-        private static readonly ILog logger = LoggerFactory.GetLogger(LoggerType.SyncService);
+        private static readonly ILog logger = LoggerFactory.GetLogger(LoggerType.TellerixSession);
 
 		/// <summary>
 		/// Guards the sessions list and the retry counter.

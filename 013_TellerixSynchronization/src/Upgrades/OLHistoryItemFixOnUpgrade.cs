@@ -95,11 +95,11 @@ namespace Tellerix.Synchronization.Upgrades
 
 				// Only rows flagged as still keyed by entry id are read; an older schema without
 				// that flag yields an empty set and nothing is moved.
-				foreach (Pair<OLRecordId, OutlookHistoryItem> itemPair in GetAllOutlookHistoryEventItemsUsingEntryId())
+				foreach (KeyValuePair<OLRecordId, OutlookHistoryItem> itemPair in GetAllOutlookHistoryEventItemsUsingEntryId())
 				{
 					CheckCanceled();
 
-					OutlookHistoryItem item = itemPair.Second;
+					OutlookHistoryItem item = itemPair.Value;
 					// Rows with no mapping, or mapped to null, cannot be re-keyed and are dropped
 					// instead of left under an entry id.
 					if (!eventEntryIdToGlobalAppointmentIdMapping.ContainsKey(item.Id))
@@ -210,9 +210,7 @@ namespace Tellerix.Synchronization.Upgrades
 				using (DbCommand cmd = database.GetSqlStringCommand(sqlString))
 				{
 					database.AddInParameter(cmd, tableNameParameterName, DbType.String);
-					// The column check reads the schema of SyncedEventMapping, not
-					// OutlookHistoryEvent.
-					cmd.Parameters[tableNameParameterName].Value = "SyncedEventMapping";
+					cmd.Parameters[tableNameParameterName].Value = "OutlookHistoryEvent";
 					tableSql = database.ExecuteScalar(cmd) as string;
 				}
 
