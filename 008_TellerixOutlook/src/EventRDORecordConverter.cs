@@ -1050,6 +1050,10 @@ namespace Tellerix.Outlook
 						occurrenceOutlook.Delete();
 					}
 				}
+				catch (COMException)
+				{
+					// No occurrence on that date: it is deleted already.
+				}
 				finally
 				{
 					COMHelper.ReleaseComObject(ref occurrenceOutlook);

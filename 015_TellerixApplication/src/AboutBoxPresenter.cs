@@ -38,7 +38,7 @@ namespace Tellerix.Application
             ErrorCheck.NotNull(aboutBoxView, "aboutBoxView");
             ErrorCheck.NotNull(application, "application");
 
-            logger = LoggerFactory.GetLogger(LoggerType.MigrationTool);
+            logger = LoggerFactory.GetLogger(LoggerType.UI);
             logger.Debug("About form opened");
 
             this.aboutBoxView = aboutBoxView;

@@ -49,7 +49,7 @@ namespace Tellerix.Application
 
             // The localized labels are loaded once from the Notification section and reused for
             // every message this instance builds.
-            this.logger = LoggerFactory.GetLogger(LoggerType.AssociationQueueInfoManager);
+            this.logger = LoggerFactory.GetLogger(LoggerType.UI);
             this.configProvider = new Tellerix.Configuration.ConfigurationProvider();
             this.localizedLabels = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SFOUISysTray);
 
@@ -107,21 +107,21 @@ namespace Tellerix.Application
             {
                 // Exactly one non-empty queue gives a link to that queue. For example, counts of
                 // 3, 0 and 0 give Contacts.
-                linkState = Configuration.Client.AssociationQueueLinkState.Contacts;
+                linkState = Configuration.Client.AssociationQueueLinkState.ContactQueue;
             }
             else if (contactQueueChanges == 0 && eventQueueChanges != 0 && taskQueueChanges == 0)
             {
-                linkState = Configuration.Client.AssociationQueueLinkState.Events;
+                linkState = Configuration.Client.AssociationQueueLinkState.EventQueue;
             }
             else if (contactQueueChanges == 0 && eventQueueChanges == 0 && taskQueueChanges != 0)
             {
-                linkState = Configuration.Client.AssociationQueueLinkState.Tasks;
+                linkState = Configuration.Client.AssociationQueueLinkState.TaskQueue;
             }
             else if (contactQueueChanges != 0 || eventQueueChanges != 0 || taskQueueChanges != 0)
             {
                 // Two or more non-empty queues give Generic. For example, counts of 3, 2 and 0
                 // give Generic, not Contacts.
-                linkState = Configuration.Client.AssociationQueueLinkState.Generic;
+                linkState = Configuration.Client.AssociationQueueLinkState.MultipleQueues;
             }
             else
             {
@@ -162,16 +162,16 @@ namespace Tellerix.Application
             // flag.
             switch (associationQueueLinkState)
             {
-                case Configuration.Client.AssociationQueueLinkState.Contacts:
+                case Configuration.Client.AssociationQueueLinkState.ContactQueue:
                     messageToDisplay = includeSyncCompleteMessage ? this.localizedLabels[LocalizedKey.AQContactChangeOnSyncCompleteMessage.ToString()] : this.localizedLabels[LocalizedKey.AQContactChangeMessage.ToString()];
                     break;
-                case Configuration.Client.AssociationQueueLinkState.Events:
+                case Configuration.Client.AssociationQueueLinkState.EventQueue:
                     messageToDisplay = includeSyncCompleteMessage ? this.localizedLabels[LocalizedKey.AQEventChangeOnSyncCompleteMessage.ToString()] : this.localizedLabels[LocalizedKey.AQEventChangeMessage.ToString()];
                     break;
-                case Configuration.Client.AssociationQueueLinkState.Tasks:
+                case Configuration.Client.AssociationQueueLinkState.TaskQueue:
                     messageToDisplay = includeSyncCompleteMessage ? this.localizedLabels[LocalizedKey.AQTaskChangeOnSyncCompleteMessage.ToString()] : this.localizedLabels[LocalizedKey.AQTaskChangeMessage.ToString()];
                     break;
-                case Configuration.Client.AssociationQueueLinkState.Generic:
+                case Configuration.Client.AssociationQueueLinkState.MultipleQueues:
                     messageToDisplay = includeSyncCompleteMessage ? this.localizedLabels[LocalizedKey.AQGenericChangeOnSyncCompleteMessage.ToString()] : this.localizedLabels[LocalizedKey.AQGenericChangeMessage.ToString()];
                     break;
                 case Configuration.Client.AssociationQueueLinkState.None:
@@ -208,13 +208,13 @@ namespace Tellerix.Application
                 // endpoint. Only Events and Tasks get their own page.
                 switch (linkState)
                 {
-                    case Configuration.Client.AssociationQueueLinkState.Events:
+                    case Configuration.Client.AssociationQueueLinkState.EventQueue:
                         url = WebBrowserHelper.GetAssociationQueueUri(session, EventAssociationQueueInfo.AssociationQueueLinkEndpoint);
                         break;
-                    case Configuration.Client.AssociationQueueLinkState.Tasks:
+                    case Configuration.Client.AssociationQueueLinkState.TaskQueue:
                         url = WebBrowserHelper.GetAssociationQueueUri(session, TaskAssociationQueueInfo.AssociationQueueLinkEndpoint);
                         break;
-                    case Configuration.Client.AssociationQueueLinkState.Generic:
+                    case Configuration.Client.AssociationQueueLinkState.MultipleQueues:
                     default:
                         url = WebBrowserHelper.GetAssociationQueueUri(session, ContactAssociationQueueInfo.AssociationQueueLinkEndpoint);
                         break;
@@ -242,29 +242,29 @@ namespace Tellerix.Application
             bool isTaskSyncEnabled = this.IsEntitySyncing(Tellerix.Common.Configuration.TellerixOlEntityType.Task);
 
             // Link state is contact and contact sync is enabled
-            if (linkState == Configuration.Client.AssociationQueueLinkState.Contacts)
+            if (linkState == Configuration.Client.AssociationQueueLinkState.ContactQueue)
             {
                 if (isContactSyncEnabled)
                 {
-                    return Configuration.Client.AssociationQueueLinkState.Contacts;
+                    return Configuration.Client.AssociationQueueLinkState.ContactQueue;
                 }
             }
 
             // Link state is event and event sync is enabled
-            if (linkState == Configuration.Client.AssociationQueueLinkState.Events)
+            if (linkState == Configuration.Client.AssociationQueueLinkState.EventQueue)
             {
                 if (isEventSyncEnabled)
                 {
-                    return Configuration.Client.AssociationQueueLinkState.Events;
+                    return Configuration.Client.AssociationQueueLinkState.EventQueue;
                 }
             }
 
             // Link state is task and task sync is enabled
-            if (linkState == Configuration.Client.AssociationQueueLinkState.Tasks)
+            if (linkState == Configuration.Client.AssociationQueueLinkState.TaskQueue)
             {
                 if (isTaskSyncEnabled)
                 {
-                    return Configuration.Client.AssociationQueueLinkState.Tasks;
+                    return Configuration.Client.AssociationQueueLinkState.TaskQueue;
                 }
             }
 
@@ -280,15 +280,15 @@ namespace Tellerix.Application
                         return Configuration.Client.AssociationQueueLinkState.None;
                     }
 
-                    return Configuration.Client.AssociationQueueLinkState.Tasks;
+                    return Configuration.Client.AssociationQueueLinkState.TaskQueue;
                 }
 
-                return Configuration.Client.AssociationQueueLinkState.Events;
+                return Configuration.Client.AssociationQueueLinkState.EventQueue;
             }
 
             // Generic or None is replaced here by the first enabled entity, so neither one
             // survives while contact sync is on.
-            return Configuration.Client.AssociationQueueLinkState.Contacts;
+            return Configuration.Client.AssociationQueueLinkState.ContactQueue;
         }
 
         /// <summary>
@@ -310,8 +310,8 @@ namespace Tellerix.Application
                     {
                         // Only directions that write to the server count. A one-way sync toward
                         // the mail client alone leaves this false.
-                        if (contactConfig.SyncDirection == SyncDirection.SyncToTellerix ||
-                            contactConfig.SyncDirection == SyncDirection.SyncToOutlookAndTellerix)
+                        if (contactConfig.SyncDirection == SyncDirection.Export ||
+                            contactConfig.SyncDirection == SyncDirection.Sync)
                         {
                             isContactSyncEnabled = true;
                         }

@@ -27,7 +27,7 @@ namespace Tellerix.Application
         {
             ErrorCheck.NotNull(view, "view");
 
-            logger = LoggerFactory.GetLogger(LoggerType.TellerixApplication);
+            logger = LoggerFactory.GetLogger(LoggerType.UI);
             this.view = view;
             // The presenter subscribes to the view's events and never unsubscribes, so the view
             // keeps the presenter alive for as long as the view exists.

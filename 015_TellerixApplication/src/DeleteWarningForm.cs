@@ -1,6 +1,5 @@
 #region
 
-using Tellerix.OutlookAdapter;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -9,10 +8,7 @@ using System.Windows.Forms.Integration;
 using Tellerix.Common;
 using Tellerix.Common.Factories;
 using Tellerix.Common.Utilities;
-using Tellerix.Framework.SyncManager;
 using Tellerix.Localization;
-using Tellerix.Sync.Misc;
-using Tellerix.Util.Common.Utilities;
 using Cursors = System.Windows.Input.Cursors;
 using WinCursors = System.Windows.Forms.Cursors;
 using Tellerix.Util.Common;

@@ -3,14 +3,9 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
-using Tellerix.Common.Collections;
 using Tellerix.Common.Factories;
-using Tellerix.ServerAdapter;
 using Tellerix.Util.Common;
-using Tellerix.Util.Common.Utilities;
-using Tellerix.Util.Logging;
 using log4net;
-using Tellerix.Util.Diagnostics;
 
 #endregion
 
@@ -36,7 +31,7 @@ namespace Tellerix.Application {
             ErrorCheck.NotNull(deleteWarnings, "deleteWarnings");
             ErrorCheck.NotNull(deleteWarningsView, "deleteWarningView");
 
-            logger = LoggerFactory.GetLogger(LoggerType.SyncApplication);
+            logger = LoggerFactory.GetLogger(LoggerType.General);
             logger.Debug("Delete Warnings View started");
 
             this.application = application;

@@ -262,7 +262,7 @@ namespace Tellerix.Application
         /// <returns>Exception message</returns>
         private static string GetExceptionMessage(Exception ex)
         {
-            MessageWrapper errorMessages = ExceptionMessageConverter.GetExceptionErrorMessages(ex);
+            ExceptionMessages errorMessages = ExceptionMessageConverter.GetExceptionErrorMessages(ex);
 
             return errorMessages.Message;
         }

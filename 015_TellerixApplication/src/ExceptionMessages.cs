@@ -1,10 +1,6 @@
 using System;
 using System.Globalization;
 
-using Tellerix.ServerAdapter;
-using Tellerix.SyncEngine;
-using Tellerix.OutlookAdapter;
-using Tellerix.LocalizedStringProvider;
 
 namespace Tellerix.Application
 {

@@ -10,7 +10,6 @@ using log4net;
 using Tellerix.Application.UserInterface;
 using Tellerix.Common.Configuration;
 using Tellerix.Common.Factories;
-using Tellerix.Exceptions;
 using Tellerix.Localization;
 using Tellerix.Util.Common;
 using Form = System.Windows.Forms.Form;
@@ -91,9 +90,7 @@ namespace Tellerix.Application
 					// so there might possibility that Languages used to write and read messages are going to be different. So we need to re-initialize
 					// LocalizedStringProvider to consider Configured Language 
 					int currentLanguageId = LocalizedStringProviderFactory.WindowsLanguageId;
-					// This comparison reads the same property twice, so the branch runs only if
-					// that property can change between reads.
-					if (currentLanguageId !=LocalizedStringProviderFactory.WindowsLanguageId)
+					if (currentLanguageId != LocalizedStringProviderFactory.Instance.CurrentLanguageId)
 					{
 						LocalizedStringProviderFactory.SetLocalizedStringsLanguageId(LocalizedStringProviderFactory.DefaultResourceUrl, currentLanguageId, null);
 					}
@@ -247,7 +244,7 @@ namespace Tellerix.Application
 				{
 					LoggerFactory.Initialize(BootstrapConfiguration.Instance.LogSettingFilePath, BootstrapConfiguration.Instance.UserBaseDirectory);
 				}
-				ILog landanorLog = LoggerFactory.GetLogger(LoggerType.LandanorDiagnostics);
+				ILog landanorLog = LoggerFactory.GetLogger(LoggerType.General);
 				landanorLog.Fatal("An unhandled exception is causing Salesforce for Outlook to close");
 				landanorLog.Fatal(e.ExceptionObject);
 			}

@@ -94,7 +94,7 @@ namespace Tellerix.Application
             ErrorCheck.NotNull(navigationView, "navigationView");
             #endregion
 
-            this.logger = LoggerFactory.GetLogger(LoggerType.ExcelApplicationCodeDi);
+            this.logger = LoggerFactory.GetLogger(LoggerType.UI);
             this.localizedErrorStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORErrorMessages);
             this.localizedSettingWizardFormStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SFOUIWizard);
 
@@ -484,7 +484,7 @@ namespace Tellerix.Application
 
         private void SyncSettingsViewSetControlsAndSelections(TellerixOlEntityType entityType)
         {
-            SyncDirection syncDirection = SyncDirection.NoSync;
+            SyncDirection syncDirection = SyncDirection.None;
             // A type missing from the dictionary reads as NoSync, and isSyncable is false.
             bool isSyncable = this.syncEnabledEntities.TryGetValue(entityType, out syncDirection);
 
@@ -496,7 +496,7 @@ namespace Tellerix.Application
                 if (metadata.Fields.ContainsKey(TellerixConstants.ApiData.IsPrivate))
                 {
                     FieldMetadata field = metadata.Fields[TellerixConstants.ApiData.IsPrivate];
-                    if ((field.Properties & FeatureProperties.Update) == FeatureProperties.Update)
+                    if ((field.Properties & FieldProperties.Updateable) == FieldProperties.Updateable)
                     {
                         isPrivateEditable = true;
                     }
@@ -507,14 +507,14 @@ namespace Tellerix.Application
                 // controls.
                 this.syncSettingsView.SetControlsEnabledForEntity(
                         entityType,
-                        isSyncable && (syncDirection != SyncDirection.NoSync) && (isPrivateEditable || syncDirection != SyncDirection.ClientToServer),
+                        isSyncable && (syncDirection != SyncDirection.None) && (isPrivateEditable || syncDirection != SyncDirection.Export),
                         isSyncable);
             }
             else
             {
                 this.syncSettingsView.SetControlsEnabledForEntity(
                         entityType,
-                        isSyncable && (syncDirection != SyncDirection.NoSync) && syncDirection != SyncDirection.ClientToServer,
+                        isSyncable && (syncDirection != SyncDirection.None) && syncDirection != SyncDirection.Export,
                         isSyncable);
             }
 
@@ -529,15 +529,15 @@ namespace Tellerix.Application
         {
             this.folderSelectionView.InputEnabled = false;
 
-            SyncDirection contactSyncDirection = SyncDirection.NoSync;
+            SyncDirection contactSyncDirection = SyncDirection.None;
             bool contactSyncable = this.syncEnabledEntities.TryGetValue(TellerixOlEntityType.Contact, out contactSyncDirection);
             this.SetFolderSelectionEnabled(TellerixOlEntityType.Contact, contactSyncDirection, outlookRunning);
 
-            SyncDirection eventSyncDirection = SyncDirection.NoSync;
+            SyncDirection eventSyncDirection = SyncDirection.None;
             bool eventSyncable = this.syncEnabledEntities.TryGetValue(TellerixOlEntityType.Event, out eventSyncDirection);
             this.SetFolderSelectionEnabled(TellerixOlEntityType.Event, eventSyncDirection, outlookRunning);
 
-            SyncDirection taskSyncDirection = SyncDirection.NoSync;
+            SyncDirection taskSyncDirection = SyncDirection.None;
             bool taskSyncable = this.syncEnabledEntities.TryGetValue(TellerixOlEntityType.Task, out taskSyncDirection);
             this.SetFolderSelectionEnabled(TellerixOlEntityType.Task, taskSyncDirection, outlookRunning);
 
@@ -552,7 +552,7 @@ namespace Tellerix.Application
 
         private void SetFolderSelectionEnabled(TellerixOlEntityType entityType, SyncDirection syncDirection, bool outlookRunning)
         {
-            bool entitySyncEnabled = (syncDirection != SyncDirection.NoSync);
+            bool entitySyncEnabled = (syncDirection != SyncDirection.None);
             bool folderSelectionEnabled = false;
 
             // The path starts empty, so a failure to read it is treated as "no folder selected".
@@ -998,7 +998,7 @@ namespace Tellerix.Application
                     {
                         foreach (ITellerixServerSyncEntityConfiguration entityConfig in metadata.ClientConfiguration.EntitySettings)
                         {
-                            if (entityConfig.SyncDirection != SyncDirection.NoSync)
+                            if (entityConfig.SyncDirection != SyncDirection.None)
                             {
                                 // Only entity types with a direction other than NoSync are added,
                                 // which keeps the rule that a missing key means NoSync. A
@@ -1079,7 +1079,7 @@ namespace Tellerix.Application
             SyncDirection syncDirection;
 
             if (this.syncEnabledEntities.TryGetValue(TellerixOlEntityType.Contact, out syncDirection)
-                && syncDirection != SyncDirection.NoSync)
+                && syncDirection != SyncDirection.None)
             {
                 this.SetSyncFolderConfigurationIfNotSet(TellerixOlEntityType.Contact);
             }
@@ -1091,7 +1091,7 @@ namespace Tellerix.Application
             }
 
             if (this.syncEnabledEntities.TryGetValue(TellerixOlEntityType.Event, out syncDirection)
-                && syncDirection != SyncDirection.NoSync)
+                && syncDirection != SyncDirection.None)
             {
                 this.SetSyncFolderConfigurationIfNotSet(TellerixOlEntityType.Event);
             }
@@ -1103,7 +1103,7 @@ namespace Tellerix.Application
             }
 
             if (this.syncEnabledEntities.TryGetValue(TellerixOlEntityType.Task, out syncDirection)
-                && syncDirection != SyncDirection.NoSync)
+                && syncDirection != SyncDirection.None)
             {
                 this.SetSyncFolderConfigurationIfNotSet(TellerixOlEntityType.Task);
             }

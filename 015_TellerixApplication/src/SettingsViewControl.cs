@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
@@ -57,6 +58,22 @@ namespace Tellerix.Application
         {
             get { return backButton; }
             set { backButton = value; }
+        }
+
+        /// <summary>
+        /// Runs the action on the thread that owns the page and waits for it, since presenters
+        /// also update the pages from background workers.
+        /// </summary>
+        internal void InvokeOnUIThread(Action action)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(action);
+            }
+            else
+            {
+                action();
+            }
         }
 
         internal virtual bool OnAcceptEvent()

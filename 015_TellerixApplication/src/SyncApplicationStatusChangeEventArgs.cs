@@ -1,6 +1,5 @@
 using System;
 
-using Tellerix.LocalizedStringProvider;
 
 namespace Tellerix.Application
 {

@@ -553,11 +553,11 @@ namespace Tellerix.Application
             this.tableLayoutPanel.AutoSize = true;
             this.tableLayoutPanel.CausesValidation = false;
             this.tableLayoutPanel.ColumnCount = 4;
-            this.tableLayoutPanel.ColumnStyles.AddRange(new System.Windows.Forms.ColumnStyle[] {
+            Array.ForEach(new System.Windows.Forms.ColumnStyle[] {
             new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 50F),
             new System.Windows.Forms.ColumnStyle(),
             new System.Windows.Forms.ColumnStyle(),
-            new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 50F)});
+            new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 50F)}, style => this.tableLayoutPanel.ColumnStyles.Add(style));
             this.tableLayoutPanel.Controls.Add(this.dataGridViewErrors, 0, 3);
             this.tableLayoutPanel.Controls.Add(this.topLabel, 0, 1);
             this.tableLayoutPanel.Controls.Add(this.buttonClose, 2, 4);

@@ -34,7 +34,7 @@ namespace Tellerix.Application
             ErrorCheck.NotNull(errorSource, "errorSource");
             ErrorCheck.NotNull(syncErrorDetailsView, "syncErrorDetailsView");
 
-            logger = LoggerFactory.GetLogger(LoggerType.SyncErrorView);
+            logger = LoggerFactory.GetLogger(LoggerType.UI);
             logger.Debug("Sync Error View started");
 
             this.application = application;
@@ -109,14 +109,14 @@ namespace Tellerix.Application
                     errorItem.ErrorType == ErrorType.OutlookRead || errorItem.ErrorType == ErrorType.OutlookUpdate ||
                     errorItem.ErrorType == ErrorType.OutlookDelete)
                 {
-                    return new LinkInfo(errorItem.ErrorItemId, errorItem.SyncEntity, Tellerix.Common.RecordLocation.Outlook);
+                    return new LinkInfo(errorItem.ErrorItemId, errorItem.SyncEntity, RecordLocation.Outlook);
                 }
             }
 
             // A Match error links by its Outlook record id, even when ErrorItemId is empty.
             if (errorItem.ErrorType == ErrorType.Match)
             {
-                return new LinkInfo(errorItem.OutlookRecordId, errorItem.SyncEntity, Tellerix.Common.RecordLocation.Outlook);
+                return new LinkInfo(errorItem.OutlookRecordId, errorItem.SyncEntity, RecordLocation.Outlook);
             }
             // Null means the row is shown without a link.
             return null;

@@ -164,11 +164,11 @@ namespace Tellerix.Application
         {
             switch( entityType )
             {
-                case TellerixOlEntityType.Contacts:
+                case TellerixOlEntityType.Contact:
                     return contactsEnabled;
-                case TellerixOlEntityType.Events:
+                case TellerixOlEntityType.Event:
                     return eventsEnabled;
-                case TellerixOlEntityType.Tasks:
+                case TellerixOlEntityType.Task:
                     return tasksEnabled;
                 default:
                     throw new NotImplementedException( "Only Contacts, Tasks, and Events are supported." );
@@ -189,7 +189,7 @@ namespace Tellerix.Application
                 {
                     switch( entityType )
                     {
-                        case TellerixOlEntityType.Contacts:
+                        case TellerixOlEntityType.Contact:
                             contactsEnabled = enabled;
                             includePrivateContactsCheckBox.Enabled = enabled;
                             contactsLabel.Enabled = enableNonControls;
@@ -200,7 +200,7 @@ namespace Tellerix.Application
                                                               ? Resources.PrivateContact
                                                               : Resources.PrivateContactDisabled;
                             break;
-                        case TellerixOlEntityType.Events:
+                        case TellerixOlEntityType.Event:
                             eventsEnabled = enabled;
                             includePrivateEventsCheckBox.Enabled = enabled;
                             eventsLabel.Enabled = enableNonControls;
@@ -209,7 +209,7 @@ namespace Tellerix.Application
                                                              ? Resources.PrivateEvent
                                                              : Resources.PrivateEventDisabled;
                             break;
-                        case TellerixOlEntityType.Tasks:
+                        case TellerixOlEntityType.Task:
                             tasksEnabled = enabled;
                             includePrivateTasksCheckBox.Enabled = enabled;
                             tasksLabel.Enabled = enableNonControls;
@@ -239,17 +239,17 @@ namespace Tellerix.Application
             // UI thread.
             switch( entityType )
             {
-                case TellerixOlEntityType.Contacts:
+                case TellerixOlEntityType.Contact:
                     if (contactsEnabled)
                         includePrivateContactsCheckBox.Checked = syncPrivateRecords;
                     break;
 
-                case TellerixOlEntityType.Events:
+                case TellerixOlEntityType.Event:
                     if( eventsEnabled )
                         includePrivateEventsCheckBox.Checked = syncPrivateRecords;
                     break;
 
-                case TellerixOlEntityType.Tasks:
+                case TellerixOlEntityType.Task:
                     if( tasksEnabled )
                         includePrivateTasksCheckBox.Checked = syncPrivateRecords;
                     break;
@@ -270,13 +270,13 @@ namespace Tellerix.Application
             // This returns the checkbox state even when the checkbox is disabled.
             switch( entityType )
             {
-                case TellerixOlEntityType.Contacts:
+                case TellerixOlEntityType.Contact:
                     return includePrivateContactsCheckBox.Checked;
 
-                case TellerixOlEntityType.Events:
+                case TellerixOlEntityType.Event:
                     return includePrivateEventsCheckBox.Checked;
 
-                case TellerixOlEntityType.Tasks:
+                case TellerixOlEntityType.Task:
                     return includePrivateTasksCheckBox.Checked;
 
                 default:
@@ -708,7 +708,7 @@ namespace Tellerix.Application
             // contactsPictureBox
             //
             this.contactsPictureBox.Anchor = ( (AnchorStyles)( ( AnchorStyles.Top | AnchorStyles.Right ) ) );
-            this.contactsPictureBox.Image = ( (Image)( resources.GetObject( "contactsPictureBox.Image" ) ) );
+            this.contactsPictureBox.Image = Resources.PrivateContact;
             this.contactsPictureBox.Location = new Point( 42, 100 );
             this.contactsPictureBox.Name = "contactsPictureBox";
             this.tableLayoutPanel.SetRowSpan( this.contactsPictureBox, 3 );

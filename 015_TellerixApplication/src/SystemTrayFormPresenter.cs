@@ -10,7 +10,6 @@ namespace Tellerix.Application
     using System.Text;
     using System.Threading;
     using Microsoft.Win32;
-    using Tellerix.Application.ClientOptions;
     using Tellerix.Application.Properties;
     using Tellerix.Common.Configuration;
     using Tellerix.Common.Factories;
@@ -69,7 +68,7 @@ namespace Tellerix.Application
         {
             ErrorCheck.NotNull(application, "application");
             ErrorCheck.NotNull(sysTrayView, "sysTrayView");
-            this.logger = LoggerFactory.GetLogger(LoggerType.TraySessionEvent);
+            this.logger = LoggerFactory.GetLogger(LoggerType.UI);
             this.logger.Debug("System Tray started");
             this.localizedSysTrayStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.SFOUISysTray);
             this.localizedErrorStrings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORErrorMessages);
@@ -257,7 +256,7 @@ namespace Tellerix.Application
             IDictionary<TellerixOlEntityType, SyncDirection> allowedEntities = this.application.GetAllowedSyncEntities();
             // The reminder only matters if some entity brings data into Outlook, meaning
             // server-to-client or merge.
-            bool outlookGetsData = allowedEntities.Values.Any(syncDirection => syncDirection == SyncDirection.ServerToClient || syncDirection == SyncDirection.Merge);
+            bool outlookGetsData = allowedEntities.Values.Any(syncDirection => syncDirection == SyncDirection.Import || syncDirection == SyncDirection.Sync);
             if (!application.SyncFrequencyThrottlingIsBeingApplied && localUserInterfaceConfig.AlertsEnabled)
             {
                 if (outlookGetsData)
@@ -662,7 +661,7 @@ namespace Tellerix.Application
                     {
                         try
                         {
-                            string logFilePath = LoggerFactory.GetLogFileName(LoggerType.DataSyncOperation);
+                            string logFilePath = LoggerFactory.GetLogFileName(LoggerType.SyncEngine);
 
                             if (!string.IsNullOrEmpty(logFilePath))
                             {
@@ -872,7 +871,7 @@ namespace Tellerix.Application
                     !isSyncInProgress)
                 {
                     // This is the first call after the sync is complete
-                    switch (status)
+                    switch (status & ApplicationStatus.SyncingStates & ~ApplicationStatus.Syncing)
                     {
                         case ApplicationStatus.None:
                         case ApplicationStatus.SyncedWithErrors:
@@ -1076,10 +1075,10 @@ namespace Tellerix.Application
                 // started this sync, or if the unresolved-items link state is anything but
                 // Inconsistent. Only a scheduled sync after the first message, with an
                 // inconsistent link, shows nothing.
-                if (!firstTime || this.syncNowClicked == 1 || linkState != AssociationQueueLinkState.Inconsistent)
+                if (!firstTime || this.syncNowClicked == 1 || linkState != AssociationQueueLinkState.MultipleQueues)
                 {
-                    AlertType alertType = linkState == AssociationQueueLinkState.Inconsistent ? AlertType.Warning : AlertType.Info;
-                    BalloonMessageTag tag = linkState == AssociationQueueLinkState.Inconsistent ? BalloonMessageTag.MultipleQueueMessage : BalloonMessageTag.Others;
+                    AlertType alertType = linkState == AssociationQueueLinkState.MultipleQueues ? AlertType.Warning : AlertType.Info;
+                    BalloonMessageTag tag = linkState == AssociationQueueLinkState.MultipleQueues ? BalloonMessageTag.MultipleQueueMessage : BalloonMessageTag.Others;
                     // The very first completion message is treated like a user-started sync when
                     // the text is chosen.
                     bool isSyncNowClicked = this.syncNowClicked == 1 || !firstTime;

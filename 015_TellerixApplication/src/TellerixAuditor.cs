@@ -26,9 +26,9 @@ namespace Tellerix.Application
 			session.UpdatedEvent += UpdatedEvent;
 			session.DeletedEvent += DeletedEvent;
 			session.AppliedLandanorCommandEvent += AppliedLandanorCommandEvent;
-			loggerCreate = LoggerFactory.GetLogger(LoggerType.SalesforceCreates);
-			loggerUpdate = LoggerFactory.GetLogger(LoggerType.SalesforceUpdates);
-			loggerDelete = LoggerFactory.GetLogger(LoggerType.SalesforceDeletes);
+			loggerCreate = LoggerFactory.GetLogger(LoggerType.TellerixAuditCreate);
+			loggerUpdate = LoggerFactory.GetLogger(LoggerType.TellerixAuditUpdate);
+			loggerDelete = LoggerFactory.GetLogger(LoggerType.TellerixAuditDelete);
 		}
 
 		/// <summary>

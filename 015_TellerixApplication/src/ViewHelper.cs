@@ -103,7 +103,7 @@ namespace Tellerix.Application
                 {
                     // swallow File not found exceptions (on non-vista or later systems) from this function
                     // log as an ignored error
-                    ILog logger = LoggerFactory.GetLogger(LoggerType.SysTray);
+                    ILog logger = LoggerFactory.GetLogger(LoggerType.UI);
                     // Logged at debug level with invariant culture, so the ignored failure leaves
                     // a trace without alerting the user.
                     logger.DebugFormat(

@@ -33,6 +33,11 @@ namespace Tellerix.Util.Common
 
         public KeySet(IEnumerable<T> keys, IEqualityComparer<T> comparer) : base(keys, comparer) { }
 
+        public void Add(IEnumerable<T> keys)
+        {
+            UnionWith(keys);
+        }
+
         public void Union(IEnumerable<T> keys)
         {
             UnionWith(keys);

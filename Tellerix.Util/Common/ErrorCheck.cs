@@ -16,6 +16,11 @@ namespace Tellerix.Util.Common
                 throw new ArgumentNullException(name);
         }
 
+        public static void NotNull<T>(T value, string name)
+        {
+            NotNull((object)value, name);
+        }
+
         public static void NotEmpty(string value, string name)
         {
             NotNull(value, name);

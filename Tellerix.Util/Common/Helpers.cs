@@ -30,7 +30,7 @@ namespace Tellerix.Util.Common
     /// </summary>
     public static class ExceptionAnalyzer
     {
-        public static bool IsNonContinuableError(Exception ex)
+        public static bool IsNonContinuableError(this Exception ex)
         {
             return ex is OutOfMemoryException || ex is StackOverflowException || ex is ThreadAbortException
                 || ex is ThreadInterruptedException || ex is AccessViolationException || ex is OperationCanceledException;
@@ -95,7 +95,7 @@ namespace Tellerix.Util.Common
             value = null;
         }
 
-        public static void FinalReleaseComObject(object value)
+        public static void FinalReleaseComObject<T>(T value) where T : class
         {
             if (value != null && Marshal.IsComObject(value))
                 Marshal.FinalReleaseComObject(value);
@@ -126,6 +126,21 @@ namespace Tellerix.Util.Common
                 }
                 Thread.Sleep(RetryDelayMilliseconds);
             }
+        }
+    }
+
+    public static class StringExtensions
+    {
+        /// <summary>
+        /// True when the list, its entries split by the separator, holds the item (case and the
+        /// blanks around entries ignored).
+        /// </summary>
+        public static bool Contains(this string list, string item, string separator)
+        {
+            foreach (string entry in list.Split(new[] { separator }, StringSplitOptions.None))
+                if (string.Equals(entry.Trim(), item.Trim(), StringComparison.OrdinalIgnoreCase))
+                    return true;
+            return false;
         }
     }
 

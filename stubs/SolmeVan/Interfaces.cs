@@ -56,7 +56,7 @@ namespace SolmeVan
         IRDOCategory Add(string Name, object Color = null, object ShortcutKey = null);
         void Remove(object Key);
     }
-    public interface IRDOCategory { string Name { get; } string CategoryID { get; } rdoCategoryColor Color { get; } int ShortcutKey { get; } }
+    public interface IRDOCategory { string Name { get; set; } string CategoryID { get; } rdoCategoryColor Color { get; set; } int ShortcutKey { get; } }
 
     public interface IRDOFolder : IUnknown
     {
@@ -91,6 +91,7 @@ namespace SolmeVan
         void set_Fields(object PropTag, object Value);
         int GetIDsFromNames(string GUID, object ID);
         void Save();
+        void Display(object Modal = null, object ParentWnd = null);
         RDOMail Move(IRDOFolder DestFolder);
         void Delete(object DeleteFlags = null);
     }

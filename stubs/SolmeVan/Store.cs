@@ -21,8 +21,8 @@ namespace SolmeVan.Store
         static readonly string[] Sets = { "A{00062002-0000-0000-C000-000000000046}", "T{00062003-0000-0000-C000-000000000046}",
             "D{00062004-0000-0000-C000-000000000046}", "C{00062008-0000-0000-C000-000000000046}", "M{6ED8DA90-450B-101B-98DA-00AA003F1305}", "P" + PublicStrings };
         // Name, property ID (plain) or set letter + ID / P:name (named), type. Named ones get IDs 0x8001,
-        // 0x8002, ... in this order.
-        const string Table = @"RECURRENCETYPE A8231 0003|APPOINTMENTRECUR A8216 0102|START A820D 0040|END A820E 0040|DURATION A8213 0003
+        // 0x8002, ... in this order (the converter's code writes 0x80030003 and 0x80040102 directly).
+        const string Table = @"START A820D 0040|END A820E 0040|RECURRENCETYPE A8231 0003|APPOINTMENTRECUR A8216 0102|DURATION A8213 0003
 ALLDAYEVENT A8215 000B|BUSYSTATUS A8205 0003|LOCATION A8208 001F|ISRECURRING A8223 000B|CLIPSTART A8235 0040|CLIPEND A8236 0040
 GLOBALAPPOINTMENTID M0003 0102|REMINDERSET C8503 000B|REMINDERMINUTESBEFORESTART C8501 0003|REMINDERTIME C8502 0040|Categories P:Keywords 101F
 DUEDATE T8105 0040|STATUS T8101 0003|COMPLETE T811C 000B|TASKISRECURRING T8126 000B|DELEGATIONSTATE T812A 0003|FILEAS D8005 001F
@@ -72,7 +72,7 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
         static string Key(string guid, object id)
         {
             var g = guid.Trim().ToUpperInvariant();
-            return (g.StartsWith("{") ? g : "{" + g + "}") + "/" + (id is string s ? s : Convert.ToInt32(id, CultureInfo.InvariantCulture).ToString("X4"));
+            return (g.StartsWith("{") ? g : "{" + g + "}") + "/" + (id is string s ? s : "0x" + Convert.ToInt32(id, CultureInfo.InvariantCulture).ToString("X4"));
         }
 
         /// <summary>The tag (type bits zero) of a named property, like GetIDsFromNames. The set
@@ -104,7 +104,7 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
             if (!s.StartsWith(Dasl, StringComparison.OrdinalIgnoreCase)) return null;
             var p = s.Substring(Dasl.Length).Split('/');
             if (p.Length == 2 && p[0] == "proptag") return Hex(p[1]);
-            if (p.Length >= 3 && p[0] == "id" && Hex(p[2]) is int v) return v > 0xFFFF ? Named(p[1], (int)((uint)v >> 16)) | (v & 0xFFFF) : Named(p[1], v);
+            if (p.Length >= 3 && p[0] == "id" && Hex(p[2]) is int v) return (uint)v > 0xFFFF ? Named(p[1], (int)((uint)v >> 16)) | (v & 0xFFFF) : Named(p[1], v);
             if (p.Length >= 3 && p[0] == "string") return Named(p[1], p[2]) | (p.Length > 3 ? Hex(p[3]) ?? 0x1F : 0x1F) & 0xFFFF;
             return null;
         }
@@ -128,7 +128,7 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
             if (named == null) return t;
             int slash = named.IndexOf('/');
             var id = named.Substring(slash + 1);
-            return Named(named.Substring(0, slash), int.TryParse(id, NumberStyles.HexNumber, null, out int n) && id.Length == 4 ? (object)n : id) | (t & 0xFFFF);
+            return Named(named.Substring(0, slash), id.StartsWith("0x") ? Hex(id) : (object)id) | (t & 0xFFFF);
         }
     }
 
@@ -189,7 +189,7 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
                 case 0x03: return Convert.ToInt32(v, ic);
                 case 0x14: return Convert.ToInt64(v, ic);
                 case 0x05: return Convert.ToDouble(v, ic);
-                case 0x0B: return v is string b ? b == "1" || bool.Parse(b) : Convert.ToBoolean(v, ic);
+                case 0x0B: return v is string b ? b == "1" || b != "0" && bool.Parse(b) : Convert.ToBoolean(v, ic);
                 case 0x40:
                     var d = v is string ds ? DateTime.Parse(ds, ic, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal) : Convert.ToDateTime(v, ic);
                     return d.Kind == DateTimeKind.Local ? d.ToUniversalTime() : DateTime.SpecifyKind(d, DateTimeKind.Utc);
@@ -212,7 +212,7 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
                 if (e.Name == "p")
                 {
                     int tag = PropTags.FromFile((string)e.Attribute("tag"), (string)e.Attribute("named"));
-                    Props[tag] = (tag & 0x1000) != 0 ? e.Elements("v").Select(v => v.Value).ToArray() : Coerce(tag & 0xFFFF, e.Value);
+                    Props[tag] = e.Elements("v").Any() ? e.Elements("v").Select(v => v.Value).ToArray() : Coerce(tag & 0xFFFF, e.Value);
                 }
                 else if (e.Name != "recurrence") Table(e.Name.LocalName).Add(new MapiProps().Read(e));
             return this;
@@ -247,6 +247,8 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
     public class MapiItem : MapiProps
     {
         static readonly Dictionary<string, Tuple<DateTime, XElement>> cache = new Dictionary<string, Tuple<DateTime, XElement>>();
+        /// <summary>Flags a new item of the class has as false.</summary>
+        static readonly Tuple<string, string>[] Defaults = { Tuple.Create("IPM.Appointment", "ALLDAYEVENT"), Tuple.Create("IPM.Task", "TASKISRECURRING"), Tuple.Create("IPM.Task", "COMPLETE") };
         public string EntryID;
         public MapiFolder Folder;
         public MapiItem Master;
@@ -260,7 +262,7 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
         public override object Get(int tag)
         {
             if (tag == PropTags.EntryID || tag == PropTags.LongTermEntryID) return Coerce(0x102, EntryID);
-            if (tag == PropTags.AppointmentRecur) return Recurrence?.Encode(this);
+            if (tag == PropTags.AppointmentRecur) return Recurrence?.Encode();
             return base.Get(tag);
         }
 
@@ -292,13 +294,15 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
         public void Save()
         {
             if (Master != null) { Master.Save(); return; }
-            var now = DateTime.UtcNow;
+            var now = DateTime.UtcNow.AddTicks(-(DateTime.UtcNow.Ticks % TimeSpan.TicksPerSecond));
             if (Get(PropTags.CreationTime) == null) Set(PropTags.CreationTime, now);
             Set(PropTags.LastModificationTime, now);
             if (IsAppointment) Derive();
+            foreach (var d in Defaults)
+                if ((MessageClass ?? "").StartsWith(d.Item1, StringComparison.OrdinalIgnoreCase) && Get(PropTags.Resolve(d.Item2).Value) == null) Set(PropTags.Resolve(d.Item2).Value, false);
             var x = Write(new XElement("item"));
             if (Hidden) x.Add(new XAttribute("hidden", true));
-            if (Recurrence != null) x.Add(Recurrence.Write(this));
+            if (Recurrence != null) x.Add(Recurrence.Write());
             Directory.CreateDirectory(Folder.Dir);
             var tmp = FilePath + ".tmp";
             x.Save(tmp);
@@ -321,6 +325,8 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
                 Set(PropTags.RecurrenceType, r.Type == 0 ? 1 : r.Type == 1 ? 2 : r.Type <= 3 ? 3 : 4);
                 Set(PropTags.ClipStart, Recurrence.Utc(first));
                 Set(PropTags.ClipEnd, r.EndKind == 3 ? new DateTime(4500, 8, 31, 23, 59, 0, DateTimeKind.Utc) : Recurrence.Utc(r.PatternEndDate.Date));
+                foreach (var x in r.Exceptions)
+                    if (x.Item?.Get(PropTags.Start) is DateTime xs && x.Item.Get(PropTags.End) is DateTime xe) x.Item.Set(PropTags.Duration, (int)(xe - xs).TotalMinutes);
             }
             else if (s != null)
             {
@@ -343,8 +349,9 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
 
         public void Delete()
         {
-            if (Master != null) { Master.Recurrence?.Exceptions.RemoveAll(x => x.Item == this); return; }
-            if (File.Exists(FilePath)) File.Delete(FilePath);
+            var x = Master?.Recurrence?.Exceptions.FirstOrDefault(e => e.Item == this);
+            if (x != null) { x.Deleted = true; x.Item = null; }
+            else if (Master == null && File.Exists(FilePath)) File.Delete(FilePath);
         }
 
         /// <summary>Moves the saved item file; returns the item as stored in the destination.</summary>
@@ -404,8 +411,9 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
 
         public MapiItem GetItem(string entryId)
         {
-            var f = Path.Combine(Dir, entryId.ToUpperInvariant() + ".xml");
-            return entryId.All(Uri.IsHexDigit) && File.Exists(f) ? MapiItem.Load(this, f) : null;
+            if (!entryId.All(Uri.IsHexDigit)) return null;
+            var f = new[] { entryId, entryId.ToUpperInvariant() }.Select(id => Path.Combine(Dir, id + ".xml")).FirstOrDefault(File.Exists);
+            return f == null ? null : MapiItem.Load(this, f);
         }
 
         /// <summary>A new, not yet saved item of the given class (the folder's class when null).</summary>
@@ -496,21 +504,21 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
                 if (Matches(d)) { n++; yield return d; }
         }
 
-        bool Bit(DateTime d) => (DayOfWeekMask & (1 << (int)d.DayOfWeek)) != 0;
+        bool Bit(DateTime d) => ((DayOfWeekMask != 0 ? DayOfWeekMask : 1 << (int)Start.DayOfWeek) & (1 << (int)d.DayOfWeek)) != 0;
 
         bool Matches(DateTime d)
         {
             var s = Start.Date;
             int w = Math.Max(1, Interval), months = (d.Year - s.Year) * 12 + d.Month - s.Month;
-            int day = Math.Min(DayOfMonth, DateTime.DaysInMonth(d.Year, d.Month));
+            int day = Math.Min(DayOfMonth > 0 ? DayOfMonth : s.Day, DateTime.DaysInMonth(d.Year, d.Month)), month = MonthOfYear > 0 ? MonthOfYear : s.Month;
             switch (Type)
             {
                 case 0: return DayOfWeekMask != 0 ? Bit(d) : (d - s).Days % w == 0;
                 case 1: return Bit(d) && ((d.AddDays(-(int)d.DayOfWeek) - s.AddDays(-(int)s.DayOfWeek)).Days / 7) % w == 0;
                 case 2: return months % w == 0 && d.Day == day;
                 case 3: return months % w == 0 && Nth(d);
-                case 5: return (d.Year - s.Year) % Years == 0 && d.Month == MonthOfYear && d.Day == day;
-                case 6: return (d.Year - s.Year) % Years == 0 && d.Month == MonthOfYear && Nth(d);
+                case 5: return (d.Year - s.Year) % Years == 0 && d.Month == month && d.Day == day;
+                case 6: return (d.Year - s.Year) % Years == 0 && d.Month == month && Nth(d);
                 default: return false;
             }
         }
@@ -548,7 +556,7 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
         static uint Min(DateTime d) => (uint)((d - Epoch).TotalMinutes);
 
         /// <summary>The pattern as the binary appointment recurrence property.</summary>
-        public byte[] Encode(MapiItem master)
+        public byte[] Encode()
         {
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
@@ -618,7 +626,7 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
             return p;
         }
 
-        internal XElement Write(MapiItem master)
+        internal XElement Write()
         {
             string F(DateTime d) => d.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
             var x = new XElement("recurrence", new XAttribute("type", Type), new XAttribute("interval", Interval), new XAttribute("mask", DayOfWeekMask),

@@ -173,7 +173,11 @@ namespace Tellerix.Server
                 partner.SessionHeaderValue = new SessionHeader { sessionId = SessionId };
                 command.SessionHeaderValue = new SyncApi.SessionHeader { sessionId = SessionId };
                 clientSync.SessionHeaderValue = new ClientSync.SessionHeader { sessionId = SessionId };
-                WebServiceHelper.SetSessionRetryData(this, new object[] { partner, command, clientSync }, userName, userPassword, userOAuthRefreshToken, clientId, serverUrl);
+                if (!retry)
+                {
+                    // On a retry the helper passes in its own copies, which it still holds.
+                    WebServiceHelper.SetSessionRetryData(this, new object[] { partner, command, clientSync }, userName, userPassword, userOAuthRefreshToken, clientId, serverUrl);
+                }
                 LoggedOn = true;
                 GetUserInfo();
                 logger.InfoFormat(CultureInfo.InvariantCulture, "Logged on to {0} as {1}{2}", endpoint, UserName, retry ? " (retry)" : string.Empty);

@@ -51,7 +51,7 @@ namespace Tellerix.Application.Remoting
             // Subscribe again to be notified.
             TellerixSession = null;
             subscribedListeners.Clear();
-            logger = LoggerFactory.GetLogger(LoggerType.AddIn);
+            logger = LoggerFactory.GetLogger(LoggerType.Addin);
             logger.Debug("Creating TellerixApplicationService");
         }
 
@@ -386,7 +386,7 @@ namespace Tellerix.Application.Remoting
             ConfigurationProvider provider = new ConfigurationProvider();
             using (Tellerix.Configuration.Client.MessageClassConfig config = provider.GetMessageClassConfig())
             {
-                config.SetFixNeeded(TellerixOlEntityType.Email, true);
+                config.SetFixNeeded(TellerixOlEntityType.SentItem, true);
             }
 
             return success;

@@ -61,7 +61,7 @@ namespace Tellerix.Application.Upgrades
         /// </summary>
         public CategoryUpgrade()
         {
-            logger = LoggerFactory.GetLogger(LoggerType.Sync);
+            logger = LoggerFactory.GetLogger(LoggerType.SyncEngine);
         }
 
         #endregion
@@ -220,14 +220,14 @@ namespace Tellerix.Application.Upgrades
                                 {
                                     // Get the correct name for the default category and create a dictionary to hold clients
                                     // for certain stores
-                                    string syncCategoryName = CategoryManager.GetDefaultSyncCategory(SyncMethod.Immediate).Name;
+                                    string syncCategoryName = CategoryManager.GetDefaultSyncCategory(SyncMethod.AllButMarkedToNotSync).Name;
                                     // Keyed by StoreId.ToString(). Only stores where a malformed
                                     // category was fixed are recorded. A store whose category was
                                     // fine or missing is scanned again for the next entity type.
                                     Dictionary<string, OLSyncCategory> storesProcessed = new Dictionary<string, OLSyncCategory>();
 
                                     // If the sync category was found for any of the entity types, fix it if needed
-                                    foreach (TellerixOlEntityType entityType in new TellerixOlEntityType[] { TellerixOlEntityType.Contact, TellerixOlEntityType.TellerixEvent, TellerixOlEntityType.Task} )
+                                    foreach (TellerixOlEntityType entityType in new TellerixOlEntityType[] { TellerixOlEntityType.Contact, TellerixOlEntityType.Event, TellerixOlEntityType.Task} )
                                     {
                                         // Order matters. The first of Contact, TellerixEvent and
                                         // Task whose category gets fixed in a store decides the

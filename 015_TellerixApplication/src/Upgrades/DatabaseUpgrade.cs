@@ -91,7 +91,7 @@ namespace Tellerix.Application.Upgrades
         /// </summary>
         protected DatabaseUpgrade()
         {
-            Logger = LoggerFactory.GetLogger(LoggerType.OLAdapter);
+            Logger = LoggerFactory.GetLogger(LoggerType.OutlookSession);
 
             // The database is fetched once at construction, so every script of an upgrade acts on
             // this same instance.

@@ -63,7 +63,7 @@ namespace Tellerix.Application.Upgrades
         public EventIdUpgrade()
         {
             // Get the file logger.
-            logger = LoggerFactory.GetLogger(LoggerType.OLAdapter);
+            logger = LoggerFactory.GetLogger(LoggerType.OutlookSession);
         }
 
         #endregion

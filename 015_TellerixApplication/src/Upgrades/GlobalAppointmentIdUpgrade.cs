@@ -10,6 +10,7 @@ using System.Xml;
 
 using log4net;
 using ADODB;
+using SolmeVan;
 
 using Tellerix.Configuration;
 using Tellerix.Configuration.Client;
@@ -84,7 +85,7 @@ namespace Tellerix.Application.Upgrades
         /// </summary>
         public GlobalAppointmentIdUpgrade()
         {
-            logger = LoggerFactory.GetLogger(LoggerType.Global);
+            logger = LoggerFactory.GetLogger(LoggerType.General);
         }
 
         /// <summary>
@@ -455,10 +456,10 @@ namespace Tellerix.Application.Upgrades
                 // Do the query based on the user's current filter and default filter days.
                 OLPropertiesXmlPersistence propertiesXmlPersistence = OLPropertiesXmlPersistence.Instance;
 
-                OLPropertyInfo olClipStart = propertiesXmlPersistence.GetPropertyInfoOrNamedProperty(OLEntityType.Appointment, "CLIPSTART");
-                OLPropertyInfo olClipEnd = propertiesXmlPersistence.GetPropertyInfoOrNamedProperty(OLEntityType.Appointment, "CLIPEND");
-                OLPropertyInfo olEnd = propertiesXmlPersistence.GetPropertyInfoOrNamedProperty(OLEntityType.Appointment, "END");
-                OLPropertyInfo olGlobalAppt = propertiesXmlPersistence.GetPropertyInfoOrNamedProperty(OLEntityType.Appointment, "GLOBALAPPOINTMENTID");
+                OLPropertyInfo olClipStart = propertiesXmlPersistence.GetPropertyInfoOrNamedProperty(OLEntityType.Event, "CLIPSTART");
+                OLPropertyInfo olClipEnd = propertiesXmlPersistence.GetPropertyInfoOrNamedProperty(OLEntityType.Event, "CLIPEND");
+                OLPropertyInfo olEnd = propertiesXmlPersistence.GetPropertyInfoOrNamedProperty(OLEntityType.Event, "END");
+                OLPropertyInfo olGlobalAppt = propertiesXmlPersistence.GetPropertyInfoOrNamedProperty(OLEntityType.Event, "GLOBALAPPOINTMENTID");
 
                 // Determine the start date to query.  If there is a filter, the earlier of the default and the filter start is used.
                 DateTime startDateToQuery = DateTime.Today;
@@ -548,7 +549,7 @@ namespace Tellerix.Application.Upgrades
                 string queryFilter = BuildQueryFilterForRecordIds();
                 // The recordset is a COM object. It is released right after the loop and again in
                 // finally, so it is also released when CheckCanceled throws partway through.
-                dataSet = outlookSession.QueryFolderRaw(folderId, storeId, OLEntityType.Appointment, null, queryFilter);
+                dataSet = outlookSession.QueryFolderRaw(folderId, storeId, OLEntityType.Event, null, queryFilter);
 
                 this.logger.DebugFormat("Found {0} records.", dataSet.RecordCount);
 
@@ -634,7 +635,7 @@ namespace Tellerix.Application.Upgrades
         {
             // The OL/LANDANOR history has to be removed along with the mapping.  The sync logic will "re-add" an Outlook record if it has history since it thinks that the mapping must
             // have been removed in error.
-            using (OutlookHistoryDatabasePersistence olHistoryDatabase = new OutlookHistoryDatabasePersistence(OLEntityType.Appointment))
+            using (OutlookHistoryDatabasePersistence olHistoryDatabase = new OutlookHistoryDatabasePersistence(OLEntityType.Event))
             using (TellerixHistoryDatabasePersistence tellerixHistoryDatabase = new TellerixHistoryDatabasePersistence(TellerixEntityType.Event))
             using (SyncedEventMappingPersistence syncedEventMappingDb = new SyncedEventMappingPersistence())
             {
@@ -745,13 +746,13 @@ namespace Tellerix.Application.Upgrades
         /// <param name="e">SyncManager status change event arguments.</param>
         private void OnSyncStatusChanged(object sender, SyncManagerStatusChangeEventArgs e)
         {
-            // Only Idle, SyncAllCompleted and Deferred set the fix flag again. Other statuses
+            // Only NotStarted, Finished and Canceled set the fix flag again. Other statuses
             // leave it as it is.
             switch (e.NewStatus)
             {
-                case SyncManagerStatus.Idle:
-                case SyncManagerStatus.SyncAllCompleted:
-                case SyncManagerStatus.Deferred:
+                case SyncManagerStatus.NotStarted:
+                case SyncManagerStatus.Finished:
+                case SyncManagerStatus.Canceled:
                     // The flag is written under configLock, so it does not interleave with
                     // NeedUpgrade or with a running upgrade reading and writing it.
                     lock (configLock)
@@ -773,12 +774,12 @@ namespace Tellerix.Application.Upgrades
         /// <summary>
         /// Pre-generating the prop tag string since the PropTagFromHex property isn't thread save and the sync is now multithreaded.
         /// </summary>
-        private static readonly string longTermEntryIdPropTag = string.Format(CultureInfo.InvariantCulture, "\"{0}\"", GetPropTag(OLEntityType.Appointment, "LongTermEntryID"));
+        private static readonly string longTermEntryIdPropTag = string.Format(CultureInfo.InvariantCulture, "\"{0}\"", GetPropTag(OLEntityType.Event, "LongTermEntryID"));
 
         /// <summary>
         /// Pre-generating the prop tag string since the PropTagFromHex property isn't thread save and the sync is now multithreaded.
         /// </summary>
-        private static readonly string shortTermEntryIdPropTag = GetPropTag(OLEntityType.Appointment, "EntryID");
+        private static readonly string shortTermEntryIdPropTag = GetPropTag(OLEntityType.Event, "EntryID");
         #endregion
     }
 }

@@ -47,7 +47,7 @@ namespace Tellerix.Application.Upgrades
         /// </summary>
         public MessageClassUpgrade()
         {
-            logger = LoggerFactory.GetLogger(LoggerType.AddIn);
+            logger = LoggerFactory.GetLogger(LoggerType.Addin);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace Tellerix.Application.Upgrades
                     using (MessageClassConfig configuration = new MessageClassConfig())
                     {
                         return configuration.IsFixNeeded(TellerixOlEntityType.Contact) ||
-                               configuration.IsFixNeeded(TellerixOlEntityType.Lead);
+                               configuration.IsFixNeeded(TellerixOlEntityType.Contact);
                     }
                 }
             }
@@ -104,10 +104,10 @@ namespace Tellerix.Application.Upgrades
                         // Flags are set only when Contact or Lead is a configured entity type, so
                         // Run leaves nothing pending for clients that sync neither.
                         if (configProvider.ContainsEntityType(TellerixOlEntityType.Contact) ||
-                               configProvider.ContainsEntityType(TellerixOlEntityType.Lead))
+                               configProvider.ContainsEntityType(TellerixOlEntityType.Contact))
                         {
                             configuration.SetFixNeeded(TellerixOlEntityType.Contact, value);
-                            configuration.SetFixNeeded(TellerixOlEntityType.Lead, value);
+                            configuration.SetFixNeeded(TellerixOlEntityType.Contact, value);
                         }
                     }
                 }
@@ -192,7 +192,7 @@ namespace Tellerix.Application.Upgrades
             {
                 // Both a normal stop and a canceled sync start the fix; other status changes are
                 // ignored.
-                case SyncManagerStatus.Stopped:
+                case SyncManagerStatus.Finished:
                 case SyncManagerStatus.Canceled:
                     try
                     {
@@ -220,7 +220,7 @@ namespace Tellerix.Application.Upgrades
                             StartUpgrade(TellerixOlEntityType.Contact);
 
                             // Lead.
-                            StartUpgrade(TellerixOlEntityType.Lead);
+                            StartUpgrade(TellerixOlEntityType.Contact);
 
                             // Fail if the task has been canceled.
                             CheckCanceled();

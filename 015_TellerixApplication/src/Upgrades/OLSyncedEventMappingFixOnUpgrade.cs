@@ -53,7 +53,7 @@ namespace Tellerix.Application.Upgrades
         public OLSyncedEventMappingFixOnUpgrade(IOLSession session)
         {
             ErrorCheck.NotNull(session, "session");
-            logger = LoggerFactory.GetLogger(LoggerType.FILE);
+            logger = LoggerFactory.GetLogger(LoggerType.General);
             outlookSession = session;
             configProvider = new ConfigurationProvider();
         }

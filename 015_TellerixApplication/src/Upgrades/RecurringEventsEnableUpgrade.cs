@@ -58,7 +58,7 @@ namespace Tellerix.Application.Upgrades
         /// </summary>
         public RecurringEventsEnableUpgrade()
         {
-            logger = LoggerFactory.GetLogger(LoggerType.Sync);
+            logger = LoggerFactory.GetLogger(LoggerType.SyncEngine);
         }
 
         #endregion
@@ -170,10 +170,10 @@ namespace Tellerix.Application.Upgrades
                             }
 
                             ConfigurationProvider configProv = new ConfigurationProvider();
-                            ITellerixSyncEntityConfiguration syncCfg = configProv.GetTellerixSyncEntityConfiguration(TellerixOlEntityType.TellerixEvent);
+                            ITellerixSyncEntityConfiguration syncCfg = configProv.GetTellerixSyncEntityConfiguration(TellerixOlEntityType.Event);
                             // Any event sync direction other than None or Download makes the reset
                             // worthwhile.
-                            if ((ObjectExtensions.IsNull(syncCfg)) || (syncCfg.SyncDirection == SyncDirection.None) || (syncCfg.SyncDirection == SyncDirection.Download))
+                            if ((ObjectExtensions.IsNull(syncCfg)) || (syncCfg.SyncDirection == SyncDirection.None) || (syncCfg.SyncDirection == SyncDirection.Import))
                             {
                                 // Event syncing is disabled, or its direction is None or Download,
                                 // so the upgrade does not need to be performed
@@ -251,7 +251,7 @@ namespace Tellerix.Application.Upgrades
                                 //The rollout of the 'sync recurring events' feature to the client 
                                 // is enabled for this upgrade through business policy
 
-                                ITellerixSession tellerixSession = syncApplication.LoggedTellerixSession;
+                                Tellerix.Server.ITellerixSession tellerixSession = syncApplication.LoggedTellerixSession;
 
                                 // Without a logged session the reset is skipped, yet the status
                                 // below is still set to false. NeedUpgrade then returns false

@@ -68,7 +68,7 @@ namespace Tellerix.Application.Upgrades
         /// </summary>
         public SentItemClassUpgrade()
         {
-            this.logger = LoggerFactory.GetLogger(LoggerType.FILE);
+            this.logger = LoggerFactory.GetLogger(LoggerType.General);
         }
 
         /// <summary>
@@ -226,8 +226,8 @@ namespace Tellerix.Application.Upgrades
             // completed or been stopped.
             switch (e.NewStatus)
             {
-                case SyncManagerStatus.Complete:
-                case SyncManagerStatus.Stopped:
+                case SyncManagerStatus.Finished:
+                case SyncManagerStatus.Canceled:
 
                     object lockObject = null;
 

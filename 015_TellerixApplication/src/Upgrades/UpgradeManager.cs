@@ -8,7 +8,6 @@ using Tellerix.Configuration;
 using Tellerix.Configuration.Server;
 using Tellerix.Util.Common;
 using Tellerix.Synchronization;
-using TELLERIX_Outlook_2010_Task_Flow;
 using System.Transactions;
 using System.Diagnostics.CodeAnalysis;
 
@@ -651,7 +650,7 @@ namespace Tellerix.Application.Upgrades
         /// </summary>
         private readonly object upgradesLock = new object();
 
-        private ILog logger = LoggerFactory.GetLogger(LoggerType.TellerixSyncManager);
+        private ILog logger = LoggerFactory.GetLogger(LoggerType.SyncEngine);
         private DatabaseVersion databaseVersion = new DatabaseVersion();
 
         /// <summary>

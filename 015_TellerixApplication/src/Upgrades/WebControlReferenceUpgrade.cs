@@ -20,7 +20,7 @@ namespace Tellerix.Application.Upgrades
         public WebControlReferenceUpgrade()
         {
             this.Logger =
-                LoggerFactory.GetLogger(LoggerType.TellerixSyncManager);
+                LoggerFactory.GetLogger(LoggerType.SyncEngine);
 
             this.needToRun = true;
         }

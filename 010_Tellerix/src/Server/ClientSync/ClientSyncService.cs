@@ -20,6 +20,7 @@ namespace Tellerix.Server.ClientSync
 
         public SessionHeader SessionHeaderValue;
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public LandanorMatchResult[] match([XmlElement("records")] sObject[] records, [XmlElement("associationQueueParentIds")] string[] associationQueueParentIds)

@@ -25,44 +25,55 @@ namespace Tellerix.Server.Partner
             return WebServiceHelper.InvokeCommon(this, Invoke, method, args);
         }
 
+        [SoapDocumentMethod]
         [return: XmlElement("result")]
         public LoginResult login(string username, string password) { return (LoginResult)Call("login", username, password)[0]; }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         public void logout() { Call("logout"); }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public GetUserInfoResult getUserInfo() { return (GetUserInfoResult)Call("getUserInfo")[0]; }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public GetServerTimestampResult getServerTimestamp() { return (GetServerTimestampResult)Call("getServerTimestamp")[0]; }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public DescribeSObjectResult[] describeSObjects([XmlElement("sObjectType")] string[] sObjectType) { return (DescribeSObjectResult[])Call("describeSObjects", new object[] { sObjectType })[0]; }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public DescribeMobileResult describeMobile() { return (DescribeMobileResult)Call("describeMobile")[0]; }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public QueryResult query(string queryString) { return (QueryResult)Call("query", queryString)[0]; }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public QueryResult queryAll(string queryString) { return (QueryResult)Call("queryAll", queryString)[0]; }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public QueryResult queryMore(string queryLocator) { return (QueryResult)Call("queryMore", queryLocator)[0]; }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result", IsNullable = true)]
         public sObject[] retrieve(string fieldList, string sObjectType, [XmlElement("ids")] string[] ids) { return (sObject[])Call("retrieve", fieldList, sObjectType, ids)[0]; }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public SaveResult[] create([XmlElement("sObjects")] sObject[] sObjects) { return (SaveResult[])Call("create", new object[] { sObjects })[0]; }
@@ -71,6 +82,7 @@ namespace Tellerix.Server.Partner
         /// A record outside the optional modifiedSince/modifiedBefore bounds is left unchanged
         /// and reported as an error.
         /// </summary>
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public SaveResult[] update([XmlElement("sObjects")] sObject[] sObjects, [XmlElement(IsNullable = true)] DateTime? modifiedSince, [XmlElement(IsNullable = true)] DateTime? modifiedBefore)
@@ -78,6 +90,7 @@ namespace Tellerix.Server.Partner
             return (SaveResult[])Call("update", sObjects, modifiedSince, modifiedBefore)[0];
         }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public DeleteResult[] delete([XmlElement("ids")] string[] ids, [XmlElement(IsNullable = true)] DateTime? modifiedSince, [XmlElement(IsNullable = true)] DateTime? modifiedBefore)
@@ -85,6 +98,7 @@ namespace Tellerix.Server.Partner
             return (DeleteResult[])Call("delete", ids, modifiedSince, modifiedBefore)[0];
         }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public SyncOfflineDataResult syncOfflineData(bool reset, string syncStateId, bool fullIncrementalSync, bool manuallyInitiatedSync, [XmlElement("syncEntities")] string[] syncEntities)
@@ -92,6 +106,7 @@ namespace Tellerix.Server.Partner
             return (SyncOfflineDataResult)Call("syncOfflineData", reset, syncStateId, fullIncrementalSync, manuallyInitiatedSync, syncEntities)[0];
         }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         public void ackSyncOfflineData(string token, string syncStateId) { Call("ackSyncOfflineData", token, syncStateId); }
     }

@@ -18,6 +18,7 @@ namespace Tellerix.Server.SyncApi
 
         public SessionHeader SessionHeaderValue;
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public MatchCommandResult[] match([XmlElement("commands")] BaseCommand[] commands)
@@ -25,6 +26,7 @@ namespace Tellerix.Server.SyncApi
             return (MatchCommandResult[])WebServiceHelper.InvokeCommon(this, Invoke, "match", new object[] { commands })[0];
         }
 
+        [SoapDocumentMethod]
         [SoapHeader("SessionHeaderValue")]
         [return: XmlElement("result")]
         public CommandDMLResult[] command([XmlElement("commands")] BaseCommand[] commands)
