@@ -22,5 +22,20 @@ namespace Tellerix.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
             return home;
         }
+
+        /// <summary>
+        /// Opens a new SQLite database for the settings and the sync state, as the application
+        /// does at start.
+        /// </summary>
+        public static void UseFreshDatabase()
+        {
+            string file = System.IO.Path.Combine(UseFreshUserFolders(), "Tellerix.db");
+            if (!Tellerix.Common.Factories.LoggerFactory.Initialized)
+                Tellerix.Common.Factories.LoggerFactory.Initialize(
+                    System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log4net.config"), System.IO.Path.GetDirectoryName(file));
+            Tellerix.Common.Factories.DatabaseFactory.Uninitialize();
+            Tellerix.Common.Factories.DatabaseFactory.Initialize(file);
+            new Tellerix.Common.Factories.DatabaseVersion().ValidateDatabaseVersion();
+        }
     }
 }

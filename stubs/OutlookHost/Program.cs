@@ -33,7 +33,11 @@ namespace OutlookHost
             foreach (var a in args) Start(app, a);
             window.Show();
             WinApp.Run();
-            foreach (var a in addIns) Call(a, "_Shutdown");
+            foreach (var a in addIns)
+            {
+                try { Call(a, "_Shutdown"); }
+                catch (TargetInvocationException e) { Console.Error.WriteLine("Add-in shutdown failed: {0}", e.InnerException); }
+            }
         }
 
         /// <summary>Start classes are those named, else those declaring "&lt;ClassName&gt;_Startup(object,
@@ -47,7 +51,7 @@ namespace OutlookHost
                 var asm = Assembly.LoadFrom(Path.GetFullPath(parts[0]));
                 Type[] all;
                 try { all = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { all = e.Types.Where(t => t != null).ToArray(); }
-                var types = parts.Length > 1 ? parts[1].Split(',').Select(n => asm.GetType(n.Trim(), true)) : all.Where(t => !t.IsAbstract && Startup(t, "_Startup") != null);
+                var types = parts.Length > 1 ? parts[1].Split(',').Select(n => asm.GetType(n.Trim(), true)) : all.Where(t => !t.IsAbstract && Handler(t, "_Startup") != null);
                 foreach (var t in types)
                 {
                     var addIn = Activator.CreateInstance(t, true);
@@ -63,10 +67,10 @@ namespace OutlookHost
             }
         }
 
-        static MethodInfo Startup(Type t, string suffix) =>
+        static MethodInfo Handler(Type t, string suffix) =>
             t.GetMethod(t.Name + suffix, Members & ~BindingFlags.DeclaredOnly, null, new[] { typeof(object), typeof(EventArgs) }, null);
 
-        static void Call(object addIn, string suffix) => Startup(addIn.GetType(), suffix)?.Invoke(addIn, new[] { addIn, EventArgs.Empty });
+        static void Call(object addIn, string suffix) => Handler(addIn.GetType(), suffix)?.Invoke(addIn, new[] { addIn, EventArgs.Empty });
 
         static void Assign(object addIn, string name, object value)
         {

@@ -95,8 +95,6 @@ namespace Microsoft.Office.Interop.Outlook
         string Body { get; set; }
         string Categories { get; set; }
         string To { get; set; }
-        string CC { get; set; }
-        string BCC { get; set; }
         DateTime ReceivedTime { get; }
         bool Sent { get; }
         DateTime SentOn { get; }
@@ -371,8 +369,6 @@ namespace Microsoft.Office.Interop.Outlook
         public Attachments Attachments => new AttachmentsClass(m.Table("attachment"));
         public UserProperties UserProperties => new UserPropertiesClass(m);
         public string To { get => Names(1); set => SetNames(1, value); }
-        public string CC { get => Names(2); set => SetNames(2, value); }
-        public string BCC { get => Names(3); set => SetNames(3, value); }
 
         string Names(int type) => string.Join("; ", Recipients.Cast<Recipient>().Where(r => r.Type == type).Select(r => r.Name));
         void SetNames(int type, string names)
