@@ -83,6 +83,9 @@ namespace Tellerix.Application
 
 					System.Windows.Forms.Application.EnableVisualStyles();
 					System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
+					// Installed before the upgrades create their first control on a thread of their own, so
+					// that posts to the UI (views, background workers) reach this thread under Mono too.
+					SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 
 					// Re-initialize the language in which we log message. This is to be done because LocalizedStringProviderFactory Constructor 
 					// initially used to consider the LoggedIn User Language in which the message(s) need to be logged 

@@ -677,6 +677,7 @@ namespace Tellerix.Application
             this.navigationButtonLayoutPanel.Controls.Add( this.nextButton );
             this.navigationButtonLayoutPanel.Controls.Add( this.cancelButton );
             this.navigationButtonLayoutPanel.FlowDirection = FlowDirection.RightToLeft;
+            this.navigationButtonLayoutPanel.WrapContents = false;
             this.navigationButtonLayoutPanel.Location = new Point( 384, 298 );
             this.navigationButtonLayoutPanel.Name = "navigationButtonLayoutPanel";
             this.navigationButtonLayoutPanel.Size = new Size( 174, 30 );

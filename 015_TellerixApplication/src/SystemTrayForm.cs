@@ -26,6 +26,7 @@ namespace Tellerix.Application
         private readonly NotifyIcon notifyIcon;
         private readonly ContextMenuStrip menu;
         private readonly ToolStripMenuItem statusItem, syncNowItem, settingsItem, hideAlertsItem;
+        private readonly ToolStripSeparator statusSeparator = new ToolStripSeparator { Visible = false };
         private readonly SystemTrayFormPresenter presenter;
         private Form settingsForm, aboutForm, errorListForm, deleteWarningForm;
         private object balloonTipTag;
@@ -40,7 +41,7 @@ namespace Tellerix.Application
 
             this.menu = new ContextMenuStrip();
             this.statusItem = this.AddItem("", (s, e) => Raise(this.SyncStatusClicked));
-            this.menu.Items.Add(new ToolStripSeparator());
+            this.menu.Items.Add(this.statusSeparator);
             this.syncNowItem = this.AddItem("SyncNowMenuItem", (s, e) => Raise(this.SyncNowClicked));
             this.settingsItem = this.AddItem("SettingsMenuItem", (s, e) => Raise(this.SettingsClicked));
             this.AddItem("ViewMyConfigurationMenuItem", (s, e) => Raise(this.ViewMyConfigurationClicked));
@@ -153,7 +154,7 @@ namespace Tellerix.Application
                 this.statusItem.Text = value;
                 this.statusItem.ToolTipText = toolTipText;
                 this.statusItem.Enabled = clickActionEnabled;
-                this.statusItem.Visible = !string.IsNullOrEmpty(value);
+                this.statusItem.Visible = this.statusSeparator.Visible = !string.IsNullOrEmpty(value);
             });
         }
 
