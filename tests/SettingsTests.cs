@@ -92,7 +92,7 @@ namespace Tellerix.Tests
             var version = new DatabaseVersion();
             version.DeleteAllTablesInDatabase();
             Assert.Equal("0.0.0.0", version.GetCurrentDatabaseVersion().ToString());
-            version.ValidateDatabaseVersion();
+            version.UpdateVersion(DatabaseVersion.GetProductVersionInfo());
             Assert.Equal(DatabaseVersion.GetProductVersionInfo().ToString(), version.GetCurrentDatabaseVersion().ToString());
         }
     }
