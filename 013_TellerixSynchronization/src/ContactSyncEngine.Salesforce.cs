@@ -419,7 +419,7 @@ namespace Tellerix.Synchronization
 
                 if (ti == null)
                     {
-                    ErrorCheck.Assert(false, string.Format(CultureInfo.InvariantCulture, Tellerix.Synchronization.Properties.Resources.NoMappingRecordFoundForDelete, sId.ToString()));
+                    ErrorCheck.Assert(false, string.Format(CultureInfo.InvariantCulture, Tellerix.Synchronization.Properties.Resources.NoMappingRecordFoundForDelete, sId.ToString(), this.SyncEntityType));
                     }
 
                 // A person account with no Account id falls back to deleting the contact id

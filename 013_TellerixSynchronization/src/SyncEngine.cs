@@ -838,7 +838,7 @@ namespace Tellerix.Synchronization
                 {
                     IList<TellerixRecordId> deleteInTellerix = GetMappedTellerixIds(delayedDeletes, (item, mapping) =>
                         {
-                            ErrorCheck.Assert((mapping != null), string.Format(CultureInfo.InvariantCulture, Resources.NoMappingRecordFoundForDelete, item.Id));
+                            ErrorCheck.Assert((mapping != null), string.Format(CultureInfo.InvariantCulture, Resources.NoMappingRecordFoundForDelete, item.Id, this.SyncEntityType));
                             logger.InfoFormat(CultureInfo.InvariantCulture, "[{0}] {1:x8} {2} marked for Delete in TELLERIX based on user action",
                                 SyncEntityType, item.OutlookDisplayName, mapping.SalesforceId);
                         });
@@ -933,7 +933,7 @@ namespace Tellerix.Synchronization
                         IList<TellerixRecordId> deleteInTellerix = GetMappedTellerixIds(delayedDeletes,
                                           (item, mapping) =>
                                           {
-                                              ErrorCheck.Assert((mapping != null), string.Format(CultureInfo.InvariantCulture, Resources.NoMappingRecordFoundForDelete, item.Id));
+                                              ErrorCheck.Assert((mapping != null), string.Format(CultureInfo.InvariantCulture, Resources.NoMappingRecordFoundForDelete, item.Id, this.SyncEntityType));
                                               logger.InfoFormat(CultureInfo.InvariantCulture, "[{0}] {1:x8} {2} is being ignored for Delete in TELLERIX based on user action",
                                                   SyncEntityType, item.OutlookDisplayName, mapping.SalesforceId);
                                           }
@@ -1185,7 +1185,7 @@ namespace Tellerix.Synchronization
             IList<TellerixRecordId> deleteInTellerix = GetMappedTellerixIds(deletedItems,
                 (item, mapping) =>
                 {
-                    ErrorCheck.Assert((mapping != null), string.Format(CultureInfo.InvariantCulture, Resources.NoMappingRecordFoundForDelete, item.Id));
+                    ErrorCheck.Assert((mapping != null), string.Format(CultureInfo.InvariantCulture, Resources.NoMappingRecordFoundForDelete, item.Id, this.SyncEntityType));
                     logger.InfoFormat(CultureInfo.InvariantCulture, "[{0}] {1:x8} {2} marked for Delete in TELLERIX",
                         SyncEntityType, item.OutlookDisplayName, mapping.SalesforceId);
                 }
@@ -2857,7 +2857,7 @@ namespace Tellerix.Synchronization
                 if (mapping == null)
                 {
                     // Should never happen
-                    ErrorCheck.Assert(false, string.Format(CultureInfo.InvariantCulture, Resources.NoMappingRecordFoundForDelete, tellerixRecord.Id.ToString()));
+                    ErrorCheck.Assert(false, string.Format(CultureInfo.InvariantCulture, Resources.NoMappingRecordFoundForDelete, tellerixRecord.Id.ToString(), this.SyncEntityType));
                 }
 
                 deleteInOutlook.Add(mapping.OutlookId);

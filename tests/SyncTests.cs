@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using SolmeVan.Store;
+using Tellerix.Common.Configuration;
+using Tellerix.Configuration;
+using Tellerix.Configuration.Client;
+using Tellerix.Outlook;
+using Tellerix.Server;
+using Tellerix.Synchronization;
+using Tellerix.Util.Common;
+using Xunit;
+
+namespace Tellerix.Tests
+{
+    /// <summary>
+    /// SyncManager between the Outlook store stand-in and the CRM server stand-in, built and
+    /// started as the tray application does.
+    /// </summary>
+    [Collection("Process-wide state")]
+    public sealed class SyncTests : IDisposable
+    {
+        private const string User = "user@example.test";
+        private const TellerixOlEntityTypeFlag All = TellerixOlEntityTypeFlag.Contact | TellerixOlEntityTypeFlag.Event | TellerixOlEntityTypeFlag.Task;
+        private readonly StandIns standIns = new StandIns();
+        private readonly ConfigurationProvider provider;
+        private readonly OLSession outlook;
+        private readonly TellerixSession server;
+        private readonly SyncManager manager;
+        private readonly MapiStore store;
+
+        public SyncTests()
+        {
+            standIns.StartCrmServer();
+            string token = standIns.IssueRefreshToken(User);
+            TestEnvironment.UseFreshDatabase();
+            standIns.StartOutlook();
+            provider = new ConfigurationProvider();
+            server = new TellerixSession();
+            store = MapiStore.Open();
+            outlook = new OLSession(false);
+            using (var setter = provider.GetTellerixLogOnConfigurationSetter())
+            {
+                setter.UserName = User;
+                setter.UserOAuthRefreshToken = SecureStringHelper.ToSecureString(token);
+                setter.ServerUrl = standIns.ServerUrl;
+            }
+            using (var local = provider.GetLocalAdvancedOptionsConfigurationSetter())
+            {
+                foreach (var type in new[] { OLEntityType.Contact, OLEntityType.Event, OLEntityType.Task })
+                {
+                    OLRecordId folder, folderStore;
+                    outlook.GetDefaultFolder(type, out folder, out folderStore);
+                    local.SetClientSyncFolder((TellerixOlEntityType)Enum.Parse(typeof(TellerixOlEntityType), type.ToString()), new OLSyncFolderConfiguration(folder, folderStore));
+                }
+            }
+            using (var logOn = provider.GetTellerixLogOnConfiguration(true))
+                server.LogOn(logOn);
+            manager = new SyncManager(outlook, server);
+        }
+
+        public void Dispose()
+        {
+            manager.Dispose();
+            server.Dispose();
+            outlook.Dispose();
+            standIns.Dispose();
+        }
+
+        private static int Tag(string name)
+        {
+            return PropTags.Resolve(name).Value;
+        }
+
+        /// <summary>Runs a sync as the application does; returns the number of changes applied.</summary>
+        private int Sync(TellerixOlEntityTypeFlag entities = All)
+        {
+            int changes = 0;
+            manager.Start(new SyncParameters(true, manager.Status == SyncManagerStatus.NotStarted, entities));
+            for (int i = 0; i < 600 && SyncManager.IsRunningSyncStatus(manager.Status); i++)
+                Thread.Sleep(100);
+            Assert.Equal(SyncManagerStatus.Finished, manager.Status);
+            var errors = new List<string>();
+            foreach (TellerixOlEntityType type in new[] { TellerixOlEntityType.Contact, TellerixOlEntityType.Event, TellerixOlEntityType.Task })
+            {
+                var progress = manager.GetSyncEntityProgress(type);
+                if (progress == null)
+                    continue;
+                changes += progress.OutlookRecordCount.TotalCreateUpdateDeletes + progress.TellerixRecordCount.TotalCreateUpdateDeletes;
+                if (progress.TopLevelException != null)
+                    errors.Add(type + ": " + progress.TopLevelException);
+                var e = progress.SyncErrors;
+                if (e == null)
+                    continue;
+                errors.AddRange(e.TellerixUploadErrors.SelectMany(p => p.Second.GetErrors()).Select(x => type + " upload: " + x));
+                errors.AddRange(e.OutlookUploadErrors.SelectMany(p => p.Second.GetErrors()).Select(x => type + " download: " + x));
+                errors.AddRange(e.OLRecordErrors.Select(p => type + " outlook record: " + p.Second));
+                errors.AddRange(e.TellerixRecordErrors.Select(p => type + " server record: " + p.Second));
+                errors.AddRange(e.MatchErrors.Select(p => type + " match: " + p.Second));
+            }
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+            return changes;
+        }
+
+        private MapiItem NewItem(int folder, params object[] values)
+        {
+            var item = store.GetDefaultFolder(folder).CreateItem();
+            for (int i = 0; i < values.Length; i += 2)
+                item.Set(Tag((string)values[i]), values[i + 1]);
+            item.Save();
+            return item;
+        }
+
+        private MapiItem Find(int folder, string name, object value)
+        {
+            return store.GetDefaultFolder(folder).Items().SingleOrDefault(i => Equals(i.Get(Tag(name)), value));
+        }
+
+        private void Edit(MapiItem item, params object[] values)
+        {
+            for (int i = 0; i < values.Length; i += 2)
+                item.Set(Tag((string)values[i]), values[i + 1]);
+            item.Save();
+        }
+
+        private ITellerixRecord Server(string soql)
+        {
+            return server.Query(soql).SingleOrDefault();
+        }
+
+        private void ServerEdit(TellerixEntityType type, TellerixRecordId id, params string[] values)
+        {
+            var record = TellerixRecordFactory.Create(type);
+            record.Id = id;
+            for (int i = 0; i < values.Length; i += 2)
+                record.SetString(values[i], values[i + 1]);
+            Assert.True(id == null ? server.Create(record).Success : server.Update(record).Success);
+        }
+
+        [Fact]
+        public void ContactsGoBothWays()
+        {
+            NewItem(10, "FIRSTNAME", "Grace", "LASTNAME", "Hopper", "EMAIL1ADDRESS", "grace@example.com", "COMPANYNAME", "Example Ltd");
+            NewItem(10, "LASTNAME", "Lamarr", "EMAIL1ADDRESS", "hedy@example.com", "COMPANYNAME", "Wireless Inc");
+            Sync();
+            var grace = (ITellerixContact)Server("select Id, LastName, AccountId from Contact where Email = 'grace@example.com'");
+            Assert.Equal("Hopper", grace.GetString("LASTNAME"));
+            Assert.Equal(Server("select Id from Account where Name = 'Example Ltd'").Id, grace.AccountId);
+            var hedy = (ITellerixContact)Server("select Id, AccountId from Contact where Email = 'hedy@example.com'");
+            Assert.Null(hedy.AccountId);
+            Assert.Equal("Wireless Inc", Server("select Id, AssociationData from AssociationQueueItem where ParentId = '" + hedy.Id + "'").GetString("ASSOCIATIONDATA"));
+            Assert.Equal("Example", Find(10, "EMAIL1ADDRESS", "ada@example.test").Get(Tag("LASTNAME")));
+            var ada = Server("select Id from Contact where Email = 'ada@example.test'").Id;
+            Thread.Sleep(1100);
+
+            Edit(Find(10, "EMAIL1ADDRESS", "grace@example.com"), "JOBTITLE", "Admiral");
+            ServerEdit(TellerixEntityType.Contact, ada, "TITLE", "Countess");
+            ServerEdit(TellerixEntityType.Contact, null, "LASTNAME", "Jackson", "EMAIL", "mary@example.test");
+            Edit(Find(10, "EMAIL1ADDRESS", "hedy@example.com"), "DEPARTMENT", "Labs");
+            ServerEdit(TellerixEntityType.Contact, hedy.Id, "DEPARTMENT", "Research");
+            Sync();
+            Assert.Equal("Admiral", Server("select Id, Title from Contact where Email = 'grace@example.com'").GetString("TITLE"));
+            Assert.Equal("Countess", Find(10, "EMAIL1ADDRESS", "ada@example.test").Get(Tag("JOBTITLE")));
+            Assert.Equal("Jackson", Find(10, "EMAIL1ADDRESS", "mary@example.test").Get(Tag("LASTNAME")));
+            Assert.Equal("Research", Find(10, "EMAIL1ADDRESS", "hedy@example.com").Get(Tag("DEPARTMENT")));
+            Assert.Equal("Research", Server("select Id, Department from Contact where Email = 'hedy@example.com'").GetString("DEPARTMENT"));
+            Thread.Sleep(1100);
+
+            Find(10, "EMAIL1ADDRESS", "grace@example.com").Delete();
+            Assert.True(server.Delete(ada).Success);
+            Sync();
+            Assert.Null(Server("select Id from Contact where Email = 'grace@example.com'"));
+            Assert.Null(Find(10, "EMAIL1ADDRESS", "ada@example.test"));
+            Assert.Equal(0, Sync());
+        }
+    }
+}
