@@ -129,13 +129,19 @@ namespace Tellerix.Tests
             return server.Query(soql).SingleOrDefault();
         }
 
-        private void ServerEdit(TellerixEntityType type, TellerixRecordId id, params string[] values)
+        private void ServerEdit(TellerixEntityType type, TellerixRecordId id, params object[] values)
         {
             var record = TellerixRecordFactory.Create(type);
             record.Id = id;
             for (int i = 0; i < values.Length; i += 2)
-                record.SetString(values[i], values[i + 1]);
-            Assert.True(id == null ? server.Create(record).Success : server.Update(record).Success);
+            {
+                if (values[i + 1] is DateTime)
+                    record.SetDateTime((string)values[i], (DateTime)values[i + 1]);
+                else
+                    record.SetString((string)values[i], (string)values[i + 1]);
+            }
+            var result = id == null ? server.Create(record) : server.Update(record);
+            Assert.True(result.Success, string.Join(", ", result.GetErrors()));
         }
 
         [Fact]
@@ -172,6 +178,37 @@ namespace Tellerix.Tests
             Sync();
             Assert.Null(Server("select Id from Contact where Email = 'grace@example.com'"));
             Assert.Null(Find(10, "EMAIL1ADDRESS", "ada@example.test"));
+            Assert.Equal(0, Sync());
+        }
+
+        [Fact]
+        public void TasksCarryDueDateStatusAndPriorityBothWays()
+        {
+            var due = DateTime.Today.AddDays(5);
+            NewItem(13, "Subject", "Call Bob", "DUEDATE", due, "STATUS", 1, "IMPORTANCE", 2);
+            ServerEdit(TellerixEntityType.Task, null, "SUBJECT", "Send the quote", "ACTIVITYDATE", due.AddDays(1), "STATUS", "Waiting on someone else", "PRIORITY", "Low");
+            Sync();
+            var bob = Server("select Id, ActivityDate, Status, Priority from Task where Subject = 'Call Bob'");
+            Assert.Equal(due, bob.GetDateTime("ACTIVITYDATE"));
+            Assert.Equal("In Progress", bob.GetString("STATUS"));
+            Assert.Equal("High", bob.GetString("PRIORITY"));
+            var quote = Find(13, "Subject", "Send the quote");
+            Assert.Equal(due.AddDays(1), ((DateTime)quote.Get(Tag("DUEDATE"))).ToLocalTime().Date);
+            Assert.Equal(3, quote.Get(Tag("STATUS")));
+            Assert.Equal(0, quote.Get(Tag("IMPORTANCE")));
+            Thread.Sleep(1100);
+
+            Edit(Find(13, "Subject", "Call Bob"), "STATUS", 2, "IMPORTANCE", 1, "DUEDATE", due.AddDays(2));
+            ServerEdit(TellerixEntityType.Task, Server("select Id from Task where Subject = 'Send the quote'").Id, "STATUS", "Deferred", "PRIORITY", "High", "ACTIVITYDATE", due.AddDays(3));
+            Sync();
+            bob = Server("select Id, ActivityDate, Status, Priority from Task where Subject = 'Call Bob'");
+            Assert.Equal(due.AddDays(2), bob.GetDateTime("ACTIVITYDATE"));
+            Assert.Equal("Completed", bob.GetString("STATUS"));
+            Assert.Equal("Normal", bob.GetString("PRIORITY"));
+            quote = Find(13, "Subject", "Send the quote");
+            Assert.Equal(due.AddDays(3), ((DateTime)quote.Get(Tag("DUEDATE"))).ToLocalTime().Date);
+            Assert.Equal(4, quote.Get(Tag("STATUS")));
+            Assert.Equal(2, quote.Get(Tag("IMPORTANCE")));
             Assert.Equal(0, Sync());
         }
     }

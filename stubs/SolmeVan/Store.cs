@@ -248,7 +248,7 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
     {
         static readonly Dictionary<string, Tuple<DateTime, XElement>> cache = new Dictionary<string, Tuple<DateTime, XElement>>();
         /// <summary>Flags a new item of the class has as false.</summary>
-        static readonly Tuple<string, string>[] Defaults = { Tuple.Create("IPM.Appointment", "ALLDAYEVENT"), Tuple.Create("IPM.Task", "TASKISRECURRING"), Tuple.Create("IPM.Task", "COMPLETE") };
+        static readonly Tuple<string, string>[] Defaults = { Tuple.Create("IPM.Appointment", "ALLDAYEVENT"), Tuple.Create("IPM.Task", "TASKISRECURRING"), Tuple.Create("IPM.Task", "COMPLETE"), Tuple.Create("IPM.Task", "REMINDERSET"), Tuple.Create("IPM.Appointment", "REMINDERSET") };
         public string EntryID;
         public MapiFolder Folder;
         public MapiItem Master;
