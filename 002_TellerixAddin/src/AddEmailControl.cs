@@ -60,7 +60,7 @@ namespace Tellerix.Addin
 
             LocalizedStringDictionary strings = LocalizedStringProviderFactory.Instance.GetStrings(LocalizedSection.LANDANORAddin);
 
-            buttonName = AddExplorerButton.FormatMenuItemText(strings["ADDEMAILS_LABEL"]);
+            buttonName = AddExplorerButton.FormatMenuItemTextWin(strings["ADDEMAILS_LABEL"]);
             tooltipText = strings["ADDEMAILS_TIP"];
             buttonStyle = MsoButtonStyle.msoButtonIconAndCaption;
             // The random suffix makes each instance's tag unique, so a click on one explorer

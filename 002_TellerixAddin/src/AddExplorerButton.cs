@@ -306,6 +306,7 @@ namespace Tellerix.Addin
                 // the selection.
                 string emailAddress = this.EmailAddress;
                 bool canAddEmailAttachments = this.configProvider.Configuration.CanAddEmailAttachments();
+                int emailAttachmentsSizeLimit = this.configProvider.Configuration.EmailAttachmentsSizeLimit();
                 // Outlook collections are 1-based, so the index runs from 1 to Count inclusive.
                 for (int i = 1; i <= items.Count; i++)
                 {
@@ -331,7 +332,8 @@ namespace Tellerix.Addin
                             currentMailItem,
                             emailAddress,
                             canAddEmailAttachments,
-                            this.EmailFeature))
+                            this.EmailFeature,
+                            emailAttachmentsSizeLimit))
                         {
                             try
                             {
@@ -419,7 +421,7 @@ namespace Tellerix.Addin
             // The logger is created lazily, so this works even if a subclass never set it.
             if (logger == null)
             {
-                logger = LoggerFactory.GetLogger(LoggerType.AddEmailHelper);
+                logger = LoggerFactory.GetLogger(LoggerType.Addin);
             }
 
             // The loop ends only by returning or throwing. A RemotingException is retried, and

@@ -59,7 +59,7 @@ namespace Tellerix.AddinCommon
                 LoggerFactory.Initialize(Path.Combine(dir, BootstrapConfiguration.Instance.AddinLogSettingFilePath), BootstrapConfiguration.Instance.UserBaseDirectory);
             }
 
-            return LoggerFactory.GetLogger(LoggerType.AddinEmail);
+            return LoggerFactory.GetLogger(LoggerType.Addin);
         }
 
         #region Public Members

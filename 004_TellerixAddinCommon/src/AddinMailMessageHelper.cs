@@ -250,8 +250,8 @@ namespace Tellerix.AddinCommon
                 string localFileName = Path.GetFileName(attachment.FileName);
                 // An oversized attachment is left out but does not stop the loop. It marks the
                 // object as an error that can still be logged, and smaller attachments are still
-                // collected.
-                if (attachment.Size > emailAttachmentSizeLimit)
+                // collected. A limit of -1 means it is unknown (the service did not answer).
+                if (emailAttachmentSizeLimit >= 0 && attachment.Size > emailAttachmentSizeLimit)
                 {
                     jsonObject.HasError = true;
                     jsonObject.CanContinueOnError = true;

@@ -58,7 +58,7 @@ namespace Tellerix.AddinCommon
         /// </summary>
         public FirstTimeWizardLauncher()
         {
-            this.logger = LoggerFactory.GetLogger(LoggerType.Startup);
+            this.logger = LoggerFactory.GetLogger(LoggerType.Addin);
             this.logger.Debug("Creating FirstTimeWizardLauncher");
             // The first check runs immediately, and further checks follow every 5 seconds until
             // the wizard has been requested once.

@@ -119,7 +119,8 @@ namespace Microsoft.Office.Interop.Outlook
     }
     /// <summary>Type: 1 To, 2 Cc, 3 Bcc. Resolved when the address is an SMTP address.</summary>
     public interface Recipient { string Name { get; } string Address { get; } int Type { get; set; } bool Resolved { get; } bool Resolve(); }
-    public interface Attachments { int Count { get; } void Remove(int Index); }
+    public interface Attachments : IEnumerable { int Count { get; } Attachment this[object Index] { get; } void Remove(int Index); }
+    public interface Attachment { string FileName { get; } int Size { get; } }
 
     public interface UserProperties
     {
@@ -445,12 +446,23 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
+    /// <summary>The rows of the item's "attachment" table (AttachFileName, AttachSize, AttachData), 1-based.</summary>
     class AttachmentsClass : Attachments
     {
         readonly List<MapiProps> rows;
         public AttachmentsClass(List<MapiProps> rows) { this.rows = rows; }
         public int Count => rows.Count;
+        public Attachment this[object Index] => new AttachmentClass(rows[Convert.ToInt32(Index) - 1]);
         public void Remove(int Index) => rows.RemoveAt(Index - 1);
+        public IEnumerator GetEnumerator() => rows.Select(r => new AttachmentClass(r)).GetEnumerator();
+    }
+
+    class AttachmentClass : Attachment
+    {
+        readonly MapiProps a;
+        public AttachmentClass(MapiProps a) { this.a = a; }
+        public string FileName => a[ItemClass.Tag("AttachFileName")] as string;
+        public int Size => a[ItemClass.Tag("AttachSize")] as int? ?? (a[ItemClass.Tag("AttachData")] as byte[])?.Length ?? 0;
     }
 
     /// <summary>User properties are string properties named in the public strings set, by their name.</summary>
