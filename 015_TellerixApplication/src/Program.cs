@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -66,6 +67,7 @@ namespace Tellerix.Application
 			// The name is session-local, so one instance may run in each logged-on session.
 			// Ownership is held until the using block disposes the mutex at exit.
 			using (var instanceMutex = new Mutex(true, "Local\\EldeDex MUTEX:{0DD0C6F1-A824-45b4-AF28-8356B0280EF8}", out result))
+			using (FileStream instanceFile = LockInstanceFile(ref result))
 			{
 				try
 				{
@@ -137,6 +139,25 @@ namespace Tellerix.Application
 					customMessageBox.ShowDialog();
 				}
 			}
+		}
+
+		/// <summary>
+		/// Named mutexes do not reach other processes under Mono, so the instance also locks a file in
+		/// the user's folder; a second start finds it locked.
+		/// </summary>
+		private static FileStream LockInstanceFile(ref bool result)
+		{
+			Directory.CreateDirectory(BootstrapConfiguration.Instance.UserBaseDirectory);
+			var file = new FileStream(Path.Combine(BootstrapConfiguration.Instance.UserBaseDirectory, "Instance.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+			try
+			{
+				file.Lock(0, 1);
+			}
+			catch (IOException)
+			{
+				result = false;
+			}
+			return file;
 		}
 
 		/// <summary>
@@ -248,7 +269,7 @@ namespace Tellerix.Application
 					LoggerFactory.Initialize(BootstrapConfiguration.Instance.LogSettingFilePath, BootstrapConfiguration.Instance.UserBaseDirectory);
 				}
 				ILog landanorLog = LoggerFactory.GetLogger(LoggerType.General);
-				landanorLog.Fatal("An unhandled exception is causing Salesforce for Outlook to close");
+				landanorLog.Fatal("An unhandled exception is causing the application to close");
 				landanorLog.Fatal(e.ExceptionObject);
 			}
 			catch (Exception ex)

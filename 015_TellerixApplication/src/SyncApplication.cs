@@ -342,12 +342,23 @@ namespace Tellerix.Application
             }
         }
 
+        /// <summary>
+        /// The stored sync folder, or Outlook's default folder of the type when none is stored.
+        /// </summary>
         public IOLSyncFolderConfiguration GetClientSyncFolder(TellerixOlEntityType entityType)
         {
             using (ILocalAdvancedOptionsConfigurationSetter local = this.configProvider.GetLocalAdvancedOptionsConfigurationSetter())
             {
-                return local.GetClientSyncFolder(entityType);
+                IOLSyncFolderConfiguration stored = local.GetClientSyncFolder(entityType);
+                if (stored != null)
+                {
+                    return stored;
+                }
             }
+
+            OLRecordId folder, store;
+            this.olSession.GetDefaultFolder(OutlookEntityMapping.GetOutlookEntityType(entityType), out folder, out store);
+            return folder == null || store == null ? null : new OLSyncFolderConfiguration(folder, store);
         }
 
         /// <summary>

@@ -93,7 +93,7 @@ namespace Tellerix.Application
             {
                 // AbsoluteUri hands the shell the fully escaped form, so the default handler for
                 // the scheme opens it.
-                Process.Start(url.AbsoluteUri);
+                Process.Start(ShellOpen(url.AbsoluteUri));
             } 
             catch (Win32Exception e)
             {
@@ -130,13 +130,28 @@ namespace Tellerix.Application
         {
             ErrorCheck.NotEmpty(path, "path");
             // Path is passed unquoted as the whole argument string, so a path with spaces reaches
-            // notepad as it stands.
-            Process.Start(new ProcessStartInfo()
+            // notepad as it stands; other systems hand it to their opener.
+            Process.Start(IsUnix ? ShellOpen(path) : new ProcessStartInfo()
                               {
                                   FileName = "notepad.exe",
                                   Arguments = path
                               });
-        }        
+        }
+
+        private static bool IsUnix
+        {
+            get { return Environment.OSVersion.Platform == PlatformID.Unix; }
+        }
+
+        /// <summary>
+        /// Mono's shell execute finds xdg-open when the target is no program, but then fails with
+        /// "Cannot find the specified file" without starting it; so on Unix the target is handed to
+        /// xdg-open, the system's opener, directly.
+        /// </summary>
+        private static ProcessStartInfo ShellOpen(string target)
+        {
+            return IsUnix ? new ProcessStartInfo("xdg-open", "\"" + target + "\"") { UseShellExecute = false } : new ProcessStartInfo(target);
+        }
 
         /// <summary>
         /// Checks to see if the given point is inside the working area of some screen
