@@ -1040,8 +1040,8 @@ namespace Tellerix.Outlook
 					// GetOccurrence takes in a DateTime object of all day and local date times (when all day, use the time only
 					// local version, otherwise we get confused when we query a local date time for deletion that's in UTC as
 					// the correct deleted occurrence cannot be found.
-					// However for local date times with a day midpoint >= UTC noon we need to convert to the next occurrence time
-					occurrenceOutlook = dest.GetOccurrence(deleteDate.Date.Add(src.RecurrenceBaseData.RecurrenceStartDateTime.ToLocalTime().TimeOfDay));
+					// A timed deleted occurrence is a UTC time: its local date is the occurrence's date.
+					occurrenceOutlook = dest.GetOccurrence((eventRecord.IsAllDay ? deleteDate : deleteDate.ToLocalTime()).Date.Add(src.RecurrenceBaseData.RecurrenceStartDateTime.ToLocalTime().TimeOfDay));
 
 					// Occurence found.  Set delete flag 
 					// Otherwise must have been a perfectly matched instance
