@@ -3,6 +3,9 @@ using System.Linq;
 using Microsoft.Office.Interop.Outlook;
 using SolmeVan.Store;
 using Tellerix.Common;
+using Tellerix.Configuration;
+using Tellerix.Configuration.Client;
+using Tellerix.Configuration.Server;
 using Tellerix.Outlook;
 using Xunit;
 
@@ -39,6 +42,25 @@ namespace Tellerix.Tests
             standIns.Dispose();
             Environment.SetEnvironmentVariable("TZ", timeZone);
             TimeZoneInfo.ClearCachedData();
+        }
+
+        private static int Tag(string name)
+        {
+            return PropTags.Resolve(name).Value;
+        }
+
+        private static MapiItem Seed(int folder, string subject, Action<MapiItem> set, string messageClass = null)
+        {
+            var item = MapiStore.Open().GetDefaultFolder(folder).CreateItem(messageClass);
+            item.Set(Tag("Subject"), subject);
+            set(item);
+            item.Save();
+            return item;
+        }
+
+        private static string[] Subjects(System.Collections.Generic.IEnumerable<IOLRecord> records)
+        {
+            return records.Select(r => r.GetString("Subject")).OrderBy(x => x).ToArray();
         }
 
         private static OLEvent Event(string subject, DateTime start, int minutes, bool allDay = false)
@@ -124,6 +146,138 @@ namespace Tellerix.Tests
             Assert.True(exceptions[0].Deleted);
             Assert.Equal("Standup (moved)", exceptions[1].AppointmentItem.Subject);
             Assert.Equal(start.AddDays(15).AddHours(2), exceptions[1].AppointmentItem.Start);
+        }
+
+        [Fact]
+        public void FieldTypesAreStoredAsThePropertyXmlDefinesThem()
+        {
+            var contact = new OLContact { FirstName = "Ada", LastName = "Lovelace", Categories = "Tellerix,Friends" };
+            contact.SetInt32("SENSITIVITY", 2);
+            contact.SetDateTime("BIRTHDAY", new DateTime(1815, 12, 10, 0, 0, 0, DateTimeKind.Utc));
+            contact.SetString("EMAIL1ENTRYID", "00AB10FF");
+            contact.SetString("BODY", new string('x', 300));
+            var id = session.Create(contacts, contactStore, contact).Id;
+
+            var item = MapiStore.Open().GetItem(id.ToString());
+            Assert.Equal(2, item.Get(Tag("Sensitivity")));
+            Assert.Equal(new DateTime(1815, 12, 10), item.Get(Tag("BIRTHDAY")));
+            Assert.Equal(new byte[] { 0x00, 0xAB, 0x10, 0xFF }, item.Get(Tag("EMAIL1ENTRYID")));
+            Assert.Equal(new[] { "Tellerix", "Friends" }, item.Get(Tag("Categories")));
+
+            var read = session.Retrieve(contacts, contactStore, OLEntityType.Contact, id, new[] { "FIRSTNAME", "SENSITIVITY", "BIRTHDAY", "EMAIL1ENTRYID", "Categories", "BODY" });
+            Assert.Equal("Ada", read.GetString("FIRSTNAME"));
+            Assert.Equal(2, read.GetInt32("SENSITIVITY"));
+            Assert.Equal(new DateTime(1815, 12, 10, 0, 0, 0, DateTimeKind.Utc), read.GetDateTime("BIRTHDAY"));
+            Assert.Equal("00AB10FF", read.GetString("EMAIL1ENTRYID"));
+            Assert.Equal("Tellerix,Friends", read.Categories);
+            Assert.Equal(300, read.GetString("BODY").Length);
+        }
+
+        [Fact]
+        public void AllDayEventsKeepTheirDatesAndWholeDays()
+        {
+            var day = new DateTime(2026, 3, 5, 0, 0, 0, DateTimeKind.Utc);
+            var read = CreateAndRead(Event("Holiday", day, 2 * 1440, true));
+            Assert.True(read.IsAllDay);
+            Assert.Equal(day, read.StartDate);
+            Assert.Equal(day.AddDays(2), read.GetDateTime("END"));
+            Assert.Equal(2 * 1440, read.Duration);
+            var item = (AppointmentItem)new ApplicationClass().Session.GetItemFromID(read.EntryId.ToString());
+            Assert.True(item.AllDayEvent);
+            Assert.Equal(new DateTime(2026, 3, 5), item.Start);
+
+            // Flagged all-day but not starting at local midnight, or not whole days: a timed event.
+            var ten = new DateTime(2026, 3, 6, 10, 0, 0, DateTimeKind.Local).ToUniversalTime();
+            Seed(9, "Offset", m => { m.Set(Tag("ALLDAYEVENT"), true); m.Set(Tag("START"), ten); m.Set(Tag("END"), ten.AddDays(1)); });
+            Seed(9, "Short", m => { m.Set(Tag("ALLDAYEVENT"), true); m.Set(Tag("START"), ten.Date.AddHours(-9)); m.Set(Tag("END"), ten.Date.AddHours(3)); });
+            var timed = session.QueryFolderWithType(calendar, calendarStore, OLEntityType.Event, OLEvent.GetStandardFieldNames(), null).Cast<IOLEvent>()
+                .Where(e => e.Subject != "Holiday").ToList();
+            Assert.Equal(2, timed.Count);
+            Assert.All(timed, e => Assert.False(e.IsAllDay));
+            Assert.Equal(ten, timed.Single(e => e.Subject == "Offset").StartDate);
+        }
+
+        [Fact]
+        public void TaskStatusAndPriorityMapBothWays()
+        {
+            var statuses = new[] { "Not Started", "In Progress", "Completed", "Waiting on someone else", "Deferred" };
+            var priorities = new[] { "Low", "Normal", "High" };
+            for (int i = 0; i < statuses.Length; i++)
+            {
+                var id = session.Create(tasks, taskStore, new OLTask { Subject = statuses[i], Status = statuses[i], Priority = priorities[i % 3], Categories = "A,B" }).Id;
+                var item = MapiStore.Open().GetItem(id.ToString());
+                Assert.Equal(new[] { "A", "B" }, item.Get(Tag("Categories")));
+                Assert.Equal(i, item.Get(Tag("STATUS")));
+                Assert.Equal(i % 3, item.Get(Tag("Importance")));
+                var read = (IOLTask)session.Retrieve(tasks, taskStore, OLEntityType.Task, id, OLTask.GetStandardFieldNames());
+                Assert.Equal(statuses[i], read.Status);
+                Assert.Equal(priorities[i % 3], read.Priority);
+                Assert.False(read.IsDueDateSet);
+            }
+            var unknown = session.Create(tasks, taskStore, new OLTask { Subject = "Unknown", Status = "Someday", Priority = "Urgent" }).Id;
+            Assert.Equal(0, MapiStore.Open().GetItem(unknown.ToString()).Get(Tag("STATUS")));
+            Assert.Equal(1, MapiStore.Open().GetItem(unknown.ToString()).Get(Tag("Importance")));
+            Seed(13, "Odd", m => { m.Set(Tag("STATUS"), 9); m.Set(Tag("Importance"), 7); });
+            var odd = (IOLTask)session.QueryFolderWithType(tasks, taskStore, OLEntityType.Task, OLTask.GetStandardFieldNames(), null).Single(t => t.GetString("Subject") == "Odd");
+            Assert.Equal("Not Started", odd.Status);
+            Assert.Equal("Normal", odd.Priority);
+        }
+
+        [Fact]
+        public void QueriesByIdAndMessageClassReturnTheRightItems()
+        {
+            var ada = Seed(10, "Ada", m => { });
+            Seed(10, "Carl", m => { }, "IPM.Contact.Custom");
+            var team = Seed(10, "Team", m => { }, "IPM.DistList");
+            Assert.Equal(new[] { "Ada", "Carl" }, Subjects(session.QueryFolderWithMinFields(contacts, contactStore, OLEntityType.Contact, null, null)));
+            var byId = session.Retrieve(contacts, contactStore, OLEntityType.Contact, new[] { new OLRecordId(ada.EntryID), new OLRecordId("O'Brien") }, new[] { "Subject" });
+            Assert.Equal(new[] { "Ada" }, Subjects(byId));
+            var wrongType = Assert.Throws<OLInvalidRecordTypeException>(() => session.Retrieve(contacts, contactStore, OLEntityType.Contact, new OLRecordId(team.EntryID), null));
+            Assert.Equal(OLEntityType.Contact, wrongType.RequiredEntityType);
+            Assert.EndsWith("Supplied record type: Contact. Supported record types: Contact, Task, Event.", wrongType.Message);
+
+            var first = Seed(9, "First", m => m.Set(Tag("START"), DateTime.UtcNow));
+            Seed(9, "Second", m => m.Set(Tag("START"), DateTime.UtcNow));
+            var globalId = MapiProps.Hex((byte[])MapiStore.Open().GetItem(first.EntryID).Get(Tag("GLOBALAPPOINTMENTID")));
+            var events = session.Retrieve(calendar, calendarStore, OLEntityType.Event, new[] { new OLRecordId(globalId) }, new[] { "Subject" });
+            Assert.Equal(new[] { "First" }, Subjects(events));
+            Assert.Equal(new OLRecordId(first.EntryID), events[0].EntryId);
+        }
+
+        [Fact]
+        public void SyncFiltersSelectTheRightItems()
+        {
+            Seed(10, "Ada", m => { });
+            Seed(10, "Bob", m => m.Set(Tag("Categories"), new[] { "Friends", "No sync" }));
+            var contactFilter = new ContactSyncFilter();
+            contactFilter.SetSelectiveSyncSettings(SyncMethod.AllButMarkedToNotSync, new OLSyncCategory("No sync", null));
+            Assert.Equal(new[] { "Ada" }, Subjects(session.QueryFolderWithMinFields(contacts, contactStore, OLEntityType.Contact, null, contactFilter.GetOutlookSyncFilter())));
+            contactFilter.SetSelectiveSyncSettings(SyncMethod.NoneButMarkedToSync, new OLSyncCategory("No sync", null));
+            Assert.Equal(new[] { "Bob" }, Subjects(session.QueryFolderWithMinFields(contacts, contactStore, OLEntityType.Contact, null, contactFilter.GetOutlookSyncFilter())));
+
+            var today = DateTime.Today.AddHours(9);
+            Action<MapiItem> at(DateTime start) => m => { m.Set(Tag("START"), start.ToUniversalTime()); m.Set(Tag("END"), start.AddHours(1).ToUniversalTime()); };
+            Action<MapiItem> weekly(DateTime start, int kind) => m => m.Recurrence = new Recurrence { Type = 1, DayOfWeekMask = 1 << (int)start.DayOfWeek, Start = start, EndKind = kind, PatternEndDate = start.AddDays(35), Duration = 60 };
+            Seed(9, "Old", at(today.AddDays(-60)));
+            Seed(9, "Recent", at(today.AddDays(-10)));
+            Seed(9, "Weekly", weekly(today.AddDays(-60), 3));
+            Seed(9, "Ended weekly", weekly(today.AddDays(-80), 1));
+            Seed(9, "Daily since long", m => m.Recurrence = new Recurrence { Type = 0, Interval = 1, Start = today.AddYears(-2), EndKind = 3, Duration = 30 });
+            using (var options = new ConfigurationProvider().GetTellerixAdminOptionsConfigurationSetter())
+                options.SyncRecurringEvents = true;
+            var eventFilter = new EventSyncFilter("LAST_N_DAYS:30");
+            eventFilter.SetSelectiveSyncSettings(SyncMethod.AllButMarkedToNotSync, new OLSyncCategory("No sync", null));
+            Assert.Equal(new[] { "Recent", "Weekly" }, Subjects(session.QueryFolderWithMinFields(calendar, calendarStore, OLEntityType.Event, null, eventFilter.GetOutlookSyncFilter())));
+
+            Seed(13, "Due soon", m => m.Set(Tag("DUEDATE"), DateTime.Today.AddDays(5)));
+            Seed(13, "Overdue", m => m.Set(Tag("DUEDATE"), DateTime.Today.AddDays(-10)));
+            Seed(13, "Undated", m => { });
+            Seed(13, "Done", m => { m.Set(Tag("DUEDATE"), DateTime.Today.AddDays(2)); m.Set(Tag("COMPLETE"), true); });
+            Seed(13, "Recurring", m => { m.Set(Tag("DUEDATE"), DateTime.Today.AddDays(2)); m.Set(Tag("TASKISRECURRING"), true); });
+            ISyncFilter taskFilter = new TaskSyncFilter("LAST_N_DAYS:7");
+            taskFilter.SetSelectiveSyncSettings(SyncMethod.AllButMarkedToNotSync, new OLSyncCategory("No sync", null));
+            Assert.Equal(new[] { "Done", "Due soon", "Undated" }, Subjects(session.QueryFolderWithMinFields(tasks, taskStore, OLEntityType.Task, null, taskFilter.GetOutlookSyncFilter())));
+            Assert.Equal(new[] { "Due soon", "Undated" }, Subjects(session.QueryFolderWithMinFields(tasks, taskStore, OLEntityType.Task, null, taskFilter.MatchFilter)));
         }
     }
 }

@@ -13,6 +13,7 @@ namespace Tellerix.Outlook
     public class OLInvalidRecordTypeException : OLSessionException
     {
         private readonly OLEntityType requiredEntityType;
+        private static readonly string SupportedTypes = string.Join(", ", OLEntityType.Contact, OLEntityType.Task, OLEntityType.Event);
 
         /// <summary>
         /// Message-only constructors leave RequiredEntityType at the enum's default value.
@@ -35,7 +36,7 @@ namespace Tellerix.Outlook
             : base(ExceptionMessageHelper.MessageFormat(
                 string.Empty,
                 Properties.Resources.OLInvalidRecordTypeExceptionErrorMessageFormat,
-                new object[] { requiredEntityType }))
+                new object[] { requiredEntityType, SupportedTypes }))
         {
             this.requiredEntityType = requiredEntityType;
         }
@@ -44,7 +45,7 @@ namespace Tellerix.Outlook
             : base(ExceptionMessageHelper.MessageFormat(
                 string.Empty,
                 Properties.Resources.OLInvalidRecordTypeExceptionErrorMessageFormat,
-                new object[] { requiredEntityType }),
+                new object[] { requiredEntityType, SupportedTypes }),
                 ex)
         {
             this.requiredEntityType = requiredEntityType;

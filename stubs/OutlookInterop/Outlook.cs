@@ -131,8 +131,9 @@ namespace Microsoft.Office.Interop.Outlook
 
     // The members sit on the item interfaces, not on the _-prefixed ones: the data layer looks up
     // writable properties of _AppointmentItem, _ContactItem and _TaskItem by reflection and otherwise
-    // writes through MAPI, which here is the store's own property set.
-    public interface _AppointmentItem { }
+    // writes through MAPI, which here is the store's own property set. Categories is the exception: its
+    // MAPI fallback would write the list as one string.
+    public interface _AppointmentItem { string Categories { get; set; } }
     public interface AppointmentItem : _AppointmentItem
     {
         string EntryID { get; }
@@ -155,7 +156,7 @@ namespace Microsoft.Office.Interop.Outlook
         void Save();
         void Delete();
     }
-    public interface _ContactItem { }
+    public interface _ContactItem { string Categories { get; set; } }
     public interface ContactItem : _ContactItem { DateTime LastModificationTime { get; } void Save(); }
     public interface _TaskItem { }
     public interface TaskItem : _TaskItem { DateTime LastModificationTime { get; } void Save(); }

@@ -95,7 +95,8 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
         }
 
         /// <summary>Resolves a name from the table, "0x..." hex, or a DASL name
-        /// (…/proptag/0xTTTTTTTT, …/id/{set}/0xIIIITTTT, …/string/{set}/Name[/0xTTTTTTTT]); null if unknown.</summary>
+        /// (…/proptag/0xTTTTTTTT, …/id/{set}/0xIIIITTTT, …/string/{set}/Name[/0xTTTTTTTT], without the type
+        /// the table's type, else a string); null if unknown.</summary>
         public static int? Resolve(string name)
         {
             var s = name.Trim().Trim('"');
@@ -105,7 +106,11 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
             var p = s.Substring(Dasl.Length).Split('/');
             if (p.Length == 2 && p[0] == "proptag") return Hex(p[1]);
             if (p.Length >= 3 && p[0] == "id" && Hex(p[2]) is int v) return (uint)v > 0xFFFF ? Named(p[1], (int)((uint)v >> 16)) | (v & 0xFFFF) : Named(p[1], v);
-            if (p.Length >= 3 && p[0] == "string") return Named(p[1], p[2]) | (p.Length > 3 ? Hex(p[3]) ?? 0x1F : 0x1F) & 0xFFFF;
+            if (p.Length >= 3 && p[0] == "string")
+            {
+                int n = Named(p[1], p[2]), known = byTag.Keys.FirstOrDefault(k => (k ^ n) >> 16 == 0);
+                return n | (p.Length > 3 ? Hex(p[3]) ?? 0x1F : known != 0 ? known : 0x1F) & 0xFFFF;
+            }
             return null;
         }
 
