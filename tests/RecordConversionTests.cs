@@ -279,5 +279,35 @@ namespace Tellerix.Tests
             Assert.Equal(new[] { "Done", "Due soon", "Undated" }, Subjects(session.QueryFolderWithMinFields(tasks, taskStore, OLEntityType.Task, null, taskFilter.GetOutlookSyncFilter())));
             Assert.Equal(new[] { "Due soon", "Undated" }, Subjects(session.QueryFolderWithMinFields(tasks, taskStore, OLEntityType.Task, null, taskFilter.MatchFilter)));
         }
+
+        [Fact]
+        public void AcknowledgedExceptionsAreNotSentAgain()
+        {
+            var start = new DateTime(2026, 3, 2, 8, 0, 0, DateTimeKind.Local);
+            var master = Event("Standup", start.ToUniversalTime(), 30);
+            master.EventType = EventType.PatternMaster;
+            master.RecurrenceData.WeeklyData = Pattern(new OLPatternWeeklyData { RecurrenceDayOfWeekMask = OLDaysOfWeek.Monday }, start.ToUniversalTime(), 1, OLPatternEndKind.NoEndDate);
+            master.RecurrenceData.DeletedOccurrences.Add(start.AddDays(7).ToUniversalTime());
+            master.RecurrenceData.ModifiedOccurrences.Add(start.AddDays(14).Date, Event("Standup (moved)", start.AddDays(15).ToUniversalTime(), 30));
+            var entryId = CreateAndRead(master).EntryId.ToString();
+
+            var folders = new[] { new OLSyncFolderConfiguration(calendar, calendarStore) };
+            using (var connector = new OLSyncConnector(session, OLEntityType.Event, OLEvent.GetStandardFieldNames()))
+            {
+                var first = connector.GetChangedData(folders, null, false);
+                var series = (IOLEvent)first.CreatedItems.Single();
+                Assert.Single(series.RecurrenceData.DeletedOccurrences);
+                connector.AcknowledgeChangedData(first.CreatedItems, new IOLRecord[0], new IOLRecord[0]);
+
+                var item = (AppointmentItem)new ApplicationClass().Session.GetItemFromID(entryId);
+                var later = item.GetRecurrencePattern().GetOccurrence(start.AddDays(28));
+                later.Subject = "Standup (new room)";
+                later.Save();
+                var second = connector.GetChangedData(folders, null, false);
+                var update = ((IOLEvent)second.UpdatedItems.Single()).RecurrenceData;
+                Assert.Empty(update.DeletedOccurrences);
+                Assert.Equal("Standup (new room)", update.ModifiedOccurrences.Single().Value.Subject);
+            }
+        }
     }
 }

@@ -843,7 +843,7 @@ namespace Tellerix.Outlook
                                 {
                                     // remove the occurrence from the updated occurrences if LMD are same. In which case the received occurrence is due to timezone/automatic extension
                                     // Also, this handles the case where a series record is synced the first time and is union of time of series + occurrence, where the occurrence will be a duplicate
-                                    currentModifiedOccurrences.Remove(history.ActivityDateTimeOriginal.Value);
+                                    record.RecurrenceData.ModifiedOccurrences.Remove(currentModifiedExceptionRealOriginalDateTime);
                                     continue;
                                 }
 
@@ -889,8 +889,8 @@ namespace Tellerix.Outlook
                 foreach (DateTime exceptionOriginalStartTime in deletedOccurrences)
                 {
                     // Deleted occurrences are stored with no name, no hash and no modification
-                    // time, keyed only by master id and the date of the original start.
-                    OutlookHistoryItem historyRecord = new OutlookHistoryItem(id, null, null, null, exceptionOriginalStartTime.Date);
+                    // time, keyed only by master id and the local date of the original start.
+                    OutlookHistoryItem historyRecord = new OutlookHistoryItem(id, null, null, null, exceptionOriginalStartTime.ToLocalTime().Date);
 
                     // Update the history table
                     exceptionHistoryPersistenceDatabase.InsertOrUpdateItem(historyRecord);
