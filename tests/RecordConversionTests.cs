@@ -268,6 +268,9 @@ namespace Tellerix.Tests
             var eventFilter = new EventSyncFilter("LAST_N_DAYS:30");
             eventFilter.SetSelectiveSyncSettings(SyncMethod.AllButMarkedToNotSync, new OLSyncCategory("No sync", null));
             Assert.Equal(new[] { "Recent", "Weekly" }, Subjects(session.QueryFolderWithMinFields(calendar, calendarStore, OLEntityType.Event, null, eventFilter.GetOutlookSyncFilter())));
+            using (var options = new ConfigurationProvider().GetTellerixAdminOptionsConfigurationSetter())
+                options.SyncRecurringEvents = false;
+            Assert.Equal(new[] { "Recent" }, Subjects(session.QueryFolderWithMinFields(calendar, calendarStore, OLEntityType.Event, null, eventFilter.GetOutlookSyncFilter())));
 
             Seed(13, "Due soon", m => m.Set(Tag("DUEDATE"), DateTime.Today.AddDays(5)));
             Seed(13, "Overdue", m => m.Set(Tag("DUEDATE"), DateTime.Today.AddDays(-10)));
