@@ -72,7 +72,9 @@ namespace Tellerix.Tests
             var sent = Sent();
             Assert.Equal(new[] { "FW: First", "FW: Second" }, sent.Select(m => m.Subject).OrderBy(s => s));
             Assert.All(sent, m => Assert.Equal(ForwardingAddress, m.To));
-            Assert.Equal(new[] { 10 }, sent.Single(m => m.Subject == "FW: First").Attachments.Cast<Microsoft.Office.Interop.Outlook.Attachment>().Select(a => a.Size));
+            var attachments = sent.Single(m => m.Subject == "FW: First").Attachments;
+            Assert.Equal(1, attachments.Count);
+            Assert.Equal(10, attachments[1].Size);
         }
 
         [Fact]
@@ -159,6 +161,8 @@ namespace Tellerix.Tests
 
             Assert.Equal(new[] { Labels["AddEmailPermOff"] }, messages);
             Assert.Empty(Sent());
+            using (var control = new ApplicationControlClient())
+                Assert.False(control.LaunchFirstTimeWizard());
             var mail = (MailItem)explorer.Selection[1];
             using (var item = new OLMailItem(mail, "", true, EmailFeature.AddEmailToSalesforce, -1))
                 Assert.Throws<BadMailItemException>(() => item.AddToSalesforce(EmailFeature.AddEmailToSalesforce));

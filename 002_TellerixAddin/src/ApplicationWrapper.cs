@@ -29,11 +29,6 @@ namespace Tellerix.Addin
             explorers.NewExplorer += AddExplorer;
         }
 
-        public IList<ExplorerWrapper> ExplorerWrappers
-        {
-            get { return explorerWrappers; }
-        }
-
         public void RemoveExplorer(ExplorerWrapper explorerWrapper)
         {
             explorerWrappers.Remove(explorerWrapper);

@@ -119,7 +119,7 @@ namespace Microsoft.Office.Interop.Outlook
     }
     /// <summary>Type: 1 To, 2 Cc, 3 Bcc. Resolved when the address is an SMTP address.</summary>
     public interface Recipient { string Name { get; } string Address { get; } int Type { get; set; } bool Resolved { get; } bool Resolve(); }
-    public interface Attachments : IEnumerable { int Count { get; } Attachment this[object Index] { get; } void Remove(int Index); }
+    public interface Attachments { int Count { get; } Attachment this[object Index] { get; } void Remove(int Index); }
     public interface Attachment { string FileName { get; } int Size { get; } }
 
     public interface UserProperties
@@ -454,7 +454,6 @@ namespace Microsoft.Office.Interop.Outlook
         public int Count => rows.Count;
         public Attachment this[object Index] => new AttachmentClass(rows[Convert.ToInt32(Index) - 1]);
         public void Remove(int Index) => rows.RemoveAt(Index - 1);
-        public IEnumerator GetEnumerator() => rows.Select(r => new AttachmentClass(r)).GetEnumerator();
     }
 
     class AttachmentClass : Attachment
