@@ -149,11 +149,32 @@ namespace Tellerix.Tests
         }
 
         [Fact]
+        public void RecurringEventsAreUpdatedWithTheLastModifiedCheck()
+        {
+            var start = new DateTime(2026, 3, 2, 8, 0, 0, DateTimeKind.Local);
+            var master = Event("Standup", start.ToUniversalTime(), 30);
+            master.EventType = EventType.PatternMaster;
+            master.RecurrenceData.WeeklyData = Pattern(new OLPatternWeeklyData { RecurrenceDayOfWeekMask = OLDaysOfWeek.Monday }, start.ToUniversalTime(), 1, OLPatternEndKind.EndAfterOccurrences);
+            var read = CreateAndRead(master);
+
+            read.Subject = "Standup (biweekly)";
+            read.RecurrenceData.WeeklyData.RecurrenceInterval = 2;
+            read.RecurrenceData.DeletedOccurrences.Add(start.AddDays(14).ToUniversalTime());
+            Assert.IsType<OLRecordModifiedException>(session.Update(calendar, calendarStore, read, read.LastModified.Value.AddMinutes(-5)).GetErrors()[0]);
+            Assert.True(session.Update(calendar, calendarStore, read, read.LastModified.Value).Success);
+
+            var updated = (IOLEvent)session.Retrieve(calendar, calendarStore, OLEntityType.Event, read.Id, OLEvent.GetStandardFieldNames());
+            Assert.Equal("Standup (biweekly)", updated.Subject);
+            Assert.True(read.RecurrenceData == updated.RecurrenceData);
+            Assert.Equal(new[] { start.AddDays(14).ToUniversalTime() }, updated.RecurrenceData.DeletedOccurrences);
+        }
+
+        [Fact]
         public void FieldTypesAreStoredAsThePropertyXmlDefinesThem()
         {
             var contact = new OLContact { FirstName = "Ada", LastName = "Lovelace", Categories = "Tellerix,Friends" };
             contact.SetInt32("SENSITIVITY", 2);
-            contact.SetDateTime("BIRTHDAY", new DateTime(1815, 12, 10, 0, 0, 0, DateTimeKind.Utc));
+            contact.SetDateTime("BIRTHDAY", new DateTime(1815, 12, 10, 17, 30, 0, DateTimeKind.Utc));
             contact.SetString("EMAIL1ENTRYID", "00AB10FF");
             contact.SetString("BODY", new string('x', 300));
             var id = session.Create(contacts, contactStore, contact).Id;
@@ -214,9 +235,11 @@ namespace Tellerix.Tests
                 Assert.Equal(priorities[i % 3], read.Priority);
                 Assert.False(read.IsDueDateSet);
             }
-            var unknown = session.Create(tasks, taskStore, new OLTask { Subject = "Unknown", Status = "Someday", Priority = "Urgent" }).Id;
+            var due = new DateTime(2026, 3, 10, 0, 0, 0, DateTimeKind.Utc);
+            var unknown = session.Create(tasks, taskStore, new OLTask { Subject = "Unknown", Status = "Someday", Priority = "Urgent", DueDate = due }).Id;
             Assert.Equal(0, MapiStore.Open().GetItem(unknown.ToString()).Get(Tag("STATUS")));
             Assert.Equal(1, MapiStore.Open().GetItem(unknown.ToString()).Get(Tag("Importance")));
+            Assert.Equal(due, ((IOLTask)session.Retrieve(tasks, taskStore, OLEntityType.Task, unknown, null)).DueDate);
             Seed(13, "Odd", m => { m.Set(Tag("STATUS"), 9); m.Set(Tag("Importance"), 7); });
             var odd = (IOLTask)session.QueryFolderWithType(tasks, taskStore, OLEntityType.Task, OLTask.GetStandardFieldNames(), null).Single(t => t.GetString("Subject") == "Odd");
             Assert.Equal("Not Started", odd.Status);
