@@ -207,12 +207,22 @@ namespace Tellerix.Tests
             Assert.True(item.AllDayEvent);
             Assert.Equal(new DateTime(2026, 3, 5), item.Start);
 
+            var master = Event("Away", day, 1440, true);
+            master.EventType = EventType.PatternMaster;
+            master.RecurrenceData.WeeklyData = Pattern(new OLPatternWeeklyData { RecurrenceDayOfWeekMask = OLDaysOfWeek.Thursday }, day, 1, OLPatternEndKind.EndAfterOccurrences);
+            master.RecurrenceData.DeletedOccurrences.Add(day.AddDays(7));
+            var series = CreateAndRead(master);
+            Assert.True(series.IsAllDay);
+            Assert.Equal(day, series.StartDate);
+            Assert.True(master.RecurrenceData == series.RecurrenceData);
+            Assert.Equal(new[] { day.AddDays(7) }, series.RecurrenceData.DeletedOccurrences);
+
             // Flagged all-day but not starting at local midnight, or not whole days: a timed event.
             var ten = new DateTime(2026, 3, 6, 10, 0, 0, DateTimeKind.Local).ToUniversalTime();
             Seed(9, "Offset", m => { m.Set(Tag("ALLDAYEVENT"), true); m.Set(Tag("START"), ten); m.Set(Tag("END"), ten.AddDays(1)); });
             Seed(9, "Short", m => { m.Set(Tag("ALLDAYEVENT"), true); m.Set(Tag("START"), ten.Date.AddHours(-9)); m.Set(Tag("END"), ten.Date.AddHours(3)); });
             var timed = session.QueryFolderWithType(calendar, calendarStore, OLEntityType.Event, OLEvent.GetStandardFieldNames(), null).Cast<IOLEvent>()
-                .Where(e => e.Subject != "Holiday").ToList();
+                .Where(e => e.Subject != "Holiday" && e.Subject != "Away").ToList();
             Assert.Equal(2, timed.Count);
             Assert.All(timed, e => Assert.False(e.IsAllDay));
             Assert.Equal(ten, timed.Single(e => e.Subject == "Offset").StartDate);
