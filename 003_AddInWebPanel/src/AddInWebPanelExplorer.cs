@@ -178,6 +178,7 @@ namespace AddInWebPanel
                             eMailItem.UserProperties.Add(field, OlUserPropertyType.olText, Missing.Value, Missing.Value);
                         }
                         eMailItem.UserProperties[field].Value = value;
+                        eMailItem.Save();
                         SetLastSelection(eMailItem); // guard against selection change messing up our plans                         
                     }
                 }
@@ -424,7 +425,7 @@ namespace AddInWebPanel
         {
             // A navigation error while the local fallback page is already shown hides the pane,
             // instead of navigating back to that same fallback page again.
-            if (ContainerUrl.Contains("sidepanelcontainer.htm"))
+            if (thisAddinWebPanelControl.Url.ToString().Contains("sidepanelcontainer.htm"))
             {
                 DoTellerixPaneHide();
             }

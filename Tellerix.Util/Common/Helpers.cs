@@ -142,6 +142,38 @@ namespace Tellerix.Util.Common
                     return true;
             return false;
         }
+
+        public static bool Contains(this string list, string item, string[] separators, StringComparison comparison = StringComparison.CurrentCulture)
+        {
+            return IndexOf(list, item, separators, comparison) >= 0;
+        }
+
+        /// <summary>
+        /// Where the list's entry equal to the item begins (entries split by any of the
+        /// separators, blanks around them ignored), or -1.
+        /// </summary>
+        public static int IndexOf(this string list, string item, string[] separators, StringComparison comparison)
+        {
+            for (int start = 0; ; )
+            {
+                int end = list.Length, next = list.Length;
+                foreach (string separator in separators)
+                {
+                    int at = list.IndexOf(separator, start, StringComparison.Ordinal);
+                    if (at >= 0 && at < end)
+                    {
+                        end = at;
+                        next = at + separator.Length;
+                    }
+                }
+                string entry = list.Substring(start, end - start);
+                if (string.Equals(entry.Trim(), item.Trim(), comparison))
+                    return start + entry.Length - entry.TrimStart().Length;
+                if (end == list.Length)
+                    return -1;
+                start = next;
+            }
+        }
     }
 
     public static class LogHelper
