@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using SolmeVan.Store;
+using Tellerix.Common;
 using Tellerix.Common.Configuration;
 using Tellerix.Configuration;
 using Tellerix.Configuration.Client;
@@ -137,6 +138,10 @@ namespace Tellerix.Tests
             {
                 if (values[i + 1] is DateTime)
                     record.SetDateTime((string)values[i], (DateTime)values[i + 1]);
+                else if (values[i + 1] is int)
+                    record.SetInt32((string)values[i], (int)values[i + 1]);
+                else if (values[i + 1] is bool)
+                    record.SetBoolean((string)values[i], (bool)values[i + 1]);
                 else
                     record.SetString((string)values[i], (string)values[i + 1]);
             }
@@ -209,6 +214,56 @@ namespace Tellerix.Tests
             Assert.Equal(due.AddDays(3), ((DateTime)quote.Get(Tag("DUEDATE"))).ToLocalTime().Date);
             Assert.Equal(4, quote.Get(Tag("STATUS")));
             Assert.Equal(2, quote.Get(Tag("IMPORTANCE")));
+            Assert.Equal(0, Sync());
+        }
+
+        [Fact]
+        public void EventsWithRecurrenceExceptionsGoToTheServerAndComeBack()
+        {
+            var start = DateTime.Today.AddDays(3).AddHours(10).ToUniversalTime();
+            NewItem(9, "Subject", "Kickoff", "START", start, "END", start.AddHours(1));
+            NewItem(9, "Subject", "Dentist", "START", start.AddDays(1), "END", start.AddDays(1).AddHours(1), "Sensitivity", 2);
+            var weekly = store.GetDefaultFolder(9).CreateItem();
+            var first = DateTime.Today.AddDays(1).AddHours(9);
+            weekly.Set(Tag("Subject"), "Weekly sync");
+            weekly.Recurrence = new Recurrence { Type = 1, Interval = 1, DayOfWeekMask = 1 << (int)first.DayOfWeek, Start = first, EndKind = 2, Occurrences = 10, Duration = 60 };
+            weekly.Recurrence.GetException(weekly, first.AddDays(7), true);
+            var moved = weekly.Recurrence.GetException(weekly, first.AddDays(14));
+            moved.Item.Set(Tag("Subject"), "Weekly sync (moved)");
+            moved.Item.Set(Tag("START"), first.AddDays(15).ToUniversalTime());
+            moved.Item.Set(Tag("END"), first.AddDays(15).AddMinutes(90).ToUniversalTime());
+            weekly.Save();
+            ServerEdit(TellerixEntityType.Event, null, "SUBJECT", "Board meeting", "ACTIVITYDATETIME", start.AddDays(2), "DURATIONINMINUTES", 30, "ISPRIVATE", true);
+            using (var local = provider.GetLocalAdvancedOptionsConfigurationSetter())
+                local.SetSyncPrivateRecords(TellerixOlEntityType.Event, false);
+            Sync();
+            Assert.Equal(start, Server("select Id, ActivityDateTime from Event where Subject = 'Kickoff'").GetDateTime("ACTIVITYDATETIME"));
+            Assert.Null(Server("select Id from Event where Subject = 'Dentist'"));
+            Assert.Null(Find(9, "Subject", "Board meeting"));
+            var master = Server("select Id, RecurrenceType, RecurrenceInterval from Event where Subject = 'Weekly sync' and IsRecurrence = true");
+            Assert.Equal("RecursWeekly", master.GetString("RECURRENCETYPE"));
+            Assert.Equal(first.AddDays(15).ToUniversalTime(), Server("select Id, ActivityDateTime from Event where Subject = 'Weekly sync (moved)'").GetDateTime("ACTIVITYDATETIME"));
+            Assert.NotNull(Server("select Id from EventRecurrenceException where RecurrenceEventId = '" + master.Id + "'"));
+            Sync();
+            Assert.Equal(0, Sync());
+
+            ServerEdit(TellerixEntityType.Event, Server("select Id from Event where Subject = 'Kickoff'").Id, "LOCATION", "Room 4");
+            ServerEdit(TellerixEntityType.Event, master.Id, "LOCATION", "Lab");
+            using (var local = provider.GetLocalAdvancedOptionsConfigurationSetter())
+                local.SetSyncPrivateRecords(TellerixOlEntityType.Event, true);
+            Sync();
+            OLRecordId calendar, calendarStore;
+            outlook.GetDefaultFolder(OLEntityType.Event, out calendar, out calendarStore);
+            var ids = outlook.QueryFolderWithMinFields(calendar, calendarStore, OLEntityType.Event, null, null).Select(e => e.Id);
+            var events = outlook.Retrieve(calendar, calendarStore, OLEntityType.Event, ids, new[] { "LOCATION" }).Cast<IOLEvent>().ToList();
+            Assert.Equal("Room 4", events.Single(e => e.Subject == "Kickoff").GetString("LOCATION"));
+            var series = events.Single(e => e.EventType == EventType.PatternMaster).RecurrenceData;
+            Assert.Equal("Lab", events.Single(e => e.EventType == EventType.PatternMaster).GetString("LOCATION"));
+            Assert.Equal(first.AddDays(7).Date, series.DeletedOccurrences.Single().ToLocalTime().Date);
+            Assert.Equal("Weekly sync (moved)", series.ModifiedOccurrences.Single().Value.Subject);
+            Assert.Contains(events, e => e.Subject == "Board meeting");
+            Assert.NotNull(Server("select Id from Event where Subject = 'Dentist'"));
+            Sync();
             Assert.Equal(0, Sync());
         }
     }

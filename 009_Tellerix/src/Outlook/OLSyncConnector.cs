@@ -843,7 +843,7 @@ namespace Tellerix.Outlook
                                 {
                                     // remove the occurrence from the updated occurrences if LMD are same. In which case the received occurrence is due to timezone/automatic extension
                                     // Also, this handles the case where a series record is synced the first time and is union of time of series + occurrence, where the occurrence will be a duplicate
-                                    currentModifiedOccurrences.Remove(history.ActivityDateTimeOriginal.Value);
+                                    record.RecurrenceData.ModifiedOccurrences.Remove(currentModifiedExceptionRealOriginalDateTime);
                                     continue;
                                 }
 
