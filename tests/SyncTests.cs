@@ -266,5 +266,26 @@ namespace Tellerix.Tests
             Sync();
             Assert.Equal(0, Sync());
         }
+
+        [Fact]
+        public void MassDeleteIsHeldBackUntilTheUserProceeds()
+        {
+            for (int i = 0; i < 16; i++)
+                NewItem(10, "LASTNAME", "Person" + i, "EMAIL1ADDRESS", "p" + i + "@example.com");
+            Sync(TellerixOlEntityTypeFlag.Contact);
+            Assert.Equal(17, server.Query("select Id from Contact").Count);
+            foreach (var item in store.GetDefaultFolder(10).Items().Where(i => ((string)i.Get(Tag("LASTNAME"))).StartsWith("Person")).ToList())
+                item.Delete();
+            Sync(TellerixOlEntityTypeFlag.Contact);
+            Assert.Equal(16, manager.GetSyncEntityProgress(TellerixOlEntityType.Contact).SyncErrors.SuspiciousDeletes.Count);
+            Assert.Equal(17, server.Query("select Id from Contact").Count);
+
+            manager.ProceedWithDelayedDeletes();
+            for (int i = 0; i < 300 && SyncManager.IsRunningSyncStatus(manager.Status); i++)
+                Thread.Sleep(100);
+            Assert.Equal(SyncManagerStatus.Finished, manager.Status);
+            Assert.Equal("ada@example.test", server.Query("select Id, Email from Contact").Single().GetString("EMAIL"));
+            Assert.Equal(0, Sync(TellerixOlEntityTypeFlag.Contact));
+        }
     }
 }
