@@ -154,7 +154,9 @@ namespace Tellerix.Tests
         {
             NewItem(10, "FIRSTNAME", "Grace", "LASTNAME", "Hopper", "EMAIL1ADDRESS", "grace@example.com", "COMPANYNAME", "Example Ltd");
             NewItem(10, "LASTNAME", "Lamarr", "EMAIL1ADDRESS", "hedy@example.com", "COMPANYNAME", "Wireless Inc");
+            NewItem(10, "FIRSTNAME", "Ada", "LASTNAME", "Example", "EMAIL1ADDRESS", "ada@example.test");
             Sync();
+            Assert.Single(server.Query("select Id from Contact where Email = 'ada@example.test'"));
             var grace = (ITellerixContact)Server("select Id, LastName, AccountId from Contact where Email = 'grace@example.com'");
             Assert.Equal("Hopper", grace.GetString("LASTNAME"));
             Assert.Equal(Server("select Id from Account where Name = 'Example Ltd'").Id, grace.AccountId);
@@ -180,9 +182,12 @@ namespace Tellerix.Tests
 
             Find(10, "EMAIL1ADDRESS", "grace@example.com").Delete();
             Assert.True(server.Delete(ada).Success);
+            Find(10, "EMAIL1ADDRESS", "hedy@example.com").Delete();
+            ServerEdit(TellerixEntityType.Contact, hedy.Id, "TITLE", "Inventor");
             Sync();
             Assert.Null(Server("select Id from Contact where Email = 'grace@example.com'"));
             Assert.Null(Find(10, "EMAIL1ADDRESS", "ada@example.test"));
+            Assert.Equal("Inventor", Find(10, "EMAIL1ADDRESS", "hedy@example.com").Get(Tag("JOBTITLE")));
             Assert.Equal(0, Sync());
         }
 
@@ -286,6 +291,28 @@ namespace Tellerix.Tests
             Assert.Equal(SyncManagerStatus.Finished, manager.Status);
             Assert.Equal("ada@example.test", server.Query("select Id, Email from Contact").Single().GetString("EMAIL"));
             Assert.Equal(0, Sync(TellerixOlEntityTypeFlag.Contact));
+        }
+
+        [Fact]
+        public void RecurrencePatternsAreConvertedBothWays()
+        {
+            var first = DateTime.Today.AddDays(2).AddHours(14);
+            var review = store.GetDefaultFolder(9).CreateItem();
+            review.Set(Tag("Subject"), "Review");
+            review.Recurrence = new Recurrence { Type = 3, Interval = 1, DayOfWeekMask = 1 << (int)first.DayOfWeek, Instance = 2, Start = first, EndKind = 2, Occurrences = 6, Duration = 30 };
+            review.Save();
+            var start = DateTime.UtcNow.Date.AddDays(1).AddHours(8);
+            ServerEdit(TellerixEntityType.Event, null, "SUBJECT", "Standup", "ACTIVITYDATETIME", start, "DURATIONINMINUTES", 15, "ISRECURRENCE", true,
+                "RECURRENCETYPE", "RecursDaily", "RECURRENCEINTERVAL", 2, "RECURRENCESTARTDATETIME", start, "RECURRENCEENDDATEONLY", start.Date.AddDays(20));
+            Sync(TellerixOlEntityTypeFlag.Event);
+            var master = Server("select Id, RecurrenceType, RecurrenceInstance, RecurrenceDayOfWeekMask, RecurrenceInterval from Event where Subject = 'Review' and IsRecurrence = true");
+            Assert.Equal("RecursMonthlyNth", master.GetString("RECURRENCETYPE"));
+            Assert.Equal("Second", master.GetString("RECURRENCEINSTANCE"));
+            Assert.Equal(1 << (int)first.DayOfWeek, master.GetInt32("RECURRENCEDAYOFWEEKMASK"));
+            var standup = Find(9, "Subject", "Standup").Recurrence;
+            Assert.Equal(0, standup.Type);
+            Assert.Equal(2, standup.Interval);
+            Assert.Equal(start.Date.AddDays(20), standup.PatternEndDate.Date);
         }
     }
 }
