@@ -7,6 +7,7 @@ using Tellerix.Common;
 using Tellerix.Common.Configuration;
 using Tellerix.Configuration;
 using Tellerix.Configuration.Client;
+using Tellerix.Configuration.Server;
 using Tellerix.Outlook;
 using Tellerix.Server;
 using Tellerix.Synchronization;
@@ -313,6 +314,45 @@ namespace Tellerix.Tests
             Assert.Equal(0, standup.Type);
             Assert.Equal(2, standup.Interval);
             Assert.Equal(start.Date.AddDays(20), standup.PatternEndDate.Date);
+        }
+
+        [Fact]
+        public void ChangeFeedIgnoresUnknownDeletesAndAResyncMakesNoDuplicates()
+        {
+            NewItem(10, "LASTNAME", "Hopper", "EMAIL1ADDRESS", "grace@example.com");
+            Sync(TellerixOlEntityTypeFlag.Contact);
+            var created = TellerixRecordFactory.Create(TellerixEntityType.Contact);
+            created.SetString("LASTNAME", "Passing");
+            var id = server.Create(created).Id;
+            Assert.True(server.Delete(id).Success);
+            Assert.Equal(0, Sync(TellerixOlEntityTypeFlag.Contact));
+
+            using (var local = provider.GetLocalAdvancedOptionsConfigurationSetter())
+                local.SetResync(TellerixOlEntityType.Contact, true);
+            Sync(TellerixOlEntityTypeFlag.Contact);
+            Assert.Equal(2, server.Query("select Id from Contact").Count);
+            Assert.Equal(2, store.GetDefaultFolder(10).Items().Count());
+            Assert.Equal(0, Sync(TellerixOlEntityTypeFlag.Contact));
+        }
+
+        [Fact]
+        public void ClientWinsResolutionKeepsTheOutlookSideOfAConflict()
+        {
+            Sync(TellerixOlEntityTypeFlag.Contact);
+            var settings = server.GetDescribeMobileData().ClientConfiguration.EntitySettings;
+            foreach (var entity in settings.OfType<SyncEntity>())
+                entity.conflictResolution = ConflictResolutionType.ClientWins;
+            using (new SyncEntityConfigurationDatabasePersistence(settings))
+            {
+            }
+            Thread.Sleep(1100);
+            var ada = Server("select Id from Contact where Email = 'ada@example.test'").Id;
+            Edit(Find(10, "EMAIL1ADDRESS", "ada@example.test"), "JOBTITLE", "Analyst");
+            ServerEdit(TellerixEntityType.Contact, ada, "TITLE", "Countess");
+            Sync(TellerixOlEntityTypeFlag.Contact);
+            Assert.Equal("Analyst", Server("select Id, Title from Contact where Email = 'ada@example.test'").GetString("TITLE"));
+            Assert.Equal("Analyst", Find(10, "EMAIL1ADDRESS", "ada@example.test").Get(Tag("JOBTITLE")));
+            Assert.Equal(0, Sync(TellerixOlEntityTypeFlag.Contact));
         }
     }
 }
