@@ -300,7 +300,7 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
             if (IsAppointment) Derive();
             foreach (var d in Defaults)
                 if ((MessageClass ?? "").StartsWith(d.Item1, StringComparison.OrdinalIgnoreCase) && Get(PropTags.Resolve(d.Item2).Value) == null) Set(PropTags.Resolve(d.Item2).Value, false);
-            if (Get(PropTags.Resolve("Sensitivity").Value) == null) Set(PropTags.Resolve("Sensitivity").Value, 0);
+            if (!Hidden && Get(PropTags.Resolve("Sensitivity").Value) == null) Set(PropTags.Resolve("Sensitivity").Value, 0);
             if (IsAppointment && Get(PropTags.Resolve("BUSYSTATUS").Value) == null) Set(PropTags.Resolve("BUSYSTATUS").Value, 2);
             var x = Write(new XElement("item"));
             if (Hidden) x.Add(new XAttribute("hidden", true));
