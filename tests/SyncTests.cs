@@ -105,13 +105,9 @@ namespace Tellerix.Tests
             return changes;
         }
 
-        private MapiItem NewItem(int folder, params object[] values)
+        private void NewItem(int folder, params object[] values)
         {
-            var item = store.GetDefaultFolder(folder).CreateItem();
-            for (int i = 0; i < values.Length; i += 2)
-                item.Set(Tag((string)values[i]), values[i + 1]);
-            item.Save();
-            return item;
+            Edit(store.GetDefaultFolder(folder).CreateItem(), values);
         }
 
         private MapiItem Find(int folder, string name, object value)
@@ -271,6 +267,23 @@ namespace Tellerix.Tests
             Assert.NotNull(Server("select Id from Event where Subject = 'Dentist'"));
             Sync();
             Assert.Equal(0, Sync());
+
+            int onServer = server.Query("select Id from Event").Count;
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(store.Root, "Calendar", "Team"));
+            var team = new OLRecordId(store.GetFolder(new MapiFolder(store, "Calendar/Team").EntryID).EntryID);
+            using (var local = provider.GetLocalAdvancedOptionsConfigurationSetter())
+            {
+                local.SetClientSyncFolder(TellerixOlEntityType.Event, new OLSyncFolderConfiguration(team, calendarStore));
+                local.SetResync(TellerixOlEntityType.Event, true);
+            }
+            Sync();
+            ids = outlook.QueryFolderWithMinFields(team, calendarStore, OLEntityType.Event, null, null).Select(e => e.Id);
+            events = outlook.Retrieve(team, calendarStore, OLEntityType.Event, ids, new[] { "LOCATION" }).Cast<IOLEvent>().ToList();
+            Assert.Equal(new[] { "Board meeting", "Dentist", "Kick-off", "Kickoff", "Weekly sync" }, events.Select(e => e.Subject).OrderBy(n => n, StringComparer.Ordinal));
+            series = events.Single(e => e.EventType == EventType.PatternMaster).RecurrenceData;
+            Assert.Equal(first.AddDays(7).Date, series.DeletedOccurrences.Single().ToLocalTime().Date);
+            Assert.Equal("Weekly sync (moved)", series.ModifiedOccurrences.Single().Value.Subject);
+            Assert.Equal(onServer, server.Query("select Id from Event").Count);
         }
 
         [Fact]
