@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using SolmeVan.Store;
+using Tellerix.Common;
 using Tellerix.Common.Configuration;
 using Tellerix.Configuration;
 using Tellerix.Configuration.Client;
+using Tellerix.Configuration.Server;
 using Tellerix.Outlook;
 using Tellerix.Server;
 using Tellerix.Synchronization;
@@ -103,13 +105,9 @@ namespace Tellerix.Tests
             return changes;
         }
 
-        private MapiItem NewItem(int folder, params object[] values)
+        private void NewItem(int folder, params object[] values)
         {
-            var item = store.GetDefaultFolder(folder).CreateItem();
-            for (int i = 0; i < values.Length; i += 2)
-                item.Set(Tag((string)values[i]), values[i + 1]);
-            item.Save();
-            return item;
+            Edit(store.GetDefaultFolder(folder).CreateItem(), values);
         }
 
         private MapiItem Find(int folder, string name, object value)
@@ -137,6 +135,10 @@ namespace Tellerix.Tests
             {
                 if (values[i + 1] is DateTime)
                     record.SetDateTime((string)values[i], (DateTime)values[i + 1]);
+                else if (values[i + 1] is int)
+                    record.SetInt32((string)values[i], (int)values[i + 1]);
+                else if (values[i + 1] is bool)
+                    record.SetBoolean((string)values[i], (bool)values[i + 1]);
                 else
                     record.SetString((string)values[i], (string)values[i + 1]);
             }
@@ -149,7 +151,9 @@ namespace Tellerix.Tests
         {
             NewItem(10, "FIRSTNAME", "Grace", "LASTNAME", "Hopper", "EMAIL1ADDRESS", "grace@example.com", "COMPANYNAME", "Example Ltd");
             NewItem(10, "LASTNAME", "Lamarr", "EMAIL1ADDRESS", "hedy@example.com", "COMPANYNAME", "Wireless Inc");
+            NewItem(10, "FIRSTNAME", "Ada", "LASTNAME", "Example", "EMAIL1ADDRESS", "ada@example.test");
             Sync();
+            Assert.Single(server.Query("select Id from Contact where Email = 'ada@example.test'"));
             var grace = (ITellerixContact)Server("select Id, LastName, AccountId from Contact where Email = 'grace@example.com'");
             Assert.Equal("Hopper", grace.GetString("LASTNAME"));
             Assert.Equal(Server("select Id from Account where Name = 'Example Ltd'").Id, grace.AccountId);
@@ -175,9 +179,12 @@ namespace Tellerix.Tests
 
             Find(10, "EMAIL1ADDRESS", "grace@example.com").Delete();
             Assert.True(server.Delete(ada).Success);
+            Find(10, "EMAIL1ADDRESS", "hedy@example.com").Delete();
+            ServerEdit(TellerixEntityType.Contact, hedy.Id, "TITLE", "Inventor");
             Sync();
             Assert.Null(Server("select Id from Contact where Email = 'grace@example.com'"));
             Assert.Null(Find(10, "EMAIL1ADDRESS", "ada@example.test"));
+            Assert.Equal("Inventor", Find(10, "EMAIL1ADDRESS", "hedy@example.com").Get(Tag("JOBTITLE")));
             Assert.Equal(0, Sync());
         }
 
@@ -210,6 +217,155 @@ namespace Tellerix.Tests
             Assert.Equal(4, quote.Get(Tag("STATUS")));
             Assert.Equal(2, quote.Get(Tag("IMPORTANCE")));
             Assert.Equal(0, Sync());
+        }
+
+        [Fact]
+        public void EventsWithRecurrenceExceptionsGoToTheServerAndComeBack()
+        {
+            var start = DateTime.Today.AddDays(3).AddHours(10).ToUniversalTime();
+            NewItem(9, "Subject", "Kickoff", "START", start, "END", start.AddHours(1));
+            NewItem(9, "Subject", "Dentist", "START", start.AddDays(1), "END", start.AddDays(1).AddHours(1), "Sensitivity", 2);
+            var weekly = store.GetDefaultFolder(9).CreateItem();
+            var first = DateTime.Today.AddDays(1).AddHours(9);
+            weekly.Set(Tag("Subject"), "Weekly sync");
+            weekly.Recurrence = new Recurrence { Type = 1, Interval = 1, DayOfWeekMask = 1 << (int)first.DayOfWeek, Start = first, EndKind = 2, Occurrences = 10, Duration = 60 };
+            weekly.Recurrence.GetException(weekly, first.AddDays(7), true);
+            var moved = weekly.Recurrence.GetException(weekly, first.AddDays(14));
+            moved.Item.Set(Tag("Subject"), "Weekly sync (moved)");
+            moved.Item.Set(Tag("START"), first.AddDays(15).ToUniversalTime());
+            moved.Item.Set(Tag("END"), first.AddDays(15).AddMinutes(90).ToUniversalTime());
+            weekly.Save();
+            ServerEdit(TellerixEntityType.Event, null, "SUBJECT", "Board meeting", "ACTIVITYDATETIME", start.AddDays(2), "DURATIONINMINUTES", 30, "ISPRIVATE", true);
+            using (var local = provider.GetLocalAdvancedOptionsConfigurationSetter())
+                local.SetSyncPrivateRecords(TellerixOlEntityType.Event, false);
+            Sync();
+            Assert.Equal(start, Server("select Id, ActivityDateTime from Event where Subject = 'Kickoff'").GetDateTime("ACTIVITYDATETIME"));
+            Assert.Null(Server("select Id from Event where Subject = 'Dentist'"));
+            Assert.Null(Find(9, "Subject", "Board meeting"));
+            var master = Server("select Id, RecurrenceType, RecurrenceInterval from Event where Subject = 'Weekly sync' and IsRecurrence = true");
+            Assert.Equal("RecursWeekly", master.GetString("RECURRENCETYPE"));
+            Assert.Equal(first.AddDays(15).ToUniversalTime(), Server("select Id, ActivityDateTime from Event where Subject = 'Weekly sync (moved)'").GetDateTime("ACTIVITYDATETIME"));
+            Assert.NotNull(Server("select Id from EventRecurrenceException where RecurrenceEventId = '" + master.Id + "'"));
+            Sync();
+            Assert.Equal(0, Sync());
+
+            ServerEdit(TellerixEntityType.Event, Server("select Id from Event where Subject = 'Kickoff'").Id, "LOCATION", "Room 4");
+            ServerEdit(TellerixEntityType.Event, master.Id, "LOCATION", "Lab");
+            using (var local = provider.GetLocalAdvancedOptionsConfigurationSetter())
+                local.SetSyncPrivateRecords(TellerixOlEntityType.Event, true);
+            Sync();
+            OLRecordId calendar, calendarStore;
+            outlook.GetDefaultFolder(OLEntityType.Event, out calendar, out calendarStore);
+            var ids = outlook.QueryFolderWithMinFields(calendar, calendarStore, OLEntityType.Event, null, null).Select(e => e.Id);
+            var events = outlook.Retrieve(calendar, calendarStore, OLEntityType.Event, ids, new[] { "LOCATION" }).Cast<IOLEvent>().ToList();
+            Assert.Equal("Room 4", events.Single(e => e.Subject == "Kickoff").GetString("LOCATION"));
+            var series = events.Single(e => e.EventType == EventType.PatternMaster).RecurrenceData;
+            Assert.Equal("Lab", events.Single(e => e.EventType == EventType.PatternMaster).GetString("LOCATION"));
+            Assert.Equal(first.AddDays(7).Date, series.DeletedOccurrences.Single().ToLocalTime().Date);
+            Assert.Equal("Weekly sync (moved)", series.ModifiedOccurrences.Single().Value.Subject);
+            Assert.Contains(events, e => e.Subject == "Board meeting");
+            Assert.NotNull(Server("select Id from Event where Subject = 'Dentist'"));
+            Sync();
+            Assert.Equal(0, Sync());
+
+            int onServer = server.Query("select Id from Event").Count;
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(store.Root, "Calendar", "Team"));
+            var team = new OLRecordId(store.GetFolder(new MapiFolder(store, "Calendar/Team").EntryID).EntryID);
+            using (var local = provider.GetLocalAdvancedOptionsConfigurationSetter())
+            {
+                local.SetClientSyncFolder(TellerixOlEntityType.Event, new OLSyncFolderConfiguration(team, calendarStore));
+                local.SetResync(TellerixOlEntityType.Event, true);
+            }
+            Sync();
+            ids = outlook.QueryFolderWithMinFields(team, calendarStore, OLEntityType.Event, null, null).Select(e => e.Id);
+            events = outlook.Retrieve(team, calendarStore, OLEntityType.Event, ids, new[] { "LOCATION" }).Cast<IOLEvent>().ToList();
+            Assert.Equal(new[] { "Board meeting", "Dentist", "Kick-off", "Kickoff", "Weekly sync" }, events.Select(e => e.Subject).OrderBy(n => n, StringComparer.Ordinal));
+            series = events.Single(e => e.EventType == EventType.PatternMaster).RecurrenceData;
+            Assert.Equal(first.AddDays(7).Date, series.DeletedOccurrences.Single().ToLocalTime().Date);
+            Assert.Equal("Weekly sync (moved)", series.ModifiedOccurrences.Single().Value.Subject);
+            Assert.Equal(onServer, server.Query("select Id from Event").Count);
+        }
+
+        [Fact]
+        public void MassDeleteIsHeldBackUntilTheUserProceeds()
+        {
+            for (int i = 0; i < 16; i++)
+                NewItem(10, "LASTNAME", "Person" + i, "EMAIL1ADDRESS", "p" + i + "@example.com");
+            Sync(TellerixOlEntityTypeFlag.Contact);
+            Assert.Equal(17, server.Query("select Id from Contact").Count);
+            foreach (var item in store.GetDefaultFolder(10).Items().Where(i => ((string)i.Get(Tag("LASTNAME"))).StartsWith("Person")).ToList())
+                item.Delete();
+            Sync(TellerixOlEntityTypeFlag.Contact);
+            Assert.Equal(16, manager.GetSyncEntityProgress(TellerixOlEntityType.Contact).SyncErrors.SuspiciousDeletes.Count);
+            Assert.Equal(17, server.Query("select Id from Contact").Count);
+
+            manager.ProceedWithDelayedDeletes();
+            for (int i = 0; i < 300 && SyncManager.IsRunningSyncStatus(manager.Status); i++)
+                Thread.Sleep(100);
+            Assert.Equal(SyncManagerStatus.Finished, manager.Status);
+            Assert.Equal("ada@example.test", server.Query("select Id, Email from Contact").Single().GetString("EMAIL"));
+            Assert.Equal(0, Sync(TellerixOlEntityTypeFlag.Contact));
+        }
+
+        [Fact]
+        public void RecurrencePatternsAreConvertedBothWays()
+        {
+            var first = DateTime.Today.AddDays(2).AddHours(14);
+            var review = store.GetDefaultFolder(9).CreateItem();
+            review.Set(Tag("Subject"), "Review");
+            review.Recurrence = new Recurrence { Type = 3, Interval = 1, DayOfWeekMask = 1 << (int)first.DayOfWeek, Instance = 2, Start = first, EndKind = 2, Occurrences = 6, Duration = 30 };
+            review.Save();
+            var start = DateTime.UtcNow.Date.AddDays(1).AddHours(8);
+            ServerEdit(TellerixEntityType.Event, null, "SUBJECT", "Standup", "ACTIVITYDATETIME", start, "DURATIONINMINUTES", 15, "ISRECURRENCE", true,
+                "RECURRENCETYPE", "RecursDaily", "RECURRENCEINTERVAL", 2, "RECURRENCESTARTDATETIME", start, "RECURRENCEENDDATEONLY", start.Date.AddDays(20));
+            Sync(TellerixOlEntityTypeFlag.Event);
+            var master = Server("select Id, RecurrenceType, RecurrenceInstance, RecurrenceDayOfWeekMask, RecurrenceInterval from Event where Subject = 'Review' and IsRecurrence = true");
+            Assert.Equal("RecursMonthlyNth", master.GetString("RECURRENCETYPE"));
+            Assert.Equal("Second", master.GetString("RECURRENCEINSTANCE"));
+            Assert.Equal(1 << (int)first.DayOfWeek, master.GetInt32("RECURRENCEDAYOFWEEKMASK"));
+            var standup = Find(9, "Subject", "Standup").Recurrence;
+            Assert.Equal(0, standup.Type);
+            Assert.Equal(2, standup.Interval);
+            Assert.Equal(start.Date.AddDays(20), standup.PatternEndDate.Date);
+        }
+
+        [Fact]
+        public void ChangeFeedIgnoresUnknownDeletesAndAResyncMakesNoDuplicates()
+        {
+            NewItem(10, "LASTNAME", "Hopper", "EMAIL1ADDRESS", "grace@example.com");
+            Sync(TellerixOlEntityTypeFlag.Contact);
+            var created = TellerixRecordFactory.Create(TellerixEntityType.Contact);
+            created.SetString("LASTNAME", "Passing");
+            var id = server.Create(created).Id;
+            Assert.True(server.Delete(id).Success);
+            Assert.Equal(0, Sync(TellerixOlEntityTypeFlag.Contact));
+
+            using (var local = provider.GetLocalAdvancedOptionsConfigurationSetter())
+                local.SetResync(TellerixOlEntityType.Contact, true);
+            Sync(TellerixOlEntityTypeFlag.Contact);
+            Assert.Equal(2, server.Query("select Id from Contact").Count);
+            Assert.Equal(2, store.GetDefaultFolder(10).Items().Count());
+            Assert.Equal(0, Sync(TellerixOlEntityTypeFlag.Contact));
+        }
+
+        [Fact]
+        public void ClientWinsResolutionKeepsTheOutlookSideOfAConflict()
+        {
+            Sync(TellerixOlEntityTypeFlag.Contact);
+            var settings = server.GetDescribeMobileData().ClientConfiguration.EntitySettings;
+            foreach (var entity in settings.OfType<SyncEntity>())
+                entity.conflictResolution = ConflictResolutionType.ClientWins;
+            using (new SyncEntityConfigurationDatabasePersistence(settings))
+            {
+            }
+            Thread.Sleep(1100);
+            var ada = Server("select Id from Contact where Email = 'ada@example.test'").Id;
+            Edit(Find(10, "EMAIL1ADDRESS", "ada@example.test"), "JOBTITLE", "Analyst");
+            ServerEdit(TellerixEntityType.Contact, ada, "TITLE", "Countess");
+            Sync(TellerixOlEntityTypeFlag.Contact);
+            Assert.Equal("Analyst", Server("select Id, Title from Contact where Email = 'ada@example.test'").GetString("TITLE"));
+            Assert.Equal("Analyst", Find(10, "EMAIL1ADDRESS", "ada@example.test").Get(Tag("JOBTITLE")));
+            Assert.Equal(0, Sync(TellerixOlEntityTypeFlag.Contact));
         }
     }
 }
