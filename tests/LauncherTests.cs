@@ -16,6 +16,8 @@ namespace Tellerix.Tests
             string application = Path.Combine(folder, "TellerixMsOl.exe");
             string marker = Path.Combine(folder, "started.txt");
             File.Delete(marker);
+            // The built application steps aside for the stand-in and comes back after.
+            File.Move(application, application + ".built");
             // A stand-in for the application that leaves a mark in its working folder.
             File.WriteAllText(application, "#!/bin/sh\npwd > started.txt\n");
             try
@@ -30,6 +32,7 @@ namespace Tellerix.Tests
             finally
             {
                 File.Delete(application);
+                File.Move(application + ".built", application);
                 File.Delete(marker);
             }
         }

@@ -46,8 +46,8 @@ namespace Tellerix.Application
             this.StartPosition = FormStartPosition.CenterScreen;
             this.TopMost = true;
             this.AcceptButton = okButton;
-            this.ActiveControl = okButton;
             this.Controls.AddRange(new Control[] { errorPictureBox, this.messageTextBox, okButton });
+            this.ActiveControl = okButton;
         }
 
         public string ErrorMessage

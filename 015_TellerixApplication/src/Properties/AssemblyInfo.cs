@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 [assembly: AssemblyTitle("TellerixMsOl")]
@@ -6,3 +7,4 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyCopyright("Copyright © Tellerix")]
 [assembly: AssemblyVersion("2.1.0.0")]
 [assembly: ComVisible(false)]
+[assembly: InternalsVisibleTo("Tellerix.Tests")]
