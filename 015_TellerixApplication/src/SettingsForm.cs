@@ -170,9 +170,10 @@ namespace Tellerix.Application
                 }
             }
 
-            // The presenter starts sync from the Closed event, so it is disposed after it.
-            base.OnFormClosed(e);
+            // The presenter stops listening to the views first; the Closed event then starts the
+            // sync, whose status changes must not reach the closed window.
             this.presenter.Dispose();
+            base.OnFormClosed(e);
         }
     }
 }
