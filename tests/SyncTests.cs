@@ -289,22 +289,30 @@ namespace Tellerix.Tests
         [Fact]
         public void MassDeleteIsHeldBackUntilTheUserProceeds()
         {
+            const TellerixOlEntityTypeFlag ContactsAndTasks = TellerixOlEntityTypeFlag.Contact | TellerixOlEntityTypeFlag.Task;
             for (int i = 0; i < 16; i++)
+            {
                 NewItem(10, "LASTNAME", "Person" + i, "EMAIL1ADDRESS", "p" + i + "@example.com");
-            Sync(TellerixOlEntityTypeFlag.Contact);
+                NewItem(13, "Subject", "Chore" + i, "DUEDATE", DateTime.Today.AddDays(i));
+            }
+            Sync(ContactsAndTasks);
             Assert.Equal(17, server.Query("select Id from Contact").Count);
-            foreach (var item in store.GetDefaultFolder(10).Items().Where(i => ((string)i.Get(Tag("LASTNAME"))).StartsWith("Person")).ToList())
+            Assert.Equal(17, server.Query("select Id from Task").Count);
+            foreach (var item in store.GetDefaultFolder(10).Items().Concat(store.GetDefaultFolder(13).Items()).Where(i => new[] { i.Get(Tag("LASTNAME")), i.Get(Tag("Subject")) }.OfType<string>().Any(n => n.StartsWith("Person") || n.StartsWith("Chore"))).ToList())
                 item.Delete();
-            Sync(TellerixOlEntityTypeFlag.Contact);
+            Sync(ContactsAndTasks);
             Assert.Equal(16, manager.GetSyncEntityProgress(TellerixOlEntityType.Contact).SyncErrors.SuspiciousDeletes.Count);
+            Assert.Equal(16, manager.GetSyncEntityProgress(TellerixOlEntityType.Task).SyncErrors.SuspiciousDeletes.Count);
             Assert.Equal(17, server.Query("select Id from Contact").Count);
+            Assert.Equal(17, server.Query("select Id from Task").Count);
 
             manager.ProceedWithDelayedDeletes();
             for (int i = 0; i < 300 && SyncManager.IsRunningSyncStatus(manager.Status); i++)
                 Thread.Sleep(100);
             Assert.Equal(SyncManagerStatus.Finished, manager.Status);
             Assert.Equal("ada@example.test", server.Query("select Id, Email from Contact").Single().GetString("EMAIL"));
-            Assert.Equal(0, Sync(TellerixOlEntityTypeFlag.Contact));
+            Assert.Equal("Send the offer", server.Query("select Id, Subject from Task").Single().GetString("SUBJECT"));
+            Assert.Equal(0, Sync(ContactsAndTasks));
         }
 
         [Fact]

@@ -825,7 +825,7 @@ namespace Tellerix.Outlook
                             // than a modified one.
                             if (currentDeletedOccurrences.ContainsKey(history.ActivityDateTimeOriginal.Value.Date) && (history.FieldsHash == null))
                             {
-                                record.RecurrenceData.DeletedOccurrences.Remove(currentDeletedOccurrences[history.ActivityDateTimeOriginal.Value]);
+                                record.RecurrenceData.DeletedOccurrences.Remove(currentDeletedOccurrences[history.ActivityDateTimeOriginal.Value.Date]);
                                 continue;
                             }
                         }
