@@ -153,6 +153,27 @@ namespace Tellerix.Tests
             }
         }
 
+        [Fact]
+        public void MassDeleteDecisionFromTheWarningReachesTheSyncManager()
+        {
+            using (var application = new SyncApplication(false))
+            {
+                var statuses = new System.Collections.Concurrent.ConcurrentQueue<ApplicationStatus>();
+                bool warnedAgain = false;
+                application.ApplicationStatusChangedEvent += (s, e) => statuses.Enqueue(e.NewStatus);
+                application.MassDeleteWarning += (s, e) => warnedAgain = true;
+                var view = new DeleteView();
+                new DeleteWarningsPresenter(application, application.DeleteWarnings, view);
+                view.YesClickedEvent(null, EventArgs.Empty);
+                for (int i = 0; i < 50 && !(statuses.Any(x => x.Has(ApplicationStatus.Syncing)) && !application.ApplicationStatus.Has(ApplicationStatus.Syncing)); i++)
+                    System.Threading.Thread.Sleep(100);
+                Assert.True(view.Exited);
+                Assert.Contains(statuses, x => x.Has(ApplicationStatus.Syncing));
+                Assert.False(application.ApplicationStatus.Has(ApplicationStatus.Syncing));
+                Assert.False(warnedAgain);
+            }
+        }
+
         [Theory]
         [InlineData("", true)]
         [InlineData("http://127.0.0.1:8790", true)]
@@ -224,6 +245,17 @@ namespace Tellerix.Tests
             public void LaunchBrowser(Uri uri) { Launched = uri; }
             public void ShowErrorPopupMessage(string message) { Error = message; }
             public void ExitView() { }
+        }
+
+        private sealed class DeleteView : IDeleteWarningView
+        {
+            public EventHandler YesClickedEvent;
+            public bool Exited;
+            event EventHandler IDeleteWarningView.YesClickedEvent { add { YesClickedEvent += value; } remove { } }
+            public event EventHandler CloseClickedEvent { add { } remove { } }
+            public event EventHandler NoClickedEvent { add { } remove { } }
+            public event EventHandler AskMeLaterClickedEvent { add { } remove { } }
+            public void ExitView() { Exited = true; }
         }
 
         private sealed class EndpointView : ICustomOAuthEndpointView
