@@ -62,6 +62,29 @@ namespace Tellerix.Tests
         }
 
         [Fact]
+        public void SignInCodeIsExchangedForATokenThatTheApplicationStoresAndSignsInWith()
+        {
+            // The sign-in page (no browser engine here) ends at the redirect address with a code.
+            string redirect = new Uri(standIns.ServerUrl, "/services/oauth2/success").AbsoluteUri;
+            var page = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(new Uri(standIns.ServerUrl, "/services/oauth2/authorize?response_type=code&client_id=c&redirect_uri="
+                + Uri.EscapeDataString(redirect) + "&username=" + Uri.EscapeDataString(User) + "&password=password"));
+            page.AllowAutoRedirect = false;
+            string code;
+            using (var response = page.GetResponse())
+                code = System.Web.HttpUtility.ParseQueryString(new Uri(response.Headers["Location"]).Query)["code"];
+            var args = new System.Collections.Specialized.NameValueCollection { { "grant_type", "authorization_code" }, { "code", code }, { "client_id", "c" }, { "redirect_uri", redirect }, { "format", "json" } };
+            OAuthResult result = OAuthHelper.MakeHttpPostRequest(new Uri(standIns.ServerUrl, OAuthHelper.TokenPath), args, null);
+            Assert.True(result.Success);
+            Assert.False(OAuthHelper.MakeHttpPostRequest(new Uri(standIns.ServerUrl, OAuthHelper.TokenPath), args, null).Success);
+            using (var application = new SyncApplication(false))
+            {
+                Assert.True(application.SetLogOnConfiguration(User, string.Empty, result.Id.Substring(result.Id.LastIndexOf('/') + 1), result.RefreshToken, standIns.ServerUrl).First);
+                Assert.Equal(User, application.LoggedTellerixSession.UserName);
+                Assert.False(application.ApplicationStatus.Has(ApplicationStatus.SalesforceCredentialsNotEntered));
+            }
+        }
+
+        [Fact]
         public void MissingOrRefusedCredentialsSetTheirStatus()
         {
             using (var application = new SyncApplication(false))
