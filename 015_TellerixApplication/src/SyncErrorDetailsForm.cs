@@ -86,9 +86,9 @@ namespace Tellerix.Application
                 }
 
                 // Messages are joined with no separator, so the end of one runs straight into the
-                // start of the next.
+                // start of the next. A held-back delete has none.
                 StringBuilder message = new StringBuilder();
-                foreach (string m in errorItem.Messages)
+                foreach (string m in errorItem.Messages ?? new string[0])
                 {
                     message.Append(m);
                 }
@@ -439,8 +439,12 @@ namespace Tellerix.Application
             {
                 this.components.Dispose();
             }
-            // The presenter is disposed on every call, not only when disposing is true.
-            this.presenter.Dispose();
+            // The presenter is disposed on every call, not only when disposing is true; it is
+            // missing when the constructor failed before creating it.
+            if (this.presenter != null)
+            {
+                this.presenter.Dispose();
+            }
 
             base.Dispose(disposing);
         }
