@@ -62,6 +62,29 @@ namespace Tellerix.Tests
         }
 
         [Fact]
+        public void SignInCodeIsExchangedForATokenThatTheApplicationStoresAndSignsInWith()
+        {
+            // The sign-in page (no browser engine here) ends at the redirect address with a code.
+            string redirect = new Uri(standIns.ServerUrl, "/services/oauth2/success").AbsoluteUri;
+            var page = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(new Uri(standIns.ServerUrl, "/services/oauth2/authorize?response_type=code&client_id=c&redirect_uri="
+                + Uri.EscapeDataString(redirect) + "&username=" + Uri.EscapeDataString(User) + "&password=password"));
+            page.AllowAutoRedirect = false;
+            string code;
+            using (var response = page.GetResponse())
+                code = System.Web.HttpUtility.ParseQueryString(new Uri(response.Headers["Location"]).Query)["code"];
+            var args = new System.Collections.Specialized.NameValueCollection { { "grant_type", "authorization_code" }, { "code", code }, { "client_id", "c" }, { "redirect_uri", redirect }, { "format", "json" } };
+            OAuthResult result = OAuthHelper.MakeHttpPostRequest(new Uri(standIns.ServerUrl, OAuthHelper.TokenPath), args, null);
+            Assert.True(result.Success);
+            Assert.False(OAuthHelper.MakeHttpPostRequest(new Uri(standIns.ServerUrl, OAuthHelper.TokenPath), args, null).Success);
+            using (var application = new SyncApplication(false))
+            {
+                Assert.True(application.SetLogOnConfiguration(User, string.Empty, result.Id.Substring(result.Id.LastIndexOf('/') + 1), result.RefreshToken, standIns.ServerUrl).First);
+                Assert.Equal(User, application.LoggedTellerixSession.UserName);
+                Assert.False(application.ApplicationStatus.Has(ApplicationStatus.SalesforceCredentialsNotEntered));
+            }
+        }
+
+        [Fact]
         public void MissingOrRefusedCredentialsSetTheirStatus()
         {
             using (var application = new SyncApplication(false))
@@ -153,6 +176,27 @@ namespace Tellerix.Tests
             }
         }
 
+        [Fact]
+        public void MassDeleteDecisionFromTheWarningReachesTheSyncManager()
+        {
+            using (var application = new SyncApplication(false))
+            {
+                var statuses = new System.Collections.Concurrent.ConcurrentQueue<ApplicationStatus>();
+                bool warnedAgain = false;
+                application.ApplicationStatusChangedEvent += (s, e) => statuses.Enqueue(e.NewStatus);
+                application.MassDeleteWarning += (s, e) => warnedAgain = true;
+                var view = new DeleteView();
+                new DeleteWarningsPresenter(application, application.DeleteWarnings, view);
+                view.YesClickedEvent(null, EventArgs.Empty);
+                for (int i = 0; i < 50 && !(statuses.Any(x => x.Has(ApplicationStatus.Syncing)) && !application.ApplicationStatus.Has(ApplicationStatus.Syncing)); i++)
+                    System.Threading.Thread.Sleep(100);
+                Assert.True(view.Exited);
+                Assert.Contains(statuses, x => x.Has(ApplicationStatus.Syncing));
+                Assert.False(application.ApplicationStatus.Has(ApplicationStatus.Syncing));
+                Assert.False(warnedAgain);
+            }
+        }
+
         [Theory]
         [InlineData("", true)]
         [InlineData("http://127.0.0.1:8790", true)]
@@ -224,6 +268,17 @@ namespace Tellerix.Tests
             public void LaunchBrowser(Uri uri) { Launched = uri; }
             public void ShowErrorPopupMessage(string message) { Error = message; }
             public void ExitView() { }
+        }
+
+        private sealed class DeleteView : IDeleteWarningView
+        {
+            public EventHandler YesClickedEvent;
+            public bool Exited;
+            event EventHandler IDeleteWarningView.YesClickedEvent { add { YesClickedEvent += value; } remove { } }
+            public event EventHandler CloseClickedEvent { add { } remove { } }
+            public event EventHandler NoClickedEvent { add { } remove { } }
+            public event EventHandler AskMeLaterClickedEvent { add { } remove { } }
+            public void ExitView() { Exited = true; }
         }
 
         private sealed class EndpointView : ICustomOAuthEndpointView
