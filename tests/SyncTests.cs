@@ -246,7 +246,9 @@ namespace Tellerix.Tests
             Assert.Equal("RecursWeekly", master.GetString("RECURRENCETYPE"));
             Assert.Equal(first.AddDays(15).ToUniversalTime(), Server("select Id, ActivityDateTime from Event where Subject = 'Weekly sync (moved)'").GetDateTime("ACTIVITYDATETIME"));
             Assert.NotNull(Server("select Id from EventRecurrenceException where RecurrenceEventId = '" + master.Id + "'"));
-            Sync();
+            // A series written from Outlook comes back in the change feed; the product never takes a
+            // series as unchanged, so it is re-applied to Outlook once.
+            Assert.Equal(1, Sync());
             Assert.Equal(0, Sync());
 
             ServerEdit(TellerixEntityType.Event, Server("select Id from Event where Subject = 'Kickoff'").Id, "LOCATION", "Room 4");
@@ -265,7 +267,6 @@ namespace Tellerix.Tests
             Assert.Equal("Weekly sync (moved)", series.ModifiedOccurrences.Single().Value.Subject);
             Assert.Contains(events, e => e.Subject == "Board meeting");
             Assert.NotNull(Server("select Id from Event where Subject = 'Dentist'"));
-            Sync();
             Assert.Equal(0, Sync());
 
             int onServer = server.Query("select Id from Event").Count;
@@ -313,6 +314,34 @@ namespace Tellerix.Tests
             Assert.Equal("ada@example.test", server.Query("select Id, Email from Contact").Single().GetString("EMAIL"));
             Assert.Equal("Send the offer", server.Query("select Id, Subject from Task").Single().GetString("SUBJECT"));
             Assert.Equal(0, Sync(ContactsAndTasks));
+        }
+
+        [Fact]
+        public void DecliningTheMassDeleteKeepsTheServerRecordsUntilAResyncRestoresThem()
+        {
+            for (int i = 0; i < 16; i++)
+                NewItem(10, "LASTNAME", "Person" + i, "EMAIL1ADDRESS", "p" + i + "@example.com");
+            Sync();
+            foreach (var item in store.GetDefaultFolder(10).Items().Where(i => ((string)i.Get(Tag("LASTNAME"))).StartsWith("Person")).ToList())
+                item.Delete();
+            Sync();
+            Assert.Equal(16, manager.GetSyncEntityProgress(TellerixOlEntityType.Contact).SyncErrors.SuspiciousDeletes.Count);
+
+            manager.DoNotProceedWithDelayedDeletes();
+            for (int i = 0; i < 300 && SyncManager.IsRunningSyncStatus(manager.Status); i++)
+                Thread.Sleep(100);
+            Assert.Equal(SyncManagerStatus.Finished, manager.Status);
+            Assert.Equal(17, server.Query("select Id from Contact").Count);
+            Assert.Equal(0, Sync());
+            Assert.Empty(manager.GetSyncEntityProgress(TellerixOlEntityType.Contact).SyncErrors.SuspiciousDeletes);
+            Assert.Single(store.GetDefaultFolder(10).Items());
+
+            using (var local = provider.GetLocalAdvancedOptionsConfigurationSetter())
+                local.SetResync(TellerixOlEntityType.Contact, true);
+            Sync();
+            Assert.Equal(17, store.GetDefaultFolder(10).Items().Count());
+            Assert.Equal(17, server.Query("select Id from Contact").Count);
+            Assert.Equal(0, Sync());
         }
 
         [Fact]
