@@ -35,45 +35,30 @@ namespace Tellerix.Tests
             standIns.Dispose();
         }
 
-        private static int Tag(string name)
-        {
-            return PropTags.Resolve(name).Value;
-        }
-
         private static void Seed()
         {
             var store = MapiStore.Open();
             var contact = store.GetDefaultFolder(10).CreateItem();
-            contact.Set(Tag("FIRSTNAME"), "Ada");
-            contact.Set(Tag("LASTNAME"), "Lovelace");
-            contact.Set(Tag("EMAIL1ADDRESS"), "ada@example.com");
-            contact.Set(Tag("BUSINESSTELEPHONENUMBER"), "555-0100");
-            contact.Set(Tag("Sensitivity"), 0);
+            contact.Set(StandIns.Tag("FIRSTNAME"), "Ada");
+            contact.Set(StandIns.Tag("LASTNAME"), "Lovelace");
+            contact.Set(StandIns.Tag("EMAIL1ADDRESS"), "ada@example.com");
+            contact.Set(StandIns.Tag("BUSINESSTELEPHONENUMBER"), "555-0100");
+            contact.Set(StandIns.Tag("Sensitivity"), 0);
             contact.Save();
             var single = store.GetDefaultFolder(9).CreateItem();
             var start = DateTime.Today.AddDays(3).AddHours(10).ToUniversalTime();
-            single.Set(Tag("Subject"), "Kickoff");
-            single.Set(Tag("START"), start);
-            single.Set(Tag("END"), start.AddHours(1));
-            single.Set(Tag("Sensitivity"), 0);
+            single.Set(StandIns.Tag("Subject"), "Kickoff");
+            single.Set(StandIns.Tag("START"), start);
+            single.Set(StandIns.Tag("END"), start.AddHours(1));
+            single.Set(StandIns.Tag("Sensitivity"), 0);
             single.Save();
-            var weekly = store.GetDefaultFolder(9).CreateItem();
-            var first = DateTime.Today.AddDays(1).AddHours(9);
-            weekly.Set(Tag("Subject"), "Weekly sync");
-            weekly.Set(Tag("Sensitivity"), 0);
-            weekly.Recurrence = new Recurrence { Type = 1, Interval = 1, DayOfWeekMask = 1 << (int)first.DayOfWeek, Start = first, EndKind = 2, Occurrences = 10, Duration = 60 };
-            weekly.Recurrence.GetException(weekly, first.AddDays(7), true);
-            var moved = weekly.Recurrence.GetException(weekly, first.AddDays(14));
-            moved.Item.Set(Tag("Subject"), "Weekly sync (moved)");
-            moved.Item.Set(Tag("START"), first.AddDays(15).ToUniversalTime());
-            moved.Item.Set(Tag("END"), first.AddDays(15).AddMinutes(90).ToUniversalTime());
-            weekly.Save();
+            StandIns.SeedWeeklySeries(store, DateTime.Today.AddDays(1).AddHours(9));
             var task = store.GetDefaultFolder(13).CreateItem();
-            task.Set(Tag("Subject"), "Call Bob");
-            task.Set(Tag("DUEDATE"), DateTime.Today.AddDays(5).ToUniversalTime());
-            task.Set(Tag("STATUS"), 1);
-            task.Set(Tag("Importance"), 2);
-            task.Set(Tag("Sensitivity"), 0);
+            task.Set(StandIns.Tag("Subject"), "Call Bob");
+            task.Set(StandIns.Tag("DUEDATE"), DateTime.Today.AddDays(5).ToUniversalTime());
+            task.Set(StandIns.Tag("STATUS"), 1);
+            task.Set(StandIns.Tag("Importance"), 2);
+            task.Set(StandIns.Tag("Sensitivity"), 0);
             task.Save();
         }
 
@@ -110,7 +95,7 @@ namespace Tellerix.Tests
             var task = session.Create(tasks, taskStore, new OLTask { Subject = "Write report", Status = "Not Started", Priority = "Low", DueDate = DateTime.UtcNow.Date.AddDays(7) });
             Assert.True(session.Delete(tasks, taskStore, OLEntityType.Task, new[] { task.Id })[0].Success);
             Assert.True(session.Delete(contacts, contactStore, OLEntityType.Contact, created.Id).Success);
-            var deletedItems = MapiStore.Open().GetDefaultFolder(3).Items().Select(i => i.Get(Tag("Subject")) as string).ToList();
+            var deletedItems = MapiStore.Open().GetDefaultFolder(3).Items().Select(i => i.Get(StandIns.Tag("Subject")) as string).ToList();
             Assert.Contains("Write report", deletedItems);
             Assert.Single(session.QueryFolderWithType(contacts, contactStore, OLEntityType.Contact, null, null));
         }

@@ -44,15 +44,10 @@ namespace Tellerix.Tests
             TimeZoneInfo.ClearCachedData();
         }
 
-        private static int Tag(string name)
-        {
-            return PropTags.Resolve(name).Value;
-        }
-
         private static MapiItem Seed(int folder, string subject, Action<MapiItem> set, string messageClass = null)
         {
             var item = MapiStore.Open().GetDefaultFolder(folder).CreateItem(messageClass);
-            item.Set(Tag("Subject"), subject);
+            item.Set(StandIns.Tag("Subject"), subject);
             set(item);
             item.Save();
             return item;
@@ -180,10 +175,10 @@ namespace Tellerix.Tests
             var id = session.Create(contacts, contactStore, contact).Id;
 
             var item = MapiStore.Open().GetItem(id.ToString());
-            Assert.Equal(2, item.Get(Tag("Sensitivity")));
-            Assert.Equal(new DateTime(1815, 12, 10), item.Get(Tag("BIRTHDAY")));
-            Assert.Equal(new byte[] { 0x00, 0xAB, 0x10, 0xFF }, item.Get(Tag("EMAIL1ENTRYID")));
-            Assert.Equal(new[] { "Tellerix", "Friends" }, item.Get(Tag("Categories")));
+            Assert.Equal(2, item.Get(StandIns.Tag("Sensitivity")));
+            Assert.Equal(new DateTime(1815, 12, 10), item.Get(StandIns.Tag("BIRTHDAY")));
+            Assert.Equal(new byte[] { 0x00, 0xAB, 0x10, 0xFF }, item.Get(StandIns.Tag("EMAIL1ENTRYID")));
+            Assert.Equal(new[] { "Tellerix", "Friends" }, item.Get(StandIns.Tag("Categories")));
 
             var read = session.Retrieve(contacts, contactStore, OLEntityType.Contact, id, new[] { "FIRSTNAME", "SENSITIVITY", "BIRTHDAY", "EMAIL1ENTRYID", "Categories", "BODY" });
             Assert.Equal("Ada", read.GetString("FIRSTNAME"));
@@ -219,8 +214,8 @@ namespace Tellerix.Tests
 
             // Flagged all-day but not starting at local midnight, or not whole days: a timed event.
             var ten = new DateTime(2026, 3, 6, 10, 0, 0, DateTimeKind.Local).ToUniversalTime();
-            Seed(9, "Offset", m => { m.Set(Tag("ALLDAYEVENT"), true); m.Set(Tag("START"), ten); m.Set(Tag("END"), ten.AddDays(1)); });
-            Seed(9, "Short", m => { m.Set(Tag("ALLDAYEVENT"), true); m.Set(Tag("START"), ten.Date.AddHours(-9)); m.Set(Tag("END"), ten.Date.AddHours(3)); });
+            Seed(9, "Offset", m => { m.Set(StandIns.Tag("ALLDAYEVENT"), true); m.Set(StandIns.Tag("START"), ten); m.Set(StandIns.Tag("END"), ten.AddDays(1)); });
+            Seed(9, "Short", m => { m.Set(StandIns.Tag("ALLDAYEVENT"), true); m.Set(StandIns.Tag("START"), ten.Date.AddHours(-9)); m.Set(StandIns.Tag("END"), ten.Date.AddHours(3)); });
             var timed = session.QueryFolderWithType(calendar, calendarStore, OLEntityType.Event, OLEvent.GetStandardFieldNames(), null).Cast<IOLEvent>()
                 .Where(e => e.Subject != "Holiday" && e.Subject != "Away").ToList();
             Assert.Equal(2, timed.Count);
@@ -237,9 +232,9 @@ namespace Tellerix.Tests
             {
                 var id = session.Create(tasks, taskStore, new OLTask { Subject = statuses[i], Status = statuses[i], Priority = priorities[i % 3], Categories = "A,B" }).Id;
                 var item = MapiStore.Open().GetItem(id.ToString());
-                Assert.Equal(new[] { "A", "B" }, item.Get(Tag("Categories")));
-                Assert.Equal(i, item.Get(Tag("STATUS")));
-                Assert.Equal(i % 3, item.Get(Tag("Importance")));
+                Assert.Equal(new[] { "A", "B" }, item.Get(StandIns.Tag("Categories")));
+                Assert.Equal(i, item.Get(StandIns.Tag("STATUS")));
+                Assert.Equal(i % 3, item.Get(StandIns.Tag("Importance")));
                 var read = (IOLTask)session.Retrieve(tasks, taskStore, OLEntityType.Task, id, OLTask.GetStandardFieldNames());
                 Assert.Equal(statuses[i], read.Status);
                 Assert.Equal(priorities[i % 3], read.Priority);
@@ -247,10 +242,10 @@ namespace Tellerix.Tests
             }
             var due = new DateTime(2026, 3, 10, 0, 0, 0, DateTimeKind.Utc);
             var unknown = session.Create(tasks, taskStore, new OLTask { Subject = "Unknown", Status = "Someday", Priority = "Urgent", DueDate = due }).Id;
-            Assert.Equal(0, MapiStore.Open().GetItem(unknown.ToString()).Get(Tag("STATUS")));
-            Assert.Equal(1, MapiStore.Open().GetItem(unknown.ToString()).Get(Tag("Importance")));
+            Assert.Equal(0, MapiStore.Open().GetItem(unknown.ToString()).Get(StandIns.Tag("STATUS")));
+            Assert.Equal(1, MapiStore.Open().GetItem(unknown.ToString()).Get(StandIns.Tag("Importance")));
             Assert.Equal(due, ((IOLTask)session.Retrieve(tasks, taskStore, OLEntityType.Task, unknown, null)).DueDate);
-            Seed(13, "Odd", m => { m.Set(Tag("STATUS"), 9); m.Set(Tag("Importance"), 7); });
+            Seed(13, "Odd", m => { m.Set(StandIns.Tag("STATUS"), 9); m.Set(StandIns.Tag("Importance"), 7); });
             var odd = (IOLTask)session.QueryFolderWithType(tasks, taskStore, OLEntityType.Task, OLTask.GetStandardFieldNames(), null).Single(t => t.GetString("Subject") == "Odd");
             Assert.Equal("Not Started", odd.Status);
             Assert.Equal("Normal", odd.Priority);
@@ -269,9 +264,9 @@ namespace Tellerix.Tests
             Assert.Equal(OLEntityType.Contact, wrongType.RequiredEntityType);
             Assert.EndsWith("Supplied record type: Contact. Supported record types: Contact, Task, Event.", wrongType.Message);
 
-            var first = Seed(9, "First", m => m.Set(Tag("START"), DateTime.UtcNow));
-            Seed(9, "Second", m => m.Set(Tag("START"), DateTime.UtcNow));
-            var globalId = MapiProps.Hex((byte[])MapiStore.Open().GetItem(first.EntryID).Get(Tag("GLOBALAPPOINTMENTID")));
+            var first = Seed(9, "First", m => m.Set(StandIns.Tag("START"), DateTime.UtcNow));
+            Seed(9, "Second", m => m.Set(StandIns.Tag("START"), DateTime.UtcNow));
+            var globalId = MapiProps.Hex((byte[])MapiStore.Open().GetItem(first.EntryID).Get(StandIns.Tag("GLOBALAPPOINTMENTID")));
             var events = session.Retrieve(calendar, calendarStore, OLEntityType.Event, new[] { new OLRecordId(globalId) }, new[] { "Subject" });
             Assert.Equal(new[] { "First" }, Subjects(events));
             Assert.Equal(new OLRecordId(first.EntryID), events[0].EntryId);
@@ -281,7 +276,7 @@ namespace Tellerix.Tests
         public void SyncFiltersSelectTheRightItems()
         {
             Seed(10, "Ada", m => { });
-            Seed(10, "Bob", m => m.Set(Tag("Categories"), new[] { "Friends", "No sync" }));
+            Seed(10, "Bob", m => m.Set(StandIns.Tag("Categories"), new[] { "Friends", "No sync" }));
             var contactFilter = new ContactSyncFilter();
             contactFilter.SetSelectiveSyncSettings(SyncMethod.AllButMarkedToNotSync, new OLSyncCategory("No sync", null));
             Assert.Equal(new[] { "Ada" }, Subjects(session.QueryFolderWithMinFields(contacts, contactStore, OLEntityType.Contact, null, contactFilter.GetOutlookSyncFilter())));
@@ -289,7 +284,7 @@ namespace Tellerix.Tests
             Assert.Equal(new[] { "Bob" }, Subjects(session.QueryFolderWithMinFields(contacts, contactStore, OLEntityType.Contact, null, contactFilter.GetOutlookSyncFilter())));
 
             var today = DateTime.Today.AddHours(9);
-            Action<MapiItem> at(DateTime start) => m => { m.Set(Tag("START"), start.ToUniversalTime()); m.Set(Tag("END"), start.AddHours(1).ToUniversalTime()); };
+            Action<MapiItem> at(DateTime start) => m => { m.Set(StandIns.Tag("START"), start.ToUniversalTime()); m.Set(StandIns.Tag("END"), start.AddHours(1).ToUniversalTime()); };
             Action<MapiItem> weekly(DateTime start, int kind) => m => m.Recurrence = new Recurrence { Type = 1, DayOfWeekMask = 1 << (int)start.DayOfWeek, Start = start, EndKind = kind, PatternEndDate = start.AddDays(35), Duration = 60 };
             Seed(9, "Old", at(today.AddDays(-60)));
             Seed(9, "Recent", at(today.AddDays(-10)));
@@ -305,11 +300,11 @@ namespace Tellerix.Tests
                 options.SyncRecurringEvents = false;
             Assert.Equal(new[] { "Recent" }, Subjects(session.QueryFolderWithMinFields(calendar, calendarStore, OLEntityType.Event, null, eventFilter.GetOutlookSyncFilter())));
 
-            Seed(13, "Due soon", m => m.Set(Tag("DUEDATE"), DateTime.Today.AddDays(5)));
-            Seed(13, "Overdue", m => m.Set(Tag("DUEDATE"), DateTime.Today.AddDays(-10)));
+            Seed(13, "Due soon", m => m.Set(StandIns.Tag("DUEDATE"), DateTime.Today.AddDays(5)));
+            Seed(13, "Overdue", m => m.Set(StandIns.Tag("DUEDATE"), DateTime.Today.AddDays(-10)));
             Seed(13, "Undated", m => { });
-            Seed(13, "Done", m => { m.Set(Tag("DUEDATE"), DateTime.Today.AddDays(2)); m.Set(Tag("COMPLETE"), true); });
-            Seed(13, "Recurring", m => { m.Set(Tag("DUEDATE"), DateTime.Today.AddDays(2)); m.Set(Tag("TASKISRECURRING"), true); });
+            Seed(13, "Done", m => { m.Set(StandIns.Tag("DUEDATE"), DateTime.Today.AddDays(2)); m.Set(StandIns.Tag("COMPLETE"), true); });
+            Seed(13, "Recurring", m => { m.Set(StandIns.Tag("DUEDATE"), DateTime.Today.AddDays(2)); m.Set(StandIns.Tag("TASKISRECURRING"), true); });
             ISyncFilter taskFilter = new TaskSyncFilter("LAST_N_DAYS:7");
             taskFilter.SetSelectiveSyncSettings(SyncMethod.AllButMarkedToNotSync, new OLSyncCategory("No sync", null));
             Assert.Equal(new[] { "Done", "Due soon", "Undated" }, Subjects(session.QueryFolderWithMinFields(tasks, taskStore, OLEntityType.Task, null, taskFilter.GetOutlookSyncFilter())));

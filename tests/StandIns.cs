@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using SolmeVan.Store;
 
 namespace Tellerix.Tests
 {
@@ -74,6 +75,29 @@ namespace Tellerix.Tests
             {
                 UseShellExecute = false, WorkingDirectory = BuildFolder, RedirectStandardOutput = readOutput
             });
+        }
+
+        /// <summary>The MAPI tag of a property name of the Outlook store stand-in.</summary>
+        public static int Tag(string name)
+        {
+            return PropTags.Resolve(name).Value;
+        }
+
+        /// <summary>
+        /// Seeds a weekly series of ten starting at first: the second occurrence deleted, the third
+        /// moved a day later and renamed "Weekly sync (moved)".
+        /// </summary>
+        public static void SeedWeeklySeries(MapiStore store, DateTime first)
+        {
+            var weekly = store.GetDefaultFolder(9).CreateItem();
+            weekly.Set(Tag("Subject"), "Weekly sync");
+            weekly.Recurrence = new Recurrence { Type = 1, Interval = 1, DayOfWeekMask = 1 << (int)first.DayOfWeek, Start = first, EndKind = 2, Occurrences = 10, Duration = 60 };
+            weekly.Recurrence.GetException(weekly, first.AddDays(7), true);
+            var moved = weekly.Recurrence.GetException(weekly, first.AddDays(14));
+            moved.Item.Set(Tag("Subject"), "Weekly sync (moved)");
+            moved.Item.Set(Tag("START"), first.AddDays(15).ToUniversalTime());
+            moved.Item.Set(Tag("END"), first.AddDays(15).AddMinutes(90).ToUniversalTime());
+            weekly.Save();
         }
 
         public void Dispose()

@@ -70,11 +70,6 @@ namespace Tellerix.Tests
             standIns.Dispose();
         }
 
-        private static int Tag(string name)
-        {
-            return PropTags.Resolve(name).Value;
-        }
-
         /// <summary>Runs a sync as the application does; returns the number of changes applied.</summary>
         private int Sync(TellerixOlEntityTypeFlag entities = All)
         {
@@ -112,13 +107,13 @@ namespace Tellerix.Tests
 
         private MapiItem Find(int folder, string name, object value)
         {
-            return store.GetDefaultFolder(folder).Items().SingleOrDefault(i => Equals(i.Get(Tag(name)), value));
+            return store.GetDefaultFolder(folder).Items().SingleOrDefault(i => Equals(i.Get(StandIns.Tag(name)), value));
         }
 
         private void Edit(MapiItem item, params object[] values)
         {
             for (int i = 0; i < values.Length; i += 2)
-                item.Set(Tag((string)values[i]), values[i + 1]);
+                item.Set(StandIns.Tag((string)values[i]), values[i + 1]);
             item.Save();
         }
 
@@ -160,7 +155,7 @@ namespace Tellerix.Tests
             var hedy = (ITellerixContact)Server("select Id, AccountId from Contact where Email = 'hedy@example.com'");
             Assert.Null(hedy.AccountId);
             Assert.Equal("Wireless Inc", Server("select Id, AssociationData from AssociationQueueItem where ParentId = '" + hedy.Id + "'").GetString("ASSOCIATIONDATA"));
-            Assert.Equal("Example", Find(10, "EMAIL1ADDRESS", "ada@example.test").Get(Tag("LASTNAME")));
+            Assert.Equal("Example", Find(10, "EMAIL1ADDRESS", "ada@example.test").Get(StandIns.Tag("LASTNAME")));
             var ada = Server("select Id from Contact where Email = 'ada@example.test'").Id;
             Thread.Sleep(1100);
 
@@ -171,9 +166,9 @@ namespace Tellerix.Tests
             ServerEdit(TellerixEntityType.Contact, hedy.Id, "DEPARTMENT", "Research");
             Sync();
             Assert.Equal("Admiral", Server("select Id, Title from Contact where Email = 'grace@example.com'").GetString("TITLE"));
-            Assert.Equal("Countess", Find(10, "EMAIL1ADDRESS", "ada@example.test").Get(Tag("JOBTITLE")));
-            Assert.Equal("Jackson", Find(10, "EMAIL1ADDRESS", "mary@example.test").Get(Tag("LASTNAME")));
-            Assert.Equal("Research", Find(10, "EMAIL1ADDRESS", "hedy@example.com").Get(Tag("DEPARTMENT")));
+            Assert.Equal("Countess", Find(10, "EMAIL1ADDRESS", "ada@example.test").Get(StandIns.Tag("JOBTITLE")));
+            Assert.Equal("Jackson", Find(10, "EMAIL1ADDRESS", "mary@example.test").Get(StandIns.Tag("LASTNAME")));
+            Assert.Equal("Research", Find(10, "EMAIL1ADDRESS", "hedy@example.com").Get(StandIns.Tag("DEPARTMENT")));
             Assert.Equal("Research", Server("select Id, Department from Contact where Email = 'hedy@example.com'").GetString("DEPARTMENT"));
             Thread.Sleep(1100);
 
@@ -184,7 +179,7 @@ namespace Tellerix.Tests
             Sync();
             Assert.Null(Server("select Id from Contact where Email = 'grace@example.com'"));
             Assert.Null(Find(10, "EMAIL1ADDRESS", "ada@example.test"));
-            Assert.Equal("Inventor", Find(10, "EMAIL1ADDRESS", "hedy@example.com").Get(Tag("JOBTITLE")));
+            Assert.Equal("Inventor", Find(10, "EMAIL1ADDRESS", "hedy@example.com").Get(StandIns.Tag("JOBTITLE")));
             Assert.Equal(0, Sync());
         }
 
@@ -200,9 +195,9 @@ namespace Tellerix.Tests
             Assert.Equal("In Progress", bob.GetString("STATUS"));
             Assert.Equal("High", bob.GetString("PRIORITY"));
             var quote = Find(13, "Subject", "Send the quote");
-            Assert.Equal(due.AddDays(1), ((DateTime)quote.Get(Tag("DUEDATE"))).ToLocalTime().Date);
-            Assert.Equal(3, quote.Get(Tag("STATUS")));
-            Assert.Equal(0, quote.Get(Tag("IMPORTANCE")));
+            Assert.Equal(due.AddDays(1), ((DateTime)quote.Get(StandIns.Tag("DUEDATE"))).ToLocalTime().Date);
+            Assert.Equal(3, quote.Get(StandIns.Tag("STATUS")));
+            Assert.Equal(0, quote.Get(StandIns.Tag("IMPORTANCE")));
             Thread.Sleep(1100);
 
             Edit(Find(13, "Subject", "Call Bob"), "STATUS", 2, "IMPORTANCE", 1, "DUEDATE", due.AddDays(2));
@@ -213,9 +208,9 @@ namespace Tellerix.Tests
             Assert.Equal("Completed", bob.GetString("STATUS"));
             Assert.Equal("Normal", bob.GetString("PRIORITY"));
             quote = Find(13, "Subject", "Send the quote");
-            Assert.Equal(due.AddDays(3), ((DateTime)quote.Get(Tag("DUEDATE"))).ToLocalTime().Date);
-            Assert.Equal(4, quote.Get(Tag("STATUS")));
-            Assert.Equal(2, quote.Get(Tag("IMPORTANCE")));
+            Assert.Equal(due.AddDays(3), ((DateTime)quote.Get(StandIns.Tag("DUEDATE"))).ToLocalTime().Date);
+            Assert.Equal(4, quote.Get(StandIns.Tag("STATUS")));
+            Assert.Equal(2, quote.Get(StandIns.Tag("IMPORTANCE")));
             Assert.Equal(0, Sync());
         }
 
@@ -225,16 +220,8 @@ namespace Tellerix.Tests
             var start = DateTime.Today.AddDays(3).AddHours(10).ToUniversalTime();
             NewItem(9, "Subject", "Kickoff", "START", start, "END", start.AddHours(1));
             NewItem(9, "Subject", "Dentist", "START", start.AddDays(1), "END", start.AddDays(1).AddHours(1), "Sensitivity", 2);
-            var weekly = store.GetDefaultFolder(9).CreateItem();
             var first = DateTime.Today.AddDays(1).AddHours(9);
-            weekly.Set(Tag("Subject"), "Weekly sync");
-            weekly.Recurrence = new Recurrence { Type = 1, Interval = 1, DayOfWeekMask = 1 << (int)first.DayOfWeek, Start = first, EndKind = 2, Occurrences = 10, Duration = 60 };
-            weekly.Recurrence.GetException(weekly, first.AddDays(7), true);
-            var moved = weekly.Recurrence.GetException(weekly, first.AddDays(14));
-            moved.Item.Set(Tag("Subject"), "Weekly sync (moved)");
-            moved.Item.Set(Tag("START"), first.AddDays(15).ToUniversalTime());
-            moved.Item.Set(Tag("END"), first.AddDays(15).AddMinutes(90).ToUniversalTime());
-            weekly.Save();
+            StandIns.SeedWeeklySeries(store, first);
             ServerEdit(TellerixEntityType.Event, null, "SUBJECT", "Board meeting", "ACTIVITYDATETIME", start.AddDays(2), "DURATIONINMINUTES", 30, "ISPRIVATE", true);
             using (var local = provider.GetLocalAdvancedOptionsConfigurationSetter())
                 local.SetSyncPrivateRecords(TellerixOlEntityType.Event, false);
@@ -299,7 +286,7 @@ namespace Tellerix.Tests
             Sync(ContactsAndTasks);
             Assert.Equal(17, server.Query("select Id from Contact").Count);
             Assert.Equal(17, server.Query("select Id from Task").Count);
-            foreach (var item in store.GetDefaultFolder(10).Items().Concat(store.GetDefaultFolder(13).Items()).Where(i => new[] { i.Get(Tag("LASTNAME")), i.Get(Tag("Subject")) }.OfType<string>().Any(n => n.StartsWith("Person") || n.StartsWith("Chore"))).ToList())
+            foreach (var item in store.GetDefaultFolder(10).Items().Concat(store.GetDefaultFolder(13).Items()).Where(i => new[] { i.Get(StandIns.Tag("LASTNAME")), i.Get(StandIns.Tag("Subject")) }.OfType<string>().Any(n => n.StartsWith("Person") || n.StartsWith("Chore"))).ToList())
                 item.Delete();
             Sync(ContactsAndTasks);
             Assert.Equal(16, manager.GetSyncEntityProgress(TellerixOlEntityType.Contact).SyncErrors.SuspiciousDeletes.Count);
@@ -322,7 +309,7 @@ namespace Tellerix.Tests
             for (int i = 0; i < 16; i++)
                 NewItem(10, "LASTNAME", "Person" + i, "EMAIL1ADDRESS", "p" + i + "@example.com");
             Sync();
-            foreach (var item in store.GetDefaultFolder(10).Items().Where(i => ((string)i.Get(Tag("LASTNAME"))).StartsWith("Person")).ToList())
+            foreach (var item in store.GetDefaultFolder(10).Items().Where(i => ((string)i.Get(StandIns.Tag("LASTNAME"))).StartsWith("Person")).ToList())
                 item.Delete();
             Sync();
             Assert.Equal(16, manager.GetSyncEntityProgress(TellerixOlEntityType.Contact).SyncErrors.SuspiciousDeletes.Count);
@@ -349,7 +336,7 @@ namespace Tellerix.Tests
         {
             var first = DateTime.Today.AddDays(2).AddHours(14);
             var review = store.GetDefaultFolder(9).CreateItem();
-            review.Set(Tag("Subject"), "Review");
+            review.Set(StandIns.Tag("Subject"), "Review");
             review.Recurrence = new Recurrence { Type = 3, Interval = 1, DayOfWeekMask = 1 << (int)first.DayOfWeek, Instance = 2, Start = first, EndKind = 2, Occurrences = 6, Duration = 30 };
             review.Save();
             var start = DateTime.UtcNow.Date.AddDays(1).AddHours(8);
@@ -401,7 +388,7 @@ namespace Tellerix.Tests
             ServerEdit(TellerixEntityType.Contact, ada, "TITLE", "Countess");
             Sync(TellerixOlEntityTypeFlag.Contact);
             Assert.Equal("Analyst", Server("select Id, Title from Contact where Email = 'ada@example.test'").GetString("TITLE"));
-            Assert.Equal("Analyst", Find(10, "EMAIL1ADDRESS", "ada@example.test").Get(Tag("JOBTITLE")));
+            Assert.Equal("Analyst", Find(10, "EMAIL1ADDRESS", "ada@example.test").Get(StandIns.Tag("JOBTITLE")));
             Assert.Equal(0, Sync(TellerixOlEntityTypeFlag.Contact));
         }
     }
