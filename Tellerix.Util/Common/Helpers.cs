@@ -137,10 +137,7 @@ namespace Tellerix.Util.Common
         /// </summary>
         public static bool Contains(this string list, string item, string separator)
         {
-            foreach (string entry in list.Split(new[] { separator }, StringSplitOptions.None))
-                if (string.Equals(entry.Trim(), item.Trim(), StringComparison.OrdinalIgnoreCase))
-                    return true;
-            return false;
+            return IndexOf(list, item, new[] { separator }, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         public static bool Contains(this string list, string item, string[] separators, StringComparison comparison = StringComparison.CurrentCulture)
