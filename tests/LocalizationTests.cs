@@ -48,6 +48,23 @@ namespace Tellerix.Tests
         }
 
         [Fact]
+        public void LabelsFromTheServerAreCachedAndLoadedFromTheCacheWhenItIsGone()
+        {
+            string server;
+            using (var standIns = new StandIns())
+            {
+                standIns.StartCrmServer();
+                server = standIns.ServerUrl.GetLeftPart(UriPartial.Authority);
+                File.WriteAllText(Path.Combine(Path.GetDirectoryName(standIns.DataFile), "1036.xml"),
+                    "<result><section name=\"LANDANORInstaller\"><param name=\"productName\">Remote</param></section></result>");
+                string cache = Path.Combine(FreshResourceRoot(), "1036", "1036.xml");
+                Assert.Equal("Remote", new LocalizedStringProvider(server, 1036, null).GetStrings(LocalizedSection.LANDANORInstaller)["productName"]);
+                Assert.True(File.Exists(cache));
+            }
+            Assert.Equal("Remote", new LocalizedStringProvider(server, 1036, null).GetStrings(LocalizedSection.LANDANORInstaller)["productName"]);
+        }
+
+        [Fact]
         public void MissingKeyGivesTheUnknownLabelText()
         {
             FreshResourceRoot();

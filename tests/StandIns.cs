@@ -10,7 +10,7 @@ namespace Tellerix.Tests
 {
     /// <summary>
     /// Starts the stand-ins from the build folder: the CRM server on a free port of 127.0.0.1 with
-    /// a fresh data file, and a process named Outlook for the process watcher.
+    /// a fresh data file (its labels folder is the data file's), and a process named Outlook for the process watcher.
     /// </summary>
     public sealed class StandIns : IDisposable
     {
@@ -31,7 +31,7 @@ namespace Tellerix.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             DataFile = Path.Combine(TestEnvironment.UseFreshUserFolders(), "crm-data.xml");
-            crmServer = Mono(string.Format("CrmServer.exe --port {0} --data \"{1}\" --session-seconds {2}", port, DataFile, sessionSeconds));
+            crmServer = Mono(string.Format("CrmServer.exe --port {0} --data \"{1}\" --session-seconds {2} --labels \"{3}\"", port, DataFile, sessionSeconds, Path.GetDirectoryName(DataFile)));
             ServerUrl = new Uri(string.Format("http://127.0.0.1:{0}/services/Soap/u/26.0", port));
             for (int i = 0; i < 100; i++)
             {
@@ -105,7 +105,10 @@ namespace Tellerix.Tests
             foreach (var process in new[] { crmServer, outlook })
             {
                 if (process != null && !process.HasExited)
+                {
                     process.Kill();
+                    process.WaitForExit();
+                }
             }
         }
     }

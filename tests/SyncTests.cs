@@ -275,6 +275,25 @@ namespace Tellerix.Tests
         }
 
         [Fact]
+        public void ServerDeletesOfEventsAndTasksReachOutlookButArchivedOnesStay()
+        {
+            ServerEdit(TellerixEntityType.Task, null, "SUBJECT", "Old chore", "ACTIVITYDATE", DateTime.Today, "STATUS", "Not Started", "PRIORITY", "Normal");
+            Sync();
+            Assert.NotNull(Find(9, "Subject", "Kick-off"));
+            Assert.NotNull(Find(13, "Subject", "Send the offer"));
+            Thread.Sleep(1100);
+
+            Assert.True(server.Delete(Server("select Id from Event where Subject = 'Kick-off'").Id).Success);
+            Assert.True(server.Delete(Server("select Id from Task where Subject = 'Send the offer'").Id).Success);
+            ServerEdit(TellerixEntityType.Task, Server("select Id from Task where Subject = 'Old chore'").Id, "ACTIVITYDATE", DateTime.Today.AddYears(-2));
+            Sync();
+            Assert.Null(Find(9, "Subject", "Kick-off"));
+            Assert.Null(Find(13, "Subject", "Send the offer"));
+            Assert.NotNull(Find(13, "Subject", "Old chore"));
+            Assert.Equal(0, Sync());
+        }
+
+        [Fact]
         public void MassDeleteIsHeldBackUntilTheUserProceeds()
         {
             const TellerixOlEntityTypeFlag ContactsAndTasks = TellerixOlEntityTypeFlag.Contact | TellerixOlEntityTypeFlag.Task;

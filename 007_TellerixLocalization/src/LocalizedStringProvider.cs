@@ -7,6 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Xml.XPath;
+using Tellerix.Common.Configuration;
 using Tellerix.Localization.Properties;
 using Tellerix.Util.Common;
 
@@ -244,7 +245,7 @@ namespace Tellerix.Localization
         {
             get
             {
-                return "https://na1.crm.example";
+                return BootstrapConfiguration.Instance.DefaultResourceUrl;
             }
         }
 

@@ -351,6 +351,21 @@ namespace Tellerix.Common.Configuration
         } 
 
         /// <summary>
+        /// Gets the address of the server that the labels are loaded from.
+        /// </summary>
+        [SuppressMessage(
+            "Microsoft.Performance",
+            "CA1822",
+            Justification = "Need to be instance as we use singleton instance")]
+        public string DefaultResourceUrl
+        {
+            get
+            {
+                return Settings.Default.DefaultResourceUrl;
+            }
+        }
+
+        /// <summary>
         /// Gets the Remote application service name format. Should contain a {0} placeholder for user sid.
         /// </summary>
         [SuppressMessage(

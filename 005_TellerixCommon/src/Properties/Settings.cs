@@ -74,5 +74,11 @@ namespace Tellerix.Common.Properties
         {
             get { return (string)this["EmailClientSettingXMLFile"]; }
         }
+
+        [ApplicationScopedSetting, DefaultSettingValue("https://na1.crm.example")]
+        public string DefaultResourceUrl
+        {
+            get { return (string)this["DefaultResourceUrl"]; }
+        }
     }
 }

@@ -279,7 +279,7 @@ namespace Tellerix.Server
 
         /// <summary>
         /// One entry per id in the same order, null where the server has no such record;
-        /// queryAll also returns deleted records.
+        /// queryAll also returns archived records, but not deleted ones.
         /// </summary>
         public IList<ITellerixRecord> Retrieve(ICollection<string> fieldNames, TellerixEntityType entityType, ICollection<TellerixRecordId> ids, bool queryAll)
         {
@@ -288,7 +288,7 @@ namespace Tellerix.Server
             List<ITellerixRecord> records;
             if (queryAll)
             {
-                string soql = string.Format(CultureInfo.InvariantCulture, "SELECT Id, {0} FROM {1} WHERE Id IN ('{2}')",
+                string soql = string.Format(CultureInfo.InvariantCulture, "SELECT Id, {0} FROM {1} WHERE Id IN ('{2}') AND IsDeleted = false",
                     string.Join(", ", fieldNames.Where(f => !string.Equals(f, "Id", StringComparison.OrdinalIgnoreCase))), entityType, string.Join("','", idTexts));
                 Dictionary<string, ITellerixRecord> found = new QueryResultCollection(this, Call(() => partner.queryAll(soql)), soql).ToDictionary(r => r.Id.ToString());
                 records = idTexts.Select(id => found.ContainsKey(id) ? found[id] : null).ToList();
