@@ -299,7 +299,8 @@ AttachFileName 3707 001F|AttachSize 0E20 0003|AttachData 3701 0102|RoamingXmlStr
         public void Save()
         {
             if (Master != null) { Master.Save(); return; }
-            var now = DateTime.UtcNow.AddTicks(-(DateTime.UtcNow.Ticks % TimeSpan.TicksPerSecond));
+            var utcNow = DateTime.UtcNow;
+            var now = utcNow.AddTicks(-(utcNow.Ticks % TimeSpan.TicksPerSecond));
             if (Get(PropTags.CreationTime) == null) Set(PropTags.CreationTime, now);
             Set(PropTags.LastModificationTime, now);
             if (IsAppointment) Derive();
