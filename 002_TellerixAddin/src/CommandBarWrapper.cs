@@ -315,7 +315,7 @@ namespace Tellerix.Addin
             control.accSelect(16, System.Reflection.Missing.Value);
 
             // The children are numbered from 1, which is why the index is shifted by one.
-            for (int i = 0; i < control.accChildCount; i++)
+            for (int i = control.accChildCount - 1; i >= 0; i--)
             {
                 CommandBarControl child = control[i + 1] as CommandBarControl;
                 if (child != null)
