@@ -228,10 +228,10 @@ namespace Tellerix.Common.Configuration {
                 return;
             }
 
-            // SQL_VARIANT is not a native SQLite type, so the value column keeps whatever storage
-            // class each written value has.
+            // The value column has no declared type, so it keeps whatever storage class each
+            // written value has.
             string sql = string.Format(CultureInfo.InvariantCulture,
-                "CREATE TABLE IF NOT EXISTS {0} ({1} TEXT primary key, {2} SQL_VARIANT)",
+                "CREATE TABLE IF NOT EXISTS {0} ({1} TEXT primary key, {2})",
                 QuotedTableName(), NameColumn, ValueColumn);
 
             DbCommand command = database.GetSqlStringCommand(sql);
