@@ -491,8 +491,11 @@ namespace Tellerix.Common.Configuration
                     // The ref flag records whether the lock was really taken, even if an exception
                     // interrupts Enter, and finally releases the lock only in that case.
                     Monitor.Enter(this.newInstanceLockObject, ref gotNextFactoryLock);
-                    this.GetNewFactory();
-                    this.GetNewChannel();
+                    if (!this.FactoryIsOK || !this.InstanceIsOK)
+                    {
+                        this.GetNewFactory();
+                        this.GetNewChannel();
+                    }
                 }
                 finally
                 {
