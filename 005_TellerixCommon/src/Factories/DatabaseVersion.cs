@@ -245,7 +245,7 @@ namespace Tellerix.Common.Factories
                 List<string> tableNames = new List<string>();
                 // Temp tables from sqlite_temp_master are included. The list also holds
                 // DatabaseVersion itself, so afterwards GetCurrentDatabaseVersion reports 0.0.0.0.
-                using (IDataReader dataReader = sqlLiteDb.ExecuteReader(sqlLiteDb.GetSqlStringCommand("SELECT name FROM  (SELECT * FROM sqlite_master UNION ALL SELECT * FROM sqlite_temp_master) WHERE type='table' ORDER BY name")))
+                using (IDataReader dataReader = sqlLiteDb.ExecuteReader(sqlLiteDb.GetSqlStringCommand("SELECT name FROM  (SELECT * FROM sqlite_master UNION ALL SELECT * FROM sqlite_temp_master) WHERE type='table' AND substr(name,1,7) <> 'sqlite_' ORDER BY name")))
                 {
                     while (dataReader.Read())
                     {
