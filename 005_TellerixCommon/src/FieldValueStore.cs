@@ -339,42 +339,43 @@ namespace Tellerix.Common
 				foreach (XmlNode field in fields)
 				{
 					XmlAttribute typeAttribute = field.Attributes[FieldsSerializationTypeAttribute];
+					string fieldName = XmlConvert.DecodeName(field.Name);
 
 					if (typeAttribute == null)
 					{
-						SetFieldToBeRemoved(field.Name);
+						SetFieldToBeRemoved(fieldName);
 					}
 					else if (typeAttribute.Value.Equals(typeof(DateTime).Name))
 					{
-						SetDateTime(field.Name, DateTime.Parse(field.InnerText, CultureInfo.InvariantCulture));
+						SetDateTime(fieldName, XmlConvert.ToDateTime(field.InnerText, XmlDateTimeSerializationMode.RoundtripKind));
 					}
 					else if (typeAttribute.Value.Equals(typeof(Int16).Name))
 					{
-						SetInt16(field.Name, Int16.Parse(field.InnerText, CultureInfo.InvariantCulture));
+						SetInt16(fieldName, Int16.Parse(field.InnerText, CultureInfo.InvariantCulture));
 					}
 					else if (typeAttribute.Value.Equals(typeof(Int32).Name))
 					{
-						SetInt32(field.Name, Int32.Parse(field.InnerText, CultureInfo.InvariantCulture));
+						SetInt32(fieldName, Int32.Parse(field.InnerText, CultureInfo.InvariantCulture));
 					}
 					else if (typeAttribute.Value.Equals(typeof(Int64).Name))
 					{
-						SetInt64(field.Name, Int64.Parse(field.InnerText, CultureInfo.InvariantCulture));
+						SetInt64(fieldName, Int64.Parse(field.InnerText, CultureInfo.InvariantCulture));
 					}
 					else if (typeAttribute.Value.Equals(typeof(bool).Name))
 					{
-						SetBoolean(field.Name, bool.Parse(field.InnerText));
+						SetBoolean(fieldName, bool.Parse(field.InnerText));
 					}
 					else if (typeAttribute.Value.Equals(typeof(string).Name))
 					{
-						SetString(field.Name, field.InnerText);
+						SetString(fieldName, field.InnerText);
 					}
 					else if (typeAttribute.Value.Equals(typeof(byte).Name))
 					{
-						SetByte(field.Name, byte.Parse(field.InnerText, CultureInfo.InvariantCulture));
+						SetByte(fieldName, byte.Parse(field.InnerText, CultureInfo.InvariantCulture));
 					}
 					else if (typeAttribute.Value.Equals(typeof(char).Name))
 					{
-						SetChar(field.Name, char.Parse(field.InnerText));
+						SetChar(fieldName, char.Parse(field.InnerText));
 					}
 					else if (typeAttribute.Value.Equals(typeof(decimal).Name))
 					{
@@ -383,33 +384,33 @@ namespace Tellerix.Common
 						// XML.
 						XmlSerializer serializer = new XmlSerializer(typeof(decimal));
 
-						SetDecimal(field.Name, (decimal)serializer.Deserialize(new StringReader(field.InnerXml)));
+						SetDecimal(fieldName, (decimal)serializer.Deserialize(new StringReader(field.InnerXml)));
 					}
 					else if (typeAttribute.Value.Equals(typeof(double).Name))
 					{
-						SetDouble(field.Name, double.Parse(field.InnerText, CultureInfo.InvariantCulture));
+						SetDouble(fieldName, double.Parse(field.InnerText, CultureInfo.InvariantCulture));
 					}
 					else if (typeAttribute.Value.Equals(typeof(float).Name))
 					{
-						SetFloat(field.Name, float.Parse(field.InnerText, CultureInfo.InvariantCulture));
+						SetFloat(fieldName, float.Parse(field.InnerText, CultureInfo.InvariantCulture));
 					}
 					else if (typeAttribute.Value.Equals(typeof(byte[]).Name))
 					{
 						XmlSerializer serializer = new XmlSerializer(typeof(byte[]));
 
-						SetBytes(field.Name, (byte[])serializer.Deserialize(new StringReader(field.InnerXml)));
+						SetBytes(fieldName, (byte[])serializer.Deserialize(new StringReader(field.InnerXml)));
 					}
 					else if (typeAttribute.Value.Equals(typeof(Guid).Name))
 					{
 						XmlSerializer serializer = new XmlSerializer(typeof(Guid));
 
-						SetGuid(field.Name, (Guid)serializer.Deserialize(new StringReader(field.InnerXml)));
+						SetGuid(fieldName, (Guid)serializer.Deserialize(new StringReader(field.InnerXml)));
 					}
 					else
 					{
 						// Any type attribute not matched above goes here. The base class rejects
 						// it.
-						DeserializeInternalProperties(typeAttribute.Value, field.Name, field.InnerText);
+						DeserializeInternalProperties(typeAttribute.Value, fieldName, field.InnerText);
 					}
 				}
 			}
