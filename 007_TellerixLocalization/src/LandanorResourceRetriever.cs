@@ -55,7 +55,7 @@ namespace Tellerix.Localization
             path = location;
             this.logger = logger;
 
-            if (Uri.IsWellFormedUriString(location, UriKind.RelativeOrAbsolute))
+            if (Uri.IsWellFormedUriString(location, UriKind.Absolute))
             {
                 Uri uri = new Uri(location);
                 var actualHostname = uri.IsDefaultPort ? uri.Host : string.Format(CultureInfo.InvariantCulture, "{0}:{1}", uri.Host, uri.Port);
