@@ -401,8 +401,7 @@ namespace Tellerix.Outlook
         OLPropertyInfo oLPropertyInfo2;
         this.propertiesList.TryGetValue(y, out oLPropertyInfo2);
 
-        // An unknown name compares equal to everything, so it can appear anywhere among known
-        // names after sorting.
+        // Unknown names sort after all known names and compare equal to each other.
         if (oLPropertyInfo1 != null && oLPropertyInfo2 != null)
         {
           // Lower sequence sorts first, so a property with sequence 1 is set before one with
@@ -410,7 +409,12 @@ namespace Tellerix.Outlook
           return Comparer<int>.Default.Compare(oLPropertyInfo1.Sequence, oLPropertyInfo2.Sequence);
         }
 
-        return 0;
+        if (oLPropertyInfo1 != null)
+        {
+          return -1;
+        }
+
+        return oLPropertyInfo2 != null ? 1 : 0;
       }
     }
 
