@@ -389,8 +389,8 @@ namespace Tellerix.Outlook
         {
             ErrorCheck.NotEmpty(fieldName, "fieldName");
 
-            // The cast is to the non-nullable enum, so the field must hold an OLEntityType value.
-            OLEntityType? entityType = (OLEntityType)GetFieldValueCore(fieldName);
+            // The cast is to the nullable enum, so the field must hold an OLEntityType value or null.
+            OLEntityType? entityType = (OLEntityType?)GetFieldValueCore(fieldName);
             return entityType;
         }
         #endregion
