@@ -270,9 +270,8 @@ namespace Tellerix.Outlook
 			//All methods retaining a pointer have been invoked prior to this, 
 			//hence it is safe to release the factory objects.
 			Marshal.ReleaseComObject(factoryObject);
-			// factory and factoryObject wrap the same COM object, so this second release lowers
-			// the same runtime wrapper count once more.
-			Marshal.ReleaseComObject(factory);
+			// factory and factoryObject wrap the same COM object, so the single release above
+			// covers both references.
 			return retObj as IUnknown;
 		}
 
