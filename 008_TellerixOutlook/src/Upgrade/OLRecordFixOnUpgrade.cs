@@ -49,7 +49,7 @@ namespace Tellerix.Outlook.Upgrade
         public bool UpdateMessageClass(OLEntityType entityType, OLRecordId folderId, OLRecordId storeId)
         {
             Recordset dataSet = null;
-            IList<OLRecordId> recordIds = null;
+            IList<OLRecordId> recordIds = new List<OLRecordId>();
 
             try
             {
