@@ -44,6 +44,11 @@ namespace Tellerix.Outlook
         /// </summary>
         private static readonly string XmlDeclaration = @"<?xml version=""1.0""?>";
 
+        /// <summary>
+        /// Serializer built with attribute overrides, created once and reused
+        /// </summary>
+        private static XmlSerializer overrideSerializer;
+
         #endregion
 
         #region fields
@@ -226,6 +231,12 @@ namespace Tellerix.Outlook
         {
             if (overrideNamespace)
             {
+                XmlSerializer cachedSerializer = overrideSerializer;
+                if (cachedSerializer != null)
+                {
+                    return cachedSerializer;
+                }
+
                 XmlElementAttribute elementAttribute =
                     new XmlElementAttribute()
                     {
@@ -246,7 +257,8 @@ namespace Tellerix.Outlook
 
                 // It does work if namespace is CategoryList.xsd and no other attribute
                 // overrides used.
-                return new XmlSerializer(typeof(categories), overrides);
+                overrideSerializer = new XmlSerializer(typeof(categories), overrides);
+                return overrideSerializer;
             }
             return new XmlSerializer(typeof(categories), CategoriesNamespace);
         }
