@@ -291,6 +291,9 @@ namespace Tellerix.Outlook
                                                                                 DBNull.Value;
                             insertWithoutTimestampCommand.Parameters[4].Value =
                                 (object)item.CriticalChangeHash ?? DBNull.Value;
+                            insertWithoutTimestampCommand.Parameters[5].Value = item.RecurrenceEndDateOnly.HasValue
+                                                                                    ? (object)item.RecurrenceEndDateOnly.Value
+                                                                                    : DBNull.Value;
                             insertWithoutTimestampCommand.Parameters[6].Value = item.RecurrenceEndDateOnlyInTellerix.HasValue
                                                                                     ? (object)
                                                                                       item.RecurrenceEndDateOnlyInTellerix
