@@ -338,16 +338,16 @@ namespace Tellerix.Server
                                     // Both end dates are set to today just before this comparison,
                                     // so the end date has no effect on whether the recurrence data
                                     // is equal.
-                                    if (fEvt.RecurrenceData.RecurrenceBaseData == inputEvent.RecurrenceData.RecurrenceBaseData)
+                                    if (fEvt.RecurrenceData == inputEvent.RecurrenceData)
                                     {
                                         match = true;
                                     }
 
-                                    // The checks after this one can override the recurrence
-                                    // result. An all-day mismatch, a different start time or a
-                                    // different duration always rejects the candidate, and the
-                                    // subject decides the rest.
-                                    if (fEvt.IsAllDay != inputEvent.IsAllDay)
+                                    // The checks after this one can only reject a recurrence
+                                    // match. A recurrence mismatch, an all-day mismatch, a different
+                                    // start time or a different duration always rejects the
+                                    // candidate, and the subject decides the rest.
+                                    if (!match || fEvt.IsAllDay != inputEvent.IsAllDay)
                                     {
                                         match = false;
                                     }
