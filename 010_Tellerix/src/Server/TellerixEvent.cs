@@ -341,8 +341,8 @@ namespace Tellerix.Server
             
             // remove the following fields from the event so they are not sent to the server and cause validation error
             base.SetFieldToBeRemoved("RECURRENCEACTIVITYID");
-            // IsException is left untouched, so an event with IsException true still reads back as
-            // RecurrenceOccurrence after being set to Regular.
+            // IsException is cleared as well, so the event reads back as Regular.
+            this.IsException = false;
             break;
 
           default:
