@@ -365,9 +365,12 @@ namespace Tellerix.Server
             if (ReferenceEquals(rhs, null) || ReferenceEquals(lhs,null))
                 return false;
 
-            // Both sides must hold a parseable pattern type, because reading PatternType throws
+            // A side with no pattern type is equal only to another side with none. Otherwise both
+            // sides must hold a parseable pattern type, because reading PatternType throws
             // otherwise. Equal types are compared with the == operator of the matching pattern
             // class; different types are never equal.
+            if (lhs.RecurrenceTypeString.Length == 0 || rhs.RecurrenceTypeString.Length == 0)
+                return lhs.RecurrenceTypeString.Length == 0 && rhs.RecurrenceTypeString.Length == 0;
             if (lhs.PatternType == rhs.PatternType)
             {
                 switch (lhs.PatternType)
