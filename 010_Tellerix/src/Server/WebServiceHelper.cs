@@ -176,15 +176,16 @@ namespace Tellerix.Server
 			}
 
         /// <summary>
-        /// Gives up after MaxLoginRetries attempts in a row. The counter is reset only when LogOn
-        /// and GetUserInfo both complete, so a throwing logon leaves it raised. After giving up,
-        /// the caller still repeats the call.
+        /// Gives up after MaxLoginRetries attempts in a row. The counter is reset when LogOn and
+        /// GetUserInfo both complete, or when giving up, so later calls may log on again. After
+        /// giving up, the caller still repeats the call.
         /// </summary>
         private static void RetryLogOn(SessionTuple tuple)
             {
             if (numLoginRetries >= MaxLoginRetries)
                 {
                 logger.ErrorFormat("Number of login attempts exceeded max retries ({0})", MaxLoginRetries);
+                numLoginRetries = 0;
                 return;
                 }
             ++numLoginRetries;
