@@ -144,6 +144,7 @@ namespace Tellerix.Synchronization
                             this.SyncEntityType,
                             result.errors.Length > 0 ? result.errors[0].message : string.Empty);
                         Logger.Error(msg);
+                        resultList.IgnoreOutlookRecordsList.Add(emailOnlyOutlookRecordsToMatch[i], null);
                         continue;
                     }
 
@@ -151,6 +152,7 @@ namespace Tellerix.Synchronization
                     // stays in the ignore list for the name pass.
                     if (string.IsNullOrEmpty(result.id))
                     {
+                        resultList.IgnoreOutlookRecordsList.Add(emailOnlyOutlookRecordsToMatch[i], null);
                         continue;
                     }
 
