@@ -91,9 +91,10 @@ namespace Tellerix.Synchronization
                 }
 
             // An empty result list means nothing was mapped back to Outlook, so there is nothing
-            // to associate and no event is raised.
+            // to associate and every create is reported as failed.
             if (conflictItemsFromOutlookUpdateResults.Count == 0)
                 {
+                FireAppliedSalesforceChangesEvent(0, 0, 0, createsFromOutlook.Count);
                 return conflictItemsFromOutlookUpdateResults;
                 }
 
