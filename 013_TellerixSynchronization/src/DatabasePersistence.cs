@@ -451,7 +451,7 @@ namespace Tellerix.Synchronization
                     }
 
                     // add this new record into the dictionary of records
-                    records.Add(GetFieldValue(newRecord, idField).ToString(), newRecord);
+                    records[GetFieldValue(newRecord, idField).ToString()] = newRecord;
                 }
             }
 
