@@ -357,8 +357,8 @@ namespace Tellerix.Synchronization
                 IOLEvent outlookRecord = outlookExtendRecords[i];
                 if (outlookRecord.RecurrenceData.EndDateList != null && outlookRecord.RecurrenceData.EndDateList.Count > 1)
                 {
-                    // lastBatchEnd is never moved inside the loop below, so every batch takes the
-                    // exceptions between the original pattern end and its own end date.
+                    // lastBatchEnd moves to each batch's end date in the loop below, so every batch
+                    // takes the exceptions between the previous batch end and its own end date.
                     DateTime lastBatchEnd = outlookRecord.RecurrenceData.TellerixPatternEndTime.Value;
                     // Starts at 1 because index 0 is the end date already synced with the original
                     // record.
@@ -387,6 +387,7 @@ namespace Tellerix.Synchronization
                         }
 
                         preprocessedRecords.Add(autoExtendRecord);
+                        lastBatchEnd = batchEnd;
                     }
                 }
             }
