@@ -92,7 +92,7 @@ namespace Tellerix.Synchronization {
 
             // Cache the records that just updated the mapping changed data
             return ApplyCreatesToTellerixPostprocess(createsFromOutlook,
-                                                 ExtractTellerixCommandCudResults(tellerixCommandResults, 0, createsFromOutlook.Count),
+                                                 ExtractTellerixCommandCudResults(tellerixCommandResults, 0, tellerixRecordsToCreate.Count),
                                                  tellerixRecordsToCreate);
         }
         #endregion Applies local chanages to Saleforce
