@@ -365,9 +365,9 @@ namespace Tellerix.Synchronization
             // the start's time of day.
             nextPatternEnd = new DateTime(nextPatternEnd.Year, recurrenceData.RecurrenceMonthOfYear, 1, nextPatternEnd.Hour, nextPatternEnd.Minute, nextPatternEnd.Second, nextPatternEnd.Kind);
             nextPatternEnd = CalculateDateForInstanceAndWeekMask(nextPatternEnd, instance, dayOfWeek);
-            // This compares against the pattern's own start date, not the date passed in to count
-            // from. An instance between those two dates is therefore kept as the first one.
-            if (nextPatternEnd.Date < recurrenceData.RecurrenceStartDateTime.ToLocalTime().Date)
+            // This compares against the local date passed in to count from. An instance before
+            // that date is skipped, so counting begins with next year's instance.
+            if (nextPatternEnd.Date < SetToLocal(isAllDay, calculateNextValidSalesforceEndDateFromStartDate).Date)
             {
                 nextPatternEnd = nextPatternEnd.AddYears(1);
                 // After moving a year on, the instance is searched again, because the same weekday
