@@ -273,9 +273,9 @@ namespace Tellerix.Synchronization
                     {
                         object data = GetFieldValue(item, column);
                         object existingData = GetFieldValue(previousItem, column);
-                        // Values are compared as strings; a null value on either side throws here
-                        // instead of counting as a change.
-                        if (data.ToString() != existingData.ToString())
+                        // Values are compared as strings; a null value on only one side counts as
+                        // a change.
+                        if ((data == null ? null : data.ToString()) != (existingData == null ? null : existingData.ToString()))
                         {
                             itemChanged = true;
                         }
