@@ -72,21 +72,34 @@ namespace Tellerix.Application.Remoting
             // Only channels in the Opened state are notified. Any other state, including Created,
             // marks the subscriber for removal, so a client that is not yet open at broadcast time
             // is dropped and must subscribe again.
-            foreach (ITellerixSubscriptionCallback subscriber in subscribedListeners)
+            foreach (ITellerixSubscriptionCallback subscriber in subscribedListeners.ToList())
             {
                 // Every entry comes from GetCallbackChannel in Subscribe, and those callback
                 // channels implement ICommunicationObject, so this cast holds for each listener.
-                CommunicationState clientState = ((ICommunicationObject)subscriber).State;
-                if (clientState == CommunicationState.Opened)
+                try
                 {
-                    // Send an update to the external clients
-                    subscriber.OnConfigurationUpdated(DateTime.Now);
+                    CommunicationState clientState = ((ICommunicationObject)subscriber).State;
+                    if (clientState == CommunicationState.Opened)
+                    {
+                        // Send an update to the external clients
+                        subscriber.OnConfigurationUpdated(DateTime.Now);
+                    }
+                    else
+                    {
+                        // Have to remove the connection outside the loop, since
+                        // we iterate through the collection, so make a list of
+                        // items to remove.
+                        failedConnections.Add(subscriber);
+                    }
                 }
-                else
+                catch (CommunicationException e)
                 {
-                    // Have to remove the connection outside the loop, since
-                    // we iterate through the collection, so make a list of
-                    // items to remove.
+                    logger.Warn("Configuration update to a subscriber failed.", e);
+                    failedConnections.Add(subscriber);
+                }
+                catch (TimeoutException e)
+                {
+                    logger.Warn("Configuration update to a subscriber timed out.", e);
                     failedConnections.Add(subscriber);
                 }
             }
