@@ -172,7 +172,7 @@ namespace Tellerix.Application
             {
                 // On later runs, Next saves first (handler added earlier) and then closes the
                 // wizard instead of showing the completion page.
-                this.syncSettingsView.NextClicked += this.CloseViews;
+                this.syncSettingsView.NextClicked += this.CloseViewsIfSaved;
                 // Without a valid token, or while syncing, the OAuth view from above stays
                 // visible.
                 if (this.validOAuthToken && !this.IsApplicationSyncing)
@@ -224,7 +224,7 @@ namespace Tellerix.Application
 
             this.syncSettingsView.NextClicked -= this.ShowCompleteConfigView;
             this.syncSettingsView.NextClicked -= this.SaveConfigClicked;
-            this.syncSettingsView.NextClicked -= this.CloseViews;
+            this.syncSettingsView.NextClicked -= this.CloseViewsIfSaved;
             this.syncSettingsView.CancelClicked -= this.CloseViews;
             this.syncSettingsView.LearnMoreClicked -= this.LearnMoreClicked;
 
@@ -653,6 +653,11 @@ namespace Tellerix.Application
 
         private void ShowCompleteConfigView(object sender, EventArgs e)
         {
+            if (!this.dataSaved)
+            {
+                return;
+            }
+
             this.SetVisibleView(this.completeSettingView);
         }
 
@@ -661,6 +666,14 @@ namespace Tellerix.Application
             this.logger.Debug("Closing Setting form");
             this.navigationView.ExitViews();
             this.application.OnSettingsFinished(this, null);
+        }
+
+        private void CloseViewsIfSaved(object sender, EventArgs e)
+        {
+            if (this.dataSaved)
+            {
+                this.CloseViews(sender, e);
+            }
         }
 
         private void ViewsClosing(object sender, FormClosingEventArgs e)
