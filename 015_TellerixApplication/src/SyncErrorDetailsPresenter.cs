@@ -15,6 +15,7 @@ namespace Tellerix.Application
         readonly ISyncErrorDetailsView errorView;
         readonly ILog logger;
         readonly SyncApplication application;
+        readonly IErrorList errorSource;
 
         /// <summary>
         /// This is an int rather than a bool so Interlocked can swap it. 0 means idle and 1 means a
@@ -42,6 +43,7 @@ namespace Tellerix.Application
 
             this.errorView = syncErrorDetailsView;
 
+            this.errorSource = errorSource;
             errorSource.ListChanged += ErrorListChanged;
 
             this.errorView.CloseClicked += OnCloseClicked;
@@ -90,8 +92,9 @@ namespace Tellerix.Application
             this.errorView.CloseClicked -= OnCloseClicked;
             this.errorView.TryAgainClicked -= OnTryAgainClicked;
             this.errorView.RecordLinkClicked -= OnRecordLinkClicked;
+            this.errorSource.ListChanged -= ErrorListChanged;
             // There is no finalizer work. Dispose only detaches the handlers that were attached to
-            // the application and the view.
+            // the application, the error list and the view.
             GC.SuppressFinalize(this);
         }
 
