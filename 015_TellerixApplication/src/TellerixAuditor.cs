@@ -44,7 +44,10 @@ namespace Tellerix.Application
 				// Log successes
 				foreach (TellerixCudResult cudResult in e.DeleteResults)
 				{
-					loggerDelete.InfoFormat("{0}", cudResult.Id);
+					if (cudResult.Success)
+					{
+						loggerDelete.InfoFormat("{0}", cudResult.Id);
+					}
 				}
 			}
 		}
