@@ -151,7 +151,7 @@ namespace Tellerix.Application.Upgrades
             // Both the main and the temp schema are listed, so temporary tables are dropped too.
             using (DbCommand sqlStringCommand = database.GetSqlStringCommand("SELECT name FROM " +
                 " (SELECT * FROM sqlite_master UNION ALL SELECT * FROM sqlite_temp_master) WHERE" +
-                " type='table' ORDER BY name"))
+                " type='table' AND substr(name, 1, 7) <> 'sqlite_' ORDER BY name"))
             {
                 using (IDataReader reader = database.ExecuteReader(sqlStringCommand))
                 {
