@@ -39,7 +39,7 @@ namespace Tellerix.Application.Upgrades
     /// (date filter condition to find records in the sync range)
     /// AND (OOTB Outlook GlobalAppointmentId is null)
     /// The date filter condition is done in two parts:
-    ///      ((clip end datetime is NOT NULL and not earlier than the query start) AND (clip start datetime is NOT NULL and not earlier than the query end))
+    ///      ((clip end datetime is NOT NULL and not earlier than the query start) AND (clip start datetime is NOT NULL and not later than the query end))
     ///      OR
     ///      (clip end datetime is NULL and end datetime is not earlier than the query start)
     /// </remarks>
@@ -159,7 +159,7 @@ namespace Tellerix.Application.Upgrades
             lock (startCancelLock)
             {
                 // This runs inside startCancelLock, so a Cancel that arrives before this point is
-                // seen here, and a Cancel that arrives later waits until Run has finished.
+                // seen here, and a Cancel that arrives later is seen by the later checks and returns once Run has finished.
                 CheckCanceled();
 
                 // Notify any subscribers that the upgrade initially started
@@ -424,12 +424,12 @@ namespace Tellerix.Application.Upgrades
         /// </summary>
         public override void Cancel()
         {
-            // Serialize the storing of the flag so that Cancel is not set while we are just beginning the process
+            // Store the flag at once so that a running upgrade sees it at its next check
+            base.Cancel();
             lock (startCancelLock)
             {
-                // This takes the same lock as Run, so setting the cancel flag waits for a running
-                // upgrade to leave its locked section.
-                base.Cancel();
+                // This takes the same lock as Run, so Cancel returns only after a running
+                // upgrade has left its locked section.
             }
         }
 
@@ -490,8 +490,8 @@ namespace Tellerix.Application.Upgrades
                 sbFilter.Append("WHERE ");
 
                 // Query for all Records where the Clip End is not NULL and >= Formatted Start Time
-                // AND the Clip Start is not NULL and >= Formatted End Time
-                sbFilter.AppendFormat(CultureInfo.InvariantCulture, "((({0} IS NOT NULL) AND ({0} >= '{2}') AND ({1} IS NOT NULL) AND ({1} >= '{3}'))", olClipEnd.GetRdoPropertyTag(), olClipStart.GetRdoPropertyTag(), formattedStartCompareTime, formattedEndCompareTime);
+                // AND the Clip Start is not NULL and <= Formatted End Time
+                sbFilter.AppendFormat(CultureInfo.InvariantCulture, "((({0} IS NOT NULL) AND ({0} >= '{2}') AND ({1} IS NOT NULL) AND ({1} <= '{3}'))", olClipEnd.GetRdoPropertyTag(), olClipStart.GetRdoPropertyTag(), formattedStartCompareTime, formattedEndCompareTime);
 
                 sbFilter.Append(" OR ");
 
