@@ -276,10 +276,12 @@ namespace Tellerix.Application.Upgrades
                             {
                                 this.Cancel();
                             }
-
-                            // Once StartUpgrade succeeds, Cancel has already run, so this throws.
-                            // The cancellation catch then skips UpgradeFinishedEvent on that path.
-                            this.CheckCanceled();
+                            else
+                            {
+                                // A pass that did not finish checks for cancellation here; a finished
+                                // pass goes on to raise UpgradeFinishedEvent.
+                                this.CheckCanceled();
+                            }
 
                             if (this.UpgradeFinishedEvent != null)
                             {
