@@ -115,15 +115,15 @@ namespace Tellerix.Application.Upgrades
                     case 7:
                         desiredBrowserEmulationVersion = 7000;
                         break;
-                    // Majors not listed map to -1, which is then written as the value unless -1 is
-                    // already stored.
+                    // Majors not listed map to -1, and no value is written for them.
                     default:
                         desiredBrowserEmulationVersion = MissingEmulationVersionValue;
                         break;      
                 }
 
                 //only write the value if it differs from the desired one
-                if (currentBrowserEmulationVersion != desiredBrowserEmulationVersion)
+                if (desiredBrowserEmulationVersion != MissingEmulationVersionValue &&
+                    currentBrowserEmulationVersion != desiredBrowserEmulationVersion)
                 {
                     Microsoft.Win32.Registry.SetValue(KeyName,
                         ValueName, desiredBrowserEmulationVersion);
