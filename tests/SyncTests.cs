@@ -361,12 +361,18 @@ namespace Tellerix.Tests
             var start = DateTime.UtcNow.Date.AddDays(1).AddHours(8);
             ServerEdit(TellerixEntityType.Event, null, "SUBJECT", "Standup", "ACTIVITYDATETIME", start, "DURATIONINMINUTES", 15, "ISRECURRENCE", true,
                 "RECURRENCETYPE", "RecursDaily", "RECURRENCEINTERVAL", 2, "RECURRENCESTARTDATETIME", start, "RECURRENCEENDDATEONLY", start.Date.AddDays(20));
+            // An Outlook series with the same subject, time and duration but another interval is no match.
+            var daily = store.GetDefaultFolder(9).CreateItem();
+            daily.Set(StandIns.Tag("Subject"), "Standup");
+            daily.Recurrence = new Recurrence { Type = 0, Interval = 1, Start = start.ToLocalTime(), EndKind = 3, Duration = 15 };
+            daily.Save();
             Sync(TellerixOlEntityTypeFlag.Event);
+            Assert.Equal(2, server.Query("select Id from Event where Subject = 'Standup' and IsRecurrence = true").Count);
             var master = Server("select Id, RecurrenceType, RecurrenceInstance, RecurrenceDayOfWeekMask, RecurrenceInterval from Event where Subject = 'Review' and IsRecurrence = true");
             Assert.Equal("RecursMonthlyNth", master.GetString("RECURRENCETYPE"));
             Assert.Equal("Second", master.GetString("RECURRENCEINSTANCE"));
             Assert.Equal(1 << (int)first.DayOfWeek, master.GetInt32("RECURRENCEDAYOFWEEKMASK"));
-            var standup = Find(9, "Subject", "Standup").Recurrence;
+            var standup = store.GetDefaultFolder(9).Items().Single(i => Equals(i.Get(StandIns.Tag("Subject")), "Standup") && i.Recurrence.Interval == 2).Recurrence;
             Assert.Equal(0, standup.Type);
             Assert.Equal(2, standup.Interval);
             Assert.Equal(start.Date.AddDays(20), standup.PatternEndDate.Date);
