@@ -66,7 +66,7 @@ namespace Tellerix.Application.Remoting
         /// </summary>
         public bool TheConfigurationHasBeenUpdated()
         {
-            // WI-528, Configuration Changes need to be communicated dynamically to Add-In Components (always enabled)
+            // Configuration Changes need to be communicated dynamically to Add-In Components (always enabled)
 
             List<ITellerixSubscriptionCallback> failedConnections = new List<ITellerixSubscriptionCallback>();
             // Only channels in the Opened state are notified. Any other state, including Created,
@@ -129,7 +129,7 @@ namespace Tellerix.Application.Remoting
                 // unregistered.
                 ITellerixSubscriptionCallback client = OperationContext.Current.GetCallbackChannel<ITellerixSubscriptionCallback>();
 
-                // WI-535, allow components to reconnect/re-subscribe w/o causing an exception
+                // Allow components to reconnect/re-subscribe w/o causing an exception
                 if (!subscribedListeners.Contains(client))
                 {
                     subscribedListeners.Add(client);
