@@ -86,7 +86,7 @@ namespace Tellerix.Synchronization
         // the sync is in progress.
         //
         readonly IOLSyncConnector outlookConnector;
-        readonly IOblaNia tellerixConnector;
+        readonly ITellerixSyncConnector tellerixConnector;
         AssociationManager associationManager;
 
         bool disposed;
@@ -170,7 +170,7 @@ namespace Tellerix.Synchronization
             tellerixFields.TrimExcess();
 
             outlookConnector = new OLSyncConnector(this.outlookSession, outlookEntityType, outlookFields);
-            tellerixConnector = new OblaNia(this.tellerixSession, tellerixEntityType, tellerixFields);
+            tellerixConnector = new TellerixSyncConnector(this.tellerixSession, tellerixEntityType, tellerixFields);
 
             //
             // Setup the rest of the SyncEngine
@@ -239,7 +239,7 @@ namespace Tellerix.Synchronization
             }
         }
 
-        internal IOblaNia OblaNia
+        internal ITellerixSyncConnector TellerixSyncConnector
         {
             get
             {
@@ -391,7 +391,7 @@ namespace Tellerix.Synchronization
         /// <summary>
         /// Returns the TELLERIX sync connector.
         /// </summary>
-        protected IOblaNia TellerixConnector
+        protected ITellerixSyncConnector TellerixConnector
         {
             get { return tellerixConnector; }
         }

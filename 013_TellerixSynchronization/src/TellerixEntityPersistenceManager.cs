@@ -127,7 +127,7 @@ namespace Tellerix.Synchronization
             }
 
             // Actual call to update process
-            using (var connector = this.GetOblaNia(session, fields))
+            using (var connector = this.GetTellerixSyncConnector(session, fields))
             {
                 // The fetch is reused when one exists, so the acknowledgement covers the same
                 // changes that were last read. It is fetched only if nothing has been read yet.
@@ -184,7 +184,7 @@ namespace Tellerix.Synchronization
             using (TransactionScope transactionScope = new TransactionScope(TransactionScopeOption.Required))
             {
                 // Get the fake connector to help delete web service history
-                using (IOblaNia connector = this.GetOblaNia(session, new List<string> { "Id" }))
+                using (ITellerixSyncConnector connector = this.GetTellerixSyncConnector(session, new List<string> { "Id" }))
                 {
                     // Reset the change history of the connector
                     connector.ResetHistory();
@@ -228,13 +228,13 @@ namespace Tellerix.Synchronization
         /// A collection of fields to be retrieved.
         /// </param>
         /// <returns>
-        /// The <see cref="IOblaNia"/>.
+        /// The <see cref="ITellerixSyncConnector"/>.
         /// </returns>
-        protected virtual IOblaNia GetOblaNia(ITellerixSession session, IList<string> fields)
+        protected virtual ITellerixSyncConnector GetTellerixSyncConnector(ITellerixSession session, IList<string> fields)
         {
             // Virtual so a subclass can supply a different connector, for example in tests.
             return
-                new OblaNia(session, this.EntityType, fields);
+                new TellerixSyncConnector(session, this.EntityType, fields);
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace Tellerix.Synchronization
         protected void UpdateInternal(ITellerixSession session, IList<string> fields, bool ackChanges, bool checkActualDeletes)
         {
             // Call to Sync Connector layer to get latest data by syncmanager parameters (entity type and fields)
-            using (IOblaNia connector = this.GetOblaNia(session, fields))
+            using (ITellerixSyncConnector connector = this.GetTellerixSyncConnector(session, fields))
             {
                 // The fetch has to come before the three scopes, because each of them reads
                 // ReadChanges.
@@ -330,19 +330,19 @@ namespace Tellerix.Synchronization
         /// <summary>
         /// Gets the changed data from Tellerix.
         /// </summary>
-        /// <param name="oblaNia">
+        /// <param name="tellerixSyncConnector">
         /// The tellerix sync connector.
         /// </param>
         /// <param name="checkActualDeletes">
         /// The check actual deletes flag.
         /// </param>
-        protected void GetChangedData(IOblaNia oblaNia, bool checkActualDeletes)
+        protected void GetChangedData(ITellerixSyncConnector tellerixSyncConnector, bool checkActualDeletes)
         {
-            ErrorCheck.NotNull(oblaNia, "oblaNia");
+            ErrorCheck.NotNull(tellerixSyncConnector, "tellerixSyncConnector");
 
             // The asserts below guarantee that all four collections are non-null, which the
             // callers' loops rely on.
-            this.ReadChanges = oblaNia.GetChangedData(checkActualDeletes);
+            this.ReadChanges = tellerixSyncConnector.GetChangedData(checkActualDeletes);
             ErrorCheck.Assert(this.ReadChanges != null, "Tellerix Connector Returned Null");
             ErrorCheck.Assert(this.ReadChanges.CreatedItems != null, "Tellerix Connector Returned Null Created Items");
             ErrorCheck.Assert(this.ReadChanges.UpdatedItems != null, "Tellerix Connector Returned Null Updated Items"); 

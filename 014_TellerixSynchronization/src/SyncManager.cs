@@ -264,7 +264,7 @@ namespace Tellerix.Synchronization
                 lock (this.startCancelLock)
                 {
                     base.CancelReset();
-                    OblaNia.InitializeData(this.tellerixSession, false, false, false, TellerixOlEntityTypeMetadata.AllEntityFlags);
+                    TellerixSyncConnector.InitializeData(this.tellerixSession, false, false, false, TellerixOlEntityTypeMetadata.AllEntityFlags);
                 }
             }
             catch (OperationCanceledException)
@@ -392,7 +392,7 @@ namespace Tellerix.Synchronization
                 // declined delayed delete still completes the run.
                 using (var txnBlock = new TransactionScope(TransactionScopeOption.Required, TimeSpan.MaxValue))
                 {
-                    OblaNia.FinalizeData(this.tellerixSession);
+                    TellerixSyncConnector.FinalizeData(this.tellerixSession);
 
                     foreach (KeyValuePair<TellerixOlEntityType, ISyncEngine> engine in this.syncEngines)
                     {
@@ -475,7 +475,7 @@ namespace Tellerix.Synchronization
                 // after the delayed deletes are applied.
                 using (var txnBlock = new TransactionScope(TransactionScopeOption.Required, TimeSpan.MaxValue))
                 {
-                    OblaNia.FinalizeData(this.tellerixSession);
+                    TellerixSyncConnector.FinalizeData(this.tellerixSession);
 
                     foreach (KeyValuePair<TellerixOlEntityType, ISyncEngine> pair in this.syncEngines)
                     {
@@ -649,7 +649,7 @@ namespace Tellerix.Synchronization
                 // history again.
                 using (var txnBlock = new TransactionScope(TransactionScopeOption.Required, TimeSpan.MaxValue))
                 {
-                    OblaNia.FinalizeData(this.tellerixSession);
+                    TellerixSyncConnector.FinalizeData(this.tellerixSession);
 
                     foreach (KeyValuePair<TellerixOlEntityType, ISyncEngine> engine in this.syncEngines)
                     {
@@ -868,9 +868,9 @@ namespace Tellerix.Synchronization
                     this.SyncParameters = syncParameters;
                     this.ClearEnabledSyncEntityConfigs();
                     this.GetEnabledSyncEntityConfigs();
-                    this.InitOblaNia();
+                    this.InitTellerixSyncConnector();
                     // The enabled list is rebuilt after the connector is initialized.
-                    // InitOblaNia removes entries whose resync failed, and
+                    // InitTellerixSyncConnector removes entries whose resync failed, and
                     // InitializeData may change the configuration. The second read is also why
                     // each config is disposed by ClearEnabledSyncEntityConfigs before it is
                     // reread.
@@ -952,7 +952,7 @@ namespace Tellerix.Synchronization
             this.enabledSyncEntityConfigs.Clear();
         }
 
-        private void InitOblaNia()
+        private void InitTellerixSyncConnector()
         {
             // If sync engines get created but then one of them throws an exception, dispose
             // of all the sync engines.
@@ -1026,7 +1026,7 @@ namespace Tellerix.Synchronization
             }
 
             // Do this after syncEngine creation, so the differential folder config is cached.
-            OblaNia.InitializeData(this.tellerixSession, syncFolderChange, this.syncParameters.UseFullIncrementSync, this.syncParameters.ManuallyInitiated, this.syncParameters.EntitiesToSync);
+            TellerixSyncConnector.InitializeData(this.tellerixSession, syncFolderChange, this.syncParameters.UseFullIncrementSync, this.syncParameters.ManuallyInitiated, this.syncParameters.EntitiesToSync);
         }
 
         private void SetSyncStatus(SyncManagerStatus status)

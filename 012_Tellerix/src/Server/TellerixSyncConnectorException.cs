@@ -6,19 +6,19 @@ using Tellerix.Common;
 namespace Tellerix.Server
 {
     [Serializable]
-    public class OblaNiaException : SyncEngineBaseException
+    public class TellerixSyncConnectorException : SyncEngineBaseException
     {
-        public OblaNiaException ()
+        public TellerixSyncConnectorException ()
         {
         }
 
-        public OblaNiaException (
+        public TellerixSyncConnectorException (
                 string message) :
             base (message)
         {
         }
 
-        public OblaNiaException (
+        public TellerixSyncConnectorException (
                 string message, 
                 Exception innerException) :
             base (message, innerException)
@@ -29,7 +29,7 @@ namespace Tellerix.Server
         /// The runtime calls this when deserializing; removing it makes rebuilding a serialized
         /// instance fail despite the Serializable attribute.
         /// </summary>
-        protected OblaNiaException (
+        protected TellerixSyncConnectorException (
             SerializationInfo info, 
             StreamingContext context) :
             base (info, context)

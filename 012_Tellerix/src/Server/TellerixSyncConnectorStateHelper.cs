@@ -36,7 +36,7 @@ namespace Tellerix.Server
     /// could theoretically leave dirty data in the database and this cleanup process takes
     /// care of returning the tables to a "fresh" state after ack or reset.
     /// </summary>
-    internal sealed class OblaNiaStateHelper : CancelableOperation, IDisposable
+    internal sealed class TellerixSyncConnectorStateHelper : CancelableOperation, IDisposable
     {
         private readonly log4net.ILog logger = LoggerFactory.GetLogger(LoggerType.OblaNia);
         private readonly TellerixRecordId loggedUserId;
@@ -65,7 +65,7 @@ namespace Tellerix.Server
         /// all data ignoring whatever cache may exist. This is also conceptually equivalent
         /// to a "full replication".
         /// </param>
-        public OblaNiaStateHelper(ITellerixSession session, bool resetSyncOfflineData, bool fullIncrementalSync, bool manuallyInitiatedSync)
+        public TellerixSyncConnectorStateHelper(ITellerixSession session, bool resetSyncOfflineData, bool fullIncrementalSync, bool manuallyInitiatedSync)
             : this(session, resetSyncOfflineData, fullIncrementalSync, manuallyInitiatedSync, TellerixOlEntityTypeMetadata.AllEntityFlags)
         { }
 
@@ -92,7 +92,7 @@ namespace Tellerix.Server
         /// to a "full replication".
         /// </param>
         /// <param name="entitiesToSync">List of tellerix entities to sync</param>
-        public OblaNiaStateHelper(ITellerixSession session, bool resetSyncOfflineData, bool fullIncrementalSync, bool manuallyInitiatedSync, TellerixOlEntityTypeFlag entitiesToSync)
+        public TellerixSyncConnectorStateHelper(ITellerixSession session, bool resetSyncOfflineData, bool fullIncrementalSync, bool manuallyInitiatedSync, TellerixOlEntityTypeFlag entitiesToSync)
         {
             ErrorCheck.NotNull(session, "session");
 
@@ -609,7 +609,7 @@ namespace Tellerix.Server
         {
             if (this.disposed)
             {
-                throw new ObjectDisposedException("OblaNiaStateHelper");
+                throw new ObjectDisposedException("TellerixSyncConnectorStateHelper");
             }
         }
 

@@ -15,10 +15,10 @@ using System.Data;
 namespace Tellerix.Server {
     ///-------------------------------------------------------------------
     /// <summary>
-    ///  Implementation of <see cref="IOblaNia"/>
+    ///  Implementation of <see cref="ITellerixSyncConnector"/>
     /// </summary>
     ///-------------------------------------------------------------------
-    public class OblaNia : CancelableOperation, IOblaNia {
+    public class TellerixSyncConnector : CancelableOperation, ITellerixSyncConnector {
         //-------------------------------------------------------------------
         // [PUBLIC] Methods
         //-------------------------------------------------------------------
@@ -32,9 +32,9 @@ namespace Tellerix.Server {
         /// <param name="type">Entity type</param>
         /// <param name="fields">Fields to include in data synchronization</param>
         /// 
-        /// <exception cref="OblaNiaException">In case of general error</exception>
+        /// <exception cref="TellerixSyncConnectorException">In case of general error</exception>
         ///-----------------------------------------------------------------
-        public OblaNia(ITellerixSession session, TellerixEntityType type, IEnumerable<string> fields) {
+        public TellerixSyncConnector(ITellerixSession session, TellerixEntityType type, IEnumerable<string> fields) {
             ErrorCheck.NotNull(session, "session");
             // fields must hold at least one name and no empty names. It is kept as given and
             // enumerated again for every hash, so its contents should not change between calls.
@@ -67,7 +67,7 @@ namespace Tellerix.Server {
         ///  true if should reset offline sync data (e.g. sync history). false if sync should be incremental
         /// </param>
         /// 
-        /// <exception cref="OblaNiaException">In case of general error</exception>
+        /// <exception cref="TellerixSyncConnectorException">In case of general error</exception>
         ///-----------------------------------------------------------------
         public static void InitializeData(ITellerixSession session, bool resetSyncOfflineData, bool fullIncrementalSync,
                                           bool manuallyInitiatedSync, TellerixOlEntityTypeFlag entitiesToSync)
@@ -78,7 +78,7 @@ namespace Tellerix.Server {
             {
                 // Replaces any helper from an earlier run. Passing true for resetSyncOfflineData
                 // discards sync history; false keeps it for incremental sync.
-                stateHelper = new OblaNiaStateHelper(session, resetSyncOfflineData, fullIncrementalSync,
+                stateHelper = new TellerixSyncConnectorStateHelper(session, resetSyncOfflineData, fullIncrementalSync,
                                                                manuallyInitiatedSync,
                                                                entitiesToSync);
             } // try
@@ -97,7 +97,7 @@ namespace Tellerix.Server {
         ///  The TELLERIX session to use
         /// </param>
         /// 
-        /// <exception cref="OblaNiaException">In case of general error</exception>
+        /// <exception cref="TellerixSyncConnectorException">In case of general error</exception>
         ///-----------------------------------------------------------------
         public static void FinalizeData(ITellerixSession session) {
             ErrorCheck.NotNull(session, "session");
@@ -133,7 +133,7 @@ namespace Tellerix.Server {
         ///  and they are of a generic <see cref="TellerixRecord"/> type.
         /// <?/indent?>
         /// 
-        /// <exception cref="OblaNiaException">In case of general error</exception>
+        /// <exception cref="TellerixSyncConnectorException">In case of general error</exception>
         ///-----------------------------------------------------------------
         public ChangedDataResult<ITellerixRecord> GetChangedData(bool checkActualDeletes) {
             // The checks run in order: disposed first, then missing InitializeData, then
@@ -185,7 +185,7 @@ namespace Tellerix.Server {
         /// </param>
         /// 
         /// <exception cref="ArgumentNullException">In case createdItems/updatedItems is null or one of their elements is null</exception>
-        /// <exception cref="OblaNiaException">In case of general error</exception>
+        /// <exception cref="TellerixSyncConnectorException">In case of general error</exception>
         ///-----------------------------------------------------------------
         public void AcknowledgeChangedData(IList<ITellerixRecord> createdItems, IList<ITellerixRecord> updatedItems, IList<ITellerixRecord> deletedItems) {
             CheckObjectDisposed();
@@ -253,7 +253,7 @@ namespace Tellerix.Server {
         /// </param>
         /// 
         /// <exception cref="ArgumentNullException">In case createdItems is null or one of its elements is null</exception>
-        /// <exception cref="OblaNiaException">In case of general error</exception>
+        /// <exception cref="TellerixSyncConnectorException">In case of general error</exception>
         ///-----------------------------------------------------------------
         public void RemoveCreatesFromPrivateEventsTable(IList<ITellerixRecord> createdItems) {
             CheckObjectDisposed();
@@ -292,7 +292,7 @@ namespace Tellerix.Server {
         /// </param>
         /// 
         /// <exception cref="ArgumentNullException">In case updatedItems is null or one of its elements is null</exception>
-        /// <exception cref="OblaNiaException">In case of general error</exception>
+        /// <exception cref="TellerixSyncConnectorException">In case of general error</exception>
         ///-----------------------------------------------------------------
         public IList<ITellerixRecord> AddPrivateEventUpdatesToTable(IList<ITellerixRecord> updatedItems) {
             CheckObjectDisposed();
@@ -346,7 +346,7 @@ namespace Tellerix.Server {
         /// </param>
         /// 
         /// <exception cref="ArgumentNullException">In case updatedItems is null or one of its elements is null</exception>
-        /// <exception cref="OblaNiaException">In case of general error</exception>
+        /// <exception cref="TellerixSyncConnectorException">In case of general error</exception>
         ///-----------------------------------------------------------------
         public void UpdateRecordsHistory(IList<ITellerixRecord> createdUpdatedItems, Source source) {
             CheckObjectDisposed();
@@ -396,7 +396,7 @@ namespace Tellerix.Server {
         /// </param>
         /// 
         /// <exception cref="ArgumentNullException">In case recordIds is null or one of its elements is null</exception>
-        /// <exception cref="OblaNiaException">In case of general error</exception>
+        /// <exception cref="TellerixSyncConnectorException">In case of general error</exception>
         ///-----------------------------------------------------------------
         public void ForceUpdate(IList<TellerixRecordId> recordIds) {
             CheckObjectDisposed();
@@ -432,7 +432,7 @@ namespace Tellerix.Server {
         ///  Resets history for this type (clean all history)  
         /// </summary>
         /// 
-        /// <exception cref="OblaNiaException">In case of general error</exception>
+        /// <exception cref="TellerixSyncConnectorException">In case of general error</exception>
         /// <exception cref="InvalidOperationException">Reset is required, but it can't be done during a sync operation.
         /// You must end the active sync operation before trying.</exception>
         ///-----------------------------------------------------------------
@@ -520,7 +520,7 @@ namespace Tellerix.Server {
         {
             if (disposed)
             {
-                throw new ObjectDisposedException("OblaNia");
+                throw new ObjectDisposedException("TellerixSyncConnector");
             } // if
         } // CheckObjectDisposed
 
@@ -531,19 +531,19 @@ namespace Tellerix.Server {
         //-------------------------------------------------------------------
         private static void HandleException(Exception ex) {
             // Cancellation is rethrown as is, so callers see OperationCanceledException and not a
-            // wrapped OblaNiaException.
+            // wrapped TellerixSyncConnectorException.
             if (ex is OperationCanceledException) {
                 //handle canceled case as-is.
                 throw ex;
             } // if
 
             // Any other exception type is wrapped with its message and inner exception, so callers
-            // only ever see OblaNiaException, TellerixSessionException or cancellation. For the
+            // only ever see TellerixSyncConnectorException, TellerixSessionException or cancellation. For the
             // two expected types this method returns normally, and the caller's bare throw
             // rethrows the original.
-            if (!(ex is TellerixSessionException || ex is OblaNiaException))
+            if (!(ex is TellerixSessionException || ex is TellerixSyncConnectorException))
             {
-                throw new OblaNiaException(ex.Message, ex);
+                throw new TellerixSyncConnectorException(ex.Message, ex);
             } // if   
         } // HandleException
 
@@ -605,7 +605,7 @@ namespace Tellerix.Server {
                             item.GetCryptoHash(fields.Union(TellerixEventRecurrenceData.RecurrenceFields)),
                             item.GetCryptoHash(TellerixEventRecurrenceData.CriticalChangeFields),
                             eventRecord.RecurrenceData.RecurrenceBaseData.RecurrenceEndDateOnly,
-                            OblaNiaStateHelper.GetReadSystemModStampFieldValue(item),
+                            TellerixSyncConnectorStateHelper.GetReadSystemModStampFieldValue(item),
                             null)
                         );
 
@@ -615,7 +615,7 @@ namespace Tellerix.Server {
                             item.Id,
                             item.DisplayName,
                             item.GetCryptoHash(fields),
-                            OblaNiaStateHelper.GetReadSystemModStampFieldValue(item))
+                            TellerixSyncConnectorStateHelper.GetReadSystemModStampFieldValue(item))
                         );
                     }
                     // The acknowledgement comes only after the history row is written, inside the
@@ -712,9 +712,9 @@ namespace Tellerix.Server {
         /// whole sync run. InitializeData sets it and FinalizeData disposes and clears it. Instance
         /// methods that read it throw InvalidOperationException while it is null.
         /// </summary>
-        private static OblaNiaStateHelper stateHelper;
+        private static TellerixSyncConnectorStateHelper stateHelper;
 
         private bool disposed;
         //-------------------------------------------------------------------
-    } // OblaNia
+    } // TellerixSyncConnector
 } // namespace

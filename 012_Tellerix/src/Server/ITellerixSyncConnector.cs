@@ -14,7 +14,7 @@ namespace Tellerix.Server
 	/// </summary>
 	public enum Source{ Outlook, Salesforce, Match }
 	
-	public interface IOblaNia : IDisposable, ICancelableOperation
+	public interface ITellerixSyncConnector : IDisposable, ICancelableOperation
 
 	{
 		TellerixEntityType EntityType
