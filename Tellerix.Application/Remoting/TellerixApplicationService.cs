@@ -92,14 +92,9 @@ namespace Tellerix.Application.Remoting
                         failedConnections.Add(subscriber);
                     }
                 }
-                catch (CommunicationException e)
+                catch (Exception e) when (e is CommunicationException || e is TimeoutException)
                 {
                     logger.Warn("Configuration update to a subscriber failed.", e);
-                    failedConnections.Add(subscriber);
-                }
-                catch (TimeoutException e)
-                {
-                    logger.Warn("Configuration update to a subscriber timed out.", e);
                     failedConnections.Add(subscriber);
                 }
             }
