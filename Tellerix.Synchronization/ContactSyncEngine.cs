@@ -68,7 +68,7 @@ namespace Tellerix.Synchronization
             // Now for each Account related Contact stale record, 
             // explicitly update it via Sync Connector to 
             // reflect the latest changes when the account changed
-            TellerixSyncConnector.ForceUpdate(staleRecords);
+            TellerixConnector.ForceUpdate(staleRecords);
             }
 
         /// <summary>Checks if Org is a B2I Org.</summary>
