@@ -146,7 +146,7 @@ namespace Tellerix.Outlook
                     List<OLRecordId> folderItemsFound = new List<OLRecordId>();
                     List<Pair<IOLRecord, Exception>> erroredItems = new List<Pair<IOLRecord, Exception>>();
                     List<IOLRecord> itemsAddFull = new List<IOLRecord>();
-                    IList<IOLRecord> updatedData = null;
+                    List<IOLRecord> updatedData = new List<IOLRecord>();
 
                     foreach (OLSyncFolderConfiguration folder in folders)
                     {
@@ -246,7 +246,7 @@ namespace Tellerix.Outlook
                         CheckCanceled();
 
                         // Update the data for the changed items
-                        updatedData = DetectUpdatedRecords(folder, itemsUpdateList, itemsHistoryState, itemsUpdateCompleteRecords, erroredItems);
+                        updatedData.AddRange(DetectUpdatedRecords(folder, itemsUpdateList, itemsHistoryState, itemsUpdateCompleteRecords, erroredItems));
                         if (EntityType == OLEntityType.Event)
                         {
                             // New recurring series whose pattern is not in
@@ -518,9 +518,9 @@ namespace Tellerix.Outlook
 
                                         bool modifiedExceptionFound = eventRecord.RecurrenceData.ModifiedOccurrences.TryGetValue(exceptionRecord.ActivityDateTimeOriginal.Value, out modifiedException);
                                         // A modified occurrence is dropped only when its hash over
-                                        // 'fields' equals the stored FieldsHash. Any difference
+                                        // 'hashFields' equals the stored FieldsHash. Any difference
                                         // keeps it for sending.
-                                        if (modifiedExceptionFound && IterableDataHelper.ArrayEquals(modifiedException.GetCryptoHash(fields), exceptionRecord.FieldsHash))
+                                        if (modifiedExceptionFound && IterableDataHelper.ArrayEquals(modifiedException.GetCryptoHash(hashFields), exceptionRecord.FieldsHash))
                                         {
                                             // Remove the modified occurrence as the exception has not been modified and is there in history
                                             eventRecord.RecurrenceData.ModifiedOccurrences.Remove(exceptionRecord.ActivityDateTimeOriginal.Value);
