@@ -877,6 +877,7 @@ namespace Tellerix.Synchronization
                         // The applied count is taken before the list is cleared.
                         FireAppliedSalesforceChangesEvent(0, 0, delayedDeletes.Count, 0);
                         ClearDelayedDeletes();
+                        SetSyncStatus(SyncEngineStatus.Finished);
                     }
                 }
             }
@@ -1071,7 +1072,10 @@ namespace Tellerix.Synchronization
             CategoryManager.VerifyCategoryState(this.outlookSession, this.SyncEntityType, this.syncFolders);
             using (ILocalAdvancedOptionsConfigurationSetter localAdvancedOptionsSetter = new ConfigurationProvider().GetLocalAdvancedOptionsConfigurationSetter())
             {
-                this.syncEntityConfig.SyncFilter.SetSelectiveSyncSettings(localAdvancedOptionsSetter.SyncMethod, localAdvancedOptionsSetter.GetSyncCategory(this.SyncEntityType));
+                if (this.syncEntityConfig.SyncFilter != null)
+                {
+                    this.syncEntityConfig.SyncFilter.SetSelectiveSyncSettings(localAdvancedOptionsSetter.SyncMethod, localAdvancedOptionsSetter.GetSyncCategory(this.SyncEntityType));
+                }
             }
         }
 

@@ -272,6 +272,15 @@ namespace Tellerix.Tests
             Assert.Equal(first.AddDays(7).Date, series.DeletedOccurrences.Single().ToLocalTime().Date);
             Assert.Equal("Weekly sync (moved)", series.ModifiedOccurrences.Single().Value.Subject);
             Assert.Equal(onServer, server.Query("select Id from Event").Count);
+
+            // An event setting without a filter is refused as invalid configuration.
+            var database = Tellerix.Common.Factories.DatabaseFactory.GetDatabase();
+            using (var command = database.GetSqlStringCommand("UPDATE " + BootstrapConfiguration.Instance.SyncEntityConfigurationTableName + " SET syncFilter = NULL WHERE entityName = 'Event'"))
+                Assert.Equal(1, database.ExecuteNonQuery(command));
+            manager.Start(new SyncParameters(true, false, TellerixOlEntityTypeFlag.Event));
+            for (int i = 0; i < 100 && SyncManager.IsRunningSyncStatus(manager.Status); i++)
+                Thread.Sleep(100);
+            Assert.IsType<ConfigurationInvalidException>(manager.GetSyncEntityProgress(TellerixOlEntityType.Event).TopLevelException.InnerException);
         }
 
         [Fact]
@@ -317,6 +326,7 @@ namespace Tellerix.Tests
             for (int i = 0; i < 300 && SyncManager.IsRunningSyncStatus(manager.Status); i++)
                 Thread.Sleep(100);
             Assert.Equal(SyncManagerStatus.Finished, manager.Status);
+            Assert.Equal(SyncEngineStatus.Finished, manager.GetSyncEntityProgress(TellerixOlEntityType.Contact).SyncStatus);
             Assert.Equal("ada@example.test", server.Query("select Id, Email from Contact").Single().GetString("EMAIL"));
             Assert.Equal("Send the offer", server.Query("select Id, Subject from Task").Single().GetString("SUBJECT"));
             Assert.Equal(0, Sync(ContactsAndTasks));
