@@ -97,12 +97,11 @@ namespace Tellerix.Application
             this.application.ApplicationStatusChangedEvent += ApplicationStatusChangedEvent;
             SystemEvents.UserPreferenceChanged += SystemEventsUserPreferenceChanged;
 
-            // Runs before the timers are created, so the first calculation cannot re-arm the
-            // status timer. A sync that is already running only starts animating on the next
-            // status change.
-            this.CalculateIconAndHoverTextAndStatus();
-
+            // The status timer exists before the first calculation, which re-arms it when a sync
+            // is already running.
             this.statusUpdateTimer = new Timer(this.SyncProgressUpdateCallback);
+
+            this.CalculateIconAndHoverTextAndStatus();
 
             this.productUpgradeNotificationTimer = new Timer(this.ProductUpgradeNotificationCallback);
             this.privateSyncSettingsReminderTimer = new Timer(this.PrivateSyncSettingsReminderCallback);
@@ -1072,10 +1071,9 @@ namespace Tellerix.Application
                 bool firstTimeMessageShown = false;
                 bool firstTime = config.FirstTimeSyncMessageShown;
                 // A balloon is shown if the first-sync message has not been shown yet, if the user
-                // started this sync, or if the unresolved-items link state is anything but
-                // Inconsistent. Only a scheduled sync after the first message, with an
-                // inconsistent link, shows nothing.
-                if (!firstTime || this.syncNowClicked == 1 || linkState != AssociationQueueLinkState.MultipleQueues)
+                // started this sync, or if an unresolved-items queue has changes. Only a scheduled
+                // sync after the first message, with no queue changes, shows nothing.
+                if (!firstTime || this.syncNowClicked == 1 || linkState != AssociationQueueLinkState.None)
                 {
                     AlertType alertType = linkState == AssociationQueueLinkState.MultipleQueues ? AlertType.Warning : AlertType.Info;
                     BalloonMessageTag tag = linkState == AssociationQueueLinkState.MultipleQueues ? BalloonMessageTag.MultipleQueueMessage : BalloonMessageTag.Others;

@@ -197,6 +197,31 @@ namespace Tellerix.Tests
             }
         }
 
+        [Fact]
+        public void TrayStartsDuringASyncAndAScheduledSyncWithoutUnresolvedChangesShowsNoBalloon()
+        {
+            StoreSignIn(standIns.IssueRefreshToken(User));
+            using (var options = new ConfigurationProvider().GetLocalUserInterfaceOptionsConfigurationSetter())
+                options.FirstTimeSyncMessageShown = true;
+            using (var application = new SyncApplication(false))
+            {
+                var view = new TrayView();
+                foreach (var type in new[] { TellerixOlEntityType.Contact, TellerixOlEntityType.Event, TellerixOlEntityType.Task })
+                    application.SetClientSyncFolder(type, application.GetClientSyncFolder(type));
+                application.Synchronize(false);
+                Assert.True(application.ApplicationStatus.Has(ApplicationStatus.Syncing));
+                using (new SystemTrayFormPresenter(application, view))
+                {
+                    for (int i = 0; i < 100 && application.ApplicationStatus.Has(ApplicationStatus.Syncing); i++)
+                        System.Threading.Thread.Sleep(100);
+                    // The tray handles the completion once its icon animation is back at the start.
+                    System.Threading.Thread.Sleep(2000);
+                    Assert.False(application.ApplicationStatus.Has(ApplicationStatus.Syncing));
+                    Assert.DoesNotContain(new AssociationQueueInfoManager().GetSyncCompleteWithAQMessage(Configuration.Client.AssociationQueueLinkState.None, false), view.Balloons);
+                }
+            }
+        }
+
         [Theory]
         [InlineData("", true)]
         [InlineData("http://127.0.0.1:8790", true)]
@@ -279,6 +304,31 @@ namespace Tellerix.Tests
             public event EventHandler NoClickedEvent { add { } remove { } }
             public event EventHandler AskMeLaterClickedEvent { add { } remove { } }
             public void ExitView() { Exited = true; }
+        }
+
+        private sealed class TrayView : ISysTrayView
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Balloons = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            public event EventHandler ExitClicked, SettingsClicked, BalloonTipClicked, SyncNowClicked, ViewLogClicked, AboutClicked, HelpClicked,
+                HideAlertsClicked, SyncStatusClicked, ViewMyConfigurationClicked, OutlookQueueClicked, SystemTrayIconDoubleClicked;
+            public bool AlertsEnabled { set { } }
+            public bool SyncNowEnabled { set { } }
+            public bool SyncMenuVisible { set { } }
+            public bool SettingsEnabled { set { } }
+            public object BalloonTipTag { get { return null; } }
+            public void ActivateOpenForms() { }
+            public IntPtr ShowSettings() { return IntPtr.Zero; }
+            public void ExitView() { }
+            public void SetLastSyncStatus(string value, string toolTipText, bool clickActionEnabled) { }
+            public void ShowAbout() { }
+            public void UpdateHideAlertsToolTip(bool alertsEnabled) { }
+            public void ShowBalloonMessage(AlertType alertType, string caption, string message, object tag) { Balloons.Enqueue(message); }
+            public void ShowPopupErrorMessage(string message) { }
+            public void ShowErrorList(SyncApplication application) { }
+            public void LaunchBrowser(Uri url) { }
+            public void LaunchTextFile(string path) { }
+            public void SetHoverText(string message) { }
+            public void SetSysTrayIcon(System.Drawing.Icon icon) { }
         }
 
         private sealed class EndpointView : ICustomOAuthEndpointView
