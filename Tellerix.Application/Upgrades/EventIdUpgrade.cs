@@ -144,8 +144,8 @@ namespace Tellerix.Application.Upgrades
             // rejected here.
             ErrorCheck.NotNull(syncManager, "syncManager");
 
-            // Holding this lock means a Cancel call waits until the fixers are built and the
-            // upgrade has finished.
+            // Holding this lock means a Cancel call returns only after the fixers are built and
+            // the upgrade has finished; the flag it sets stops the upgrade at its next check.
             lock (startCancelLock)
             {
                 // Create a new fixer, and start the process.
@@ -160,9 +160,12 @@ namespace Tellerix.Application.Upgrades
         /// </summary>
         public override void Cancel()
         {
+            // Store the flag at once so that a running upgrade sees it at its next check
+            base.Cancel();
             lock (startCancelLock)
             {
-                base.Cancel();
+                // This takes the same lock as Run, so Cancel returns only after a running
+                // upgrade has left its locked section.
             }
         }
 

@@ -234,6 +234,8 @@ namespace Tellerix.Application.Upgrades
         /// </summary>
         public override void Cancel()
         {
+            // Store the flag at once so that a running Run stops before its next upgrade step
+            base.Cancel();
             lock (startCancelLock)
             {
                 lock (upgradesLock)
@@ -246,8 +248,6 @@ namespace Tellerix.Application.Upgrades
                             upgrade.Cancel();
                     }
                 }
-
-                base.Cancel();
             }
         }
 
