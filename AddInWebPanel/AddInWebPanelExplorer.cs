@@ -458,6 +458,8 @@ namespace AddInWebPanel
             thisTaskPane.VisibleChanged += ThisTaskPaneVisibleChanged;
             thisParentPane = thisTaskPane.Control;
             this.thisAddinWebPanelControl.Resize += ThisAddinWebPanelControlResize;
+            // The resize timer fires on the pane's UI thread, which owns the task pane.
+            resizeTimer.SynchronizingObject = thisAddinWebPanelControl;
 
             // We need to keep track of the namespace in case we go offline on the fly.
             myOutlookNamespace = this.theExplorer.Application.GetNamespace("MAPI");
