@@ -1072,9 +1072,10 @@ namespace Tellerix.Synchronization
             CategoryManager.VerifyCategoryState(this.outlookSession, this.SyncEntityType, this.syncFolders);
             using (ILocalAdvancedOptionsConfigurationSetter localAdvancedOptionsSetter = new ConfigurationProvider().GetLocalAdvancedOptionsConfigurationSetter())
             {
-                if (this.syncEntityConfig.SyncFilter != null)
+                ISyncFilter filter = this.syncEntityConfig.SyncFilter;
+                if (filter != null)
                 {
-                    this.syncEntityConfig.SyncFilter.SetSelectiveSyncSettings(localAdvancedOptionsSetter.SyncMethod, localAdvancedOptionsSetter.GetSyncCategory(this.SyncEntityType));
+                    filter.SetSelectiveSyncSettings(localAdvancedOptionsSetter.SyncMethod, localAdvancedOptionsSetter.GetSyncCategory(this.SyncEntityType));
                 }
             }
         }
