@@ -266,7 +266,7 @@ namespace Tellerix.Outlook
                     CheckCanceled();
 
                     this.logger.InfoFormat(CultureInfo.InvariantCulture, "[{0}] GetChangedData returning with {1} creates, {2} updates, {3} deletes, and {4} errors",
-                        this.outlookEntityType, itemsAddFull.Count, updatedData != null ? updatedData.Count : 0, deletedData.Count, erroredItems.Count);
+                        this.outlookEntityType, itemsAddFull.Count, updatedData.Count, deletedData.Count, erroredItems.Count);
                     return new ChangedDataResult<IOLRecord>(itemsAddFull, updatedData, deletedData, erroredItems, startTime);
 
                 }
